@@ -1,0 +1,14 @@
+using Selmelio.Sitepages.CMS;
+using Selmelio.Sitepages.CMS.ObjectModel;
+
+namespace Selmelio.Module.Do;
+
+/// <summary>
+/// Fields of one form, selected by the "formid" key.
+/// </summary>
+public class FormFields : OfItemsCategory<Form, FormField, FormField.Model>
+{
+	public FormFields(Form form) : base(form, form.API.Forms.Fields, FormField.FormIdKey)
+	{
+	}
+}

@@ -1,0 +1,20 @@
+using Selmelio.Sitepages.CMS;
+
+namespace Selmelio.Module.SolriVan.Actions
+{
+    /// <summary>
+    /// Only fixes the request type to SolriVanRequest; the behaviour is the base's.
+    /// </summary>
+    public abstract class EditColor<T> : Selmelio.Sitepages.CMS.Views.ModelViews.Actions.EditColor<SolriVanRequest, T> where T : class, iItem
+    {
+        #region Constructors
+
+        public EditColor(PluginView view)
+            : base(view)
+        {
+
+        }
+
+        #endregion Constructors
+    }
+}

@@ -1,0 +1,9 @@
+namespace Selmelio.Sitepages.CMS
+{
+	public class WebsiteConsoleLogger : ConsoleLogger
+	{
+		public WebsiteConsoleLogger(iWebsite website, object instance) : base(website, instance)
+		{
+		}
+	}
+}
