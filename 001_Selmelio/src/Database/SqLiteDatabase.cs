@@ -6,9 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Selmelio.Columns;
 using Selmelio.Core;
-using GALTEREX.NET8.Website.ObjectModel;
 
 namespace Selmelio.Database;
 

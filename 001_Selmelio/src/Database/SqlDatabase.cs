@@ -35,6 +35,7 @@ namespace Selmelio.Database
 			this.ConnectionString = connectionString;
 
 			_ServerVersion = ActionExtensions.GetLazy(ServerVersionGetter);
+			_Indexes = new Cached<Dictionary<string, Index>>(IndexesGetter);
 		}
 
 		protected override Selmelio.Database.Ado.Database AdoDatabaseGetter()

@@ -1,7 +1,5 @@
 using System;
 
-using Selmelio.NET8.Core.common;
-
 namespace Selmelio.Core.Context
 {
     /// <summary>
@@ -19,6 +17,21 @@ namespace Selmelio.Core.Context
         public string PATH_NPM_MODULES { get; }
         public string PATH_COMPASS { get; }
         public string PATH_TYPESCRIPT { get; }
+
+        public string DefaultDatabaseInstance { get; } = string.Empty;
+        public string DefaultDatabaseUsername { get; } = string.Empty;
+        public string DefaultDatabasePassword { get; } = string.Empty;
+        public string IISIP { get; } = string.Empty;
+        public string DnsServer { get; } = string.Empty;
+        public string DnsCname { get; } = string.Empty;
+        public string WebsitesFolder { get; } = string.Empty;
+        public string CertificateThumbPrint { get; } = string.Empty;
+        public string CertificateName { get; } = string.Empty;
+        public string PrimaryDomain { get; } = string.Empty;
+        public bool AutomatedBackups { get; }
+        public bool MonitorDevelopment { get; }
+        public string NodeJsPath { get; } = string.Empty;
+        public string CompassPath { get; } = string.Empty;
         #endregion
 
         #region        "Constructors"
@@ -57,6 +70,11 @@ namespace Selmelio.Core.Context
 
         #region        "Methods"        
         public void Execute(string label, string cmd, string args, string rootFolder)
+        {
+            throw new Exception("Not Implemented.");
+        }
+
+        public bool SqlCmd(string script)
         {
             throw new Exception("Not Implemented.");
         }
