@@ -15,10 +15,10 @@ namespace PlcServer
 		{
 			TargetDatabaseSettings = targetDatabaseSettings;
 
-			this.Master = new SqlDatabase(targetDatabaseSettings.Server, "master", "sa", "YOUR_SA_PASSWORD").AdoDatabase;
+			this.Master = new Selmelio.Database.SqlDatabase(targetDatabaseSettings.Server, "master", targetDatabaseSettings.Username, targetDatabaseSettings.Password, false).AdoDatabase;
 		}
 
-		private Database Master { get; }
+		private Selmelio.Database.Ado.Database Master { get; }
 
 		private ArgyleFoxDatabaseSettings TargetDatabaseSettings { get; }
 
@@ -64,7 +64,7 @@ namespace PlcServer
 		private async Task<AsyncResult> CreateMessagesTable()
 		{
 			// Connects to the target database itself, not master, so the table is created there.
-			var connection = new SqlDatabase(TargetDatabaseSettings.Server, TargetDatabaseSettings.Database, "sa", "YOUR_SA_PASSWORD").AdoDatabase;
+			var connection = new Selmelio.Database.SqlDatabase(TargetDatabaseSettings.Server, TargetDatabaseSettings.Database, TargetDatabaseSettings.Username, TargetDatabaseSettings.Password, false).AdoDatabase;
 
 			var messagesTableResult = await connection.ExecuteAsync(@"
                 CREATE TABLE messages

@@ -1,6 +1,7 @@
 using Selmelio.Core;
 using Selmelio.Core.APIs;
 using Newtonsoft.Json;
+using IResult = Selmelio.Core.APIs.IResult;
 
 namespace PlcServer
 {

@@ -5,9 +5,8 @@ using Selmelio.Database;
 using Selmelio.Database.Ado;
 using Selmelio.Sitepages;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.SimpleAlerts;
-using PlcServer.SettingsSystem;
 using Microsoft.Extensions.Logging.EventLog;
+using Microsoft.Extensions.Hosting.WindowsServices;
 
 namespace PlcServer
 {

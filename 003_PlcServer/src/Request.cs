@@ -1,5 +1,6 @@
 using Selmelio.Core.APIs;
 using Newtonsoft.Json;
+using IResult = Selmelio.Core.APIs.IResult;
 
 namespace PlcServer
 {

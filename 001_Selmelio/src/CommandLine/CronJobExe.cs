@@ -59,7 +59,7 @@ namespace Selmelio.CommandLine
             CONTEXT = new ConsoleContext(AppDomain.CurrentDomain.BaseDirectory);
             ARGS = ArgsGetter2(args);
             // The API is turned off for the whole console process.
-            API.IsEnabled = false;
+            Selmelio.Module.Logs.API.IsEnabled = false;
             IsIsolated = isIsolated;
             if (binariesPath != null)
             {
@@ -341,7 +341,7 @@ namespace Selmelio.CommandLine
             while (taken is true)
             {
                 email = PromptInput("Email Address", i => !i.IsEmpty()).ToLower().Trim();
-                taken = website.SolriVanAPI().Users.Get(email, out User u);
+                taken = website.ArgyleFoxAPI().Users.Get(email, out User u);
                 if (taken is true)
                 {
                     Console.WriteLine("ERROR: that email address already exists.");
@@ -359,11 +359,11 @@ namespace Selmelio.CommandLine
                 LastName = lastName
             };
             // New users always get the login right and both the Users and SuperAdmin roles.
-            user.Rights.Add(website.SolriVanAPI().Rights.LoginToSolriVan);
-            user.Roles.Add((Role)website.SolriVanAPI().Roles.Users);
-            user.Roles.Add((Role)website.SolriVanAPI().Roles.SuperAdmin);
+            user.Rights.Add(website.ArgyleFoxAPI().Rights.LoginToSolriVan);
+            user.Roles.Add((Role)website.ArgyleFoxAPI().Roles.Users);
+            user.Roles.Add((Role)website.ArgyleFoxAPI().Roles.SuperAdmin);
 
-            website.SolriVanAPI().Users.Create(user);
+            website.ArgyleFoxAPI().Users.Create(user);
             Console.WriteLine("The user account was created successfully.");
 
         }
@@ -401,7 +401,7 @@ namespace Selmelio.CommandLine
         private void ChangePassword(Website website)
         {
             string email = PromptInput("Email Address", i => !i.IsEmpty()).ToLower().Trim();
-            if (!website.SolriVanAPI().Users.Get(email, out User user))
+            if (!website.ArgyleFoxAPI().Users.Get(email, out User user))
             {
                 Console.WriteLine("That user was not found.");
                 return;
@@ -589,7 +589,7 @@ namespace Selmelio.CommandLine
 
         private bool GetWebsite(out Website website, out string errorMessage)
         {
-            website = Selmelio.Mvc.Application.GetWebsite() as Website;
+            website = Website.INSTANCE;
             errorMessage = null;
             return true;
         }

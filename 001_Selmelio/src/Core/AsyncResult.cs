@@ -50,6 +50,14 @@ namespace Selmelio.Core
         public T Data { get; internal set; }
 
         /// <summary>
+        /// The data; the default of T when the result is null or failed.
+        /// </summary>
+        public static implicit operator T(AsyncResult<T> result)
+        {
+            return result == null ? default : result.Data;
+        }
+
+        /// <summary>
         /// Returns a successful result carrying data.
         /// </summary>
         public AsyncResult<T> AsSuccessful(T data)
@@ -58,6 +66,16 @@ namespace Selmelio.Core
             ErrorMessage = null;
             Data = data;
             return this;
+        }
+
+        /// <summary>
+        /// Splits the result into its outcome, its error message and its data.
+        /// </summary>
+        public void Deconstruct(out bool isSuccessful, out string errorMessage, out T data)
+        {
+            isSuccessful = IsSuccessful;
+            errorMessage = ErrorMessage;
+            data = Data;
         }
     } // AsyncResult<T>
 } // Selmelio.Core

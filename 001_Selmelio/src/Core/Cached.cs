@@ -1,9 +1,18 @@
 namespace Selmelio.Core
 {
     /// <summary>
+    /// A cached value of any type, for keeping several to invalidate together.
+    /// </summary>
+    public abstract class Cached
+    {
+        public abstract bool IsValueCreated { get; }
+        public abstract void Invalidate();
+    } // Cached
+
+    /// <summary>
     /// A value made by its getter on first use and kept until Invalidate.
     /// </summary>
-    public class Cached<T>
+    public class Cached<T> : Cached
     {
         private readonly Func<T> _Getter;
         private readonly object _Locker = new object();
@@ -15,7 +24,7 @@ namespace Selmelio.Core
             _Getter = getter;
         }
 
-        public bool IsValueCreated => _IsValueCreated;
+        public override bool IsValueCreated => _IsValueCreated;
 
         public T Value
         {
@@ -34,7 +43,7 @@ namespace Selmelio.Core
             }
         }
 
-        public void Invalidate()
+        public override void Invalidate()
         {
             lock (_Locker)
             {

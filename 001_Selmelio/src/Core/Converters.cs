@@ -78,7 +78,8 @@ namespace Selmelio.Core
         public static DateTime ToDateTime(object value)
         {
             if (value is DateTime d) return d;
-            DateTime.TryParse(ToString(value), CultureInfo.InvariantCulture, DateTimeStyles.None, out var result);
+            if (!DateTime.TryParse(ToString(value), CultureInfo.InvariantCulture, DateTimeStyles.None, out var result))
+                DateTime.TryParseExact(ToString(value), DateTimeExtensions.DashedFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out result);
             return result;
         }
 

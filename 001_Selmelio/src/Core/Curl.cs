@@ -13,6 +13,7 @@ namespace Selmelio.Core
         {
             GET,
             POST,
+            Post = POST,
             JSON,
             PUT,
             DELETE

@@ -98,7 +98,7 @@ namespace Selmelio.Core
             return Converters.To<T>(this[key]);
         }
 
-        public virtual object this[int key]
+        public virtual dynamic this[int key]
         {
             get
             {

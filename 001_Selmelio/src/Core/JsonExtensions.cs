@@ -8,5 +8,10 @@ namespace Selmelio.Core
         {
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore
         };
+
+        public static string ToJson(this object value)
+        {
+            return JsonConvert.SerializeObject(value, SerializerSettings);
+        }
     } // JsonExtensions
 } // Selmelio.Core

@@ -35,6 +35,12 @@ namespace Selmelio.Database
         public DatabaseTableRecords Records { get; }
 
         /// <summary>
+        /// Marks a table whose rows are read only as they are asked for, never all at once (a
+        /// log, say); collections over it keep no copy of every row.
+        /// </summary>
+        public bool IsLazy { get; set; }
+
+        /// <summary>
         /// The table's columns, comma separated.
         /// </summary>
         public string AllFields => Columns.All.Keys.Join(",");
@@ -48,6 +54,7 @@ namespace Selmelio.Database
 
         internal void Notify(DatabaseTableRecordCallback callback)
         {
+            if (!UpdateQueue.Hooks.IsEnabled) return;
             Action<DatabaseTableRecordCallback>[] subscribers;
             lock (Subscribers) subscribers = Subscribers.ToArray();
             foreach (var subscriber in subscribers)
@@ -82,6 +89,56 @@ namespace Selmelio.Database
             }
             Notify(new DatabaseTableRecordCallback { Type = DatabaseTableRecordCallbackTypes.Inserted, Record = record, Id = id });
             return true;
+        }
+
+        /// <summary>
+        /// Inserts a row without reading it back.
+        /// </summary>
+        public bool InsertQuick(Dictionary<string, string> data, out string errorMessage)
+        {
+            var statement = new SqlStatements.Insert(this, data);
+            statement.Values.Remove(IdField);
+            return Database.Insert(statement, out _, out errorMessage);
+        }
+
+        /// <summary>
+        /// Every row of the table.
+        /// </summary>
+        public IEnumerable<DatabaseTableRecord> Select()
+        {
+            return Records.Fetch();
+        }
+
+        /// <summary>
+        /// Calls back with each row matching where (all rows when empty), reading only the columns
+        /// listed (all when empty), at most limit rows (all with 0).
+        /// </summary>
+        public void Select(string where, string columns, int limit, Action<Record> callback)
+        {
+            var select = new SqlStatements.Select(this)
+            {
+                Where = where,
+                Columns = columns.IsEmpty() ? "*" : columns,
+                Limit = limit
+            };
+            foreach (var record in Records.Fetch(select))
+            {
+                callback(record);
+            }
+        }
+
+        public bool Delete(int id)
+        {
+            return Records.Delete(id, true, out _);
+        }
+
+        /// <summary>
+        /// Creates the index on the server. False, with the reason, when it cannot (for example
+        /// when an index of that name is already there).
+        /// </summary>
+        public bool CreateIndex(SqlStatements.CreateIndex statement, out string errorMessage)
+        {
+            return Database.Execute(Database.ToString(statement), out errorMessage);
         }
 
         public override string ToString()

@@ -139,6 +139,15 @@ namespace Selmelio.Database
                 }
                 if (!Table.Database.Execute(Table.Database.AlterTableAddFieldStatement(Table.Name, name, type, size), out errorMessage))
                 {
+                    // Another writer (such as the async layer) may have added the column since the
+                    // columns were read.
+                    var data = Table.Database.TableDataFor(Table.Name).Columns.FirstOrDefault(c => c.Name.IsSameAs(name));
+                    if (data != null)
+                    {
+                        column = All[data.Name] = new DatabaseTableColumn(data.Name, data.Type, data.Size);
+                        errorMessage = null;
+                        return true;
+                    }
                     errorMessage = $"[{Table.Name}.{name}] could not add column because {errorMessage}";
                     return false;
                 }

@@ -25,6 +25,14 @@ namespace Selmelio.Database
             return record != null;
         }
 
+        /// <summary>
+        /// Null when the table has no row of that id.
+        /// </summary>
+        public DatabaseTableRecord Get(int id)
+        {
+            return Get(id, out var record) ? record : null;
+        }
+
         public IEnumerable<DatabaseTableRecord> Fetch()
         {
             return Fetch(new SqlStatements.Select(Table));
@@ -33,6 +41,14 @@ namespace Selmelio.Database
         public IEnumerable<DatabaseTableRecord> Fetch(SqlStatements.Select select)
         {
             return Database.Select(Database.ToString(select), row => new DatabaseTableRecord(Table, row)).ToArray();
+        }
+
+        /// <summary>
+        /// The rows of the select, each made into a T.
+        /// </summary>
+        public T[] Fetch<T>(SqlStatements.Select select, Func<DatabaseTableRecord, T> producer)
+        {
+            return Fetch(select).Select(producer).ToArray();
         }
 
         public bool Insert(Dictionary<string, string> data, TableInsertOptions options, out Record record, out string errorMessage)

@@ -48,7 +48,24 @@ namespace Selmelio.Database
             }
         }
 
+        private readonly object CommandLocker = new object();
+
+        /// <summary>
+        /// A database without concurrency runs one command at a time.
+        /// </summary>
         public bool WithCommand(string sqlStatement, Action<TCommand> callback, out string errorMessage)
+        {
+            if (IsConcurrencyEnabled())
+            {
+                return _WithCommand(sqlStatement, callback, out errorMessage);
+            }
+            lock (CommandLocker)
+            {
+                return _WithCommand(sqlStatement, callback, out errorMessage);
+            }
+        }
+
+        private bool _WithCommand(string sqlStatement, Action<TCommand> callback, out string errorMessage)
         {
             return WithConnection(connection =>
             {

@@ -316,6 +316,9 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 	public override IEnumerable<T> Select<T>(string selectStatement, Func<DataRow, T> producer)
 	{
 		DataTable dataTable = new DataTable();
+		// The async layer writes through connections of its own. A read of the schema table makes
+		// this cached connection take in columns added there before the select reads its columns.
+		WithCommand("SELECT COUNT(*) FROM sqlite_master", command => command.ExecuteScalar(), out _);
 		WithDataReader(selectStatement, delegate(SQLiteDataReader reader)
 		{
 			try

@@ -40,6 +40,17 @@ namespace Selmelio.Database.SqlStatements
 
     public class CreateIndex
     {
+        public CreateIndex()
+        {
+        }
+
+        public CreateIndex(string name, DatabaseTable table, params string[] columns)
+        {
+            Name = name;
+            Table = table.Name;
+            Columns = columns;
+        }
+
         public string Name { get; set; }
         public string Table { get; set; }
         public IEnumerable<string> Columns { get; set; }

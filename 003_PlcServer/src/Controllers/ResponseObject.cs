@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using Message;
+using Model = PlcServer.Message.Model;
 using Newtonsoft.Json;
 
 namespace PlcServer.Controllers;

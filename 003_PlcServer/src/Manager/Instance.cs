@@ -4,7 +4,6 @@ using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Newtonsoft.Json;
 using Selmelio;
-using Selmelio.Sitepages.CMS.Media;
 using System.Text.Json;
 using System.Collections.Immutable;
 using Selmelio.Module.SolriVan;

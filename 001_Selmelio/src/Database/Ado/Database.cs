@@ -36,6 +36,13 @@ namespace Selmelio.Database.Ado
 
         protected internal abstract string SelectStatement(string table, string where, string orderBy, int limit);
 
+        /// <summary>
+        /// Called with each connection once it is open.
+        /// </summary>
+        protected internal virtual void OnOpened(DbConnection connection)
+        {
+        }
+
         protected internal virtual string Quote(string name)
         {
             return "[" + name.Replace("]", "]]") + "]";
@@ -70,6 +77,7 @@ namespace Selmelio.Database.Ado
             try
             {
                 await connection.OpenAsync();
+                OnOpened(connection);
                 return connection;
             }
             catch
@@ -85,6 +93,7 @@ namespace Selmelio.Database.Ado
             try
             {
                 connection.Open();
+                OnOpened(connection);
                 return connection;
             }
             catch

@@ -38,20 +38,25 @@ namespace Selmelio.Database.Ado
                         Execute(connection, Database.CreateTableStatement(Name));
                     }
                 }
-                var columns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                using (var command = connection.CreateCommand())
+                return _Columns = ReadColumns(connection);
+            }
+        }
+
+        private HashSet<string> ReadColumns(DbConnection connection)
+        {
+            var columns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            using (var command = connection.CreateCommand())
+            {
+                command.CommandText = Database.SelectStatement(Name, "1 = 0", null, 0);
+                using (var reader = command.ExecuteReader())
                 {
-                    command.CommandText = Database.SelectStatement(Name, "1 = 0", null, 0);
-                    using (var reader = command.ExecuteReader())
+                    for (int i = 0; i < reader.FieldCount; i++)
                     {
-                        for (int i = 0; i < reader.FieldCount; i++)
-                        {
-                            columns.Add(reader.GetName(i));
-                        }
+                        columns.Add(reader.GetName(i));
                     }
                 }
-                return _Columns = columns;
             }
+            return columns;
         }
 
         private void EnsureColumns(DbConnection connection, IEnumerable<string> keys)
@@ -59,7 +64,12 @@ namespace Selmelio.Database.Ado
             var columns = Columns(connection);
             lock (_Locker)
             {
-                foreach (var key in keys.Where(k => !columns.Contains(k)).ToArray())
+                var missing = keys.Where(k => !columns.Contains(k)).ToArray();
+                if (missing.Length == 0) return;
+                // Another writer (such as the main layer) may have added columns since they were
+                // read, so they are read again before any is added.
+                columns.UnionWith(ReadColumns(connection));
+                foreach (var key in missing.Where(k => !columns.Contains(k)))
                 {
                     Execute(connection, Database.AddColumnStatement(Name, key));
                     columns.Add(key);
@@ -99,7 +109,12 @@ namespace Selmelio.Database.Ado
                 {
                     var columns = Columns(connection);
                     var keys = conditions?.Keys.ToArray() ?? new string[0];
-                    if (keys.Any(k => !columns.Contains(k))) return result;
+                    if (keys.Any(k => !columns.Contains(k)))
+                    {
+                        // The columns may have been added by another writer since they were read.
+                        lock (_Locker) columns.UnionWith(ReadColumns(connection));
+                        if (keys.Any(k => !columns.Contains(k))) return result;
+                    }
 
                     using (var command = connection.CreateCommand())
                     {
@@ -109,18 +124,7 @@ namespace Selmelio.Database.Ado
                         {
                             Database.AddParameter(command, "@p" + i, conditions[keys[i]]);
                         }
-                        using (var reader = command.ExecuteReader())
-                        {
-                            while (reader.Read())
-                            {
-                                var data = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                                for (int i = 0; i < reader.FieldCount; i++)
-                                {
-                                    data[reader.GetName(i)] = reader.IsDBNull(i) ? null : Converters.ToString(reader.GetValue(i));
-                                }
-                                result.Add(new TableRecord(this, data));
-                            }
-                        }
+                        Read(command, result);
                     }
                 }
             }
@@ -129,6 +133,47 @@ namespace Selmelio.Database.Ado
                 Hooks.Logger?.Invoke($"[{Name}] query failed because {ex.Message}");
             }
             return result;
+        }
+
+        /// <summary>
+        /// The rows matching an SQL where clause, all of them with an empty one.
+        /// </summary>
+        public IEnumerable<Record> Query(string where)
+        {
+            var result = new List<Record>();
+            try
+            {
+                using (var connection = Database.Open())
+                {
+                    Columns(connection);
+                    using (var command = connection.CreateCommand())
+                    {
+                        command.CommandText = Database.SelectStatement(Name, where, null, 0);
+                        Read(command, result);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Hooks.Logger?.Invoke($"[{Name}] query failed because {ex.Message}");
+            }
+            return result;
+        }
+
+        private void Read(DbCommand command, List<Record> result)
+        {
+            using (var reader = command.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    var data = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        data[reader.GetName(i)] = reader.IsDBNull(i) ? null : Converters.ToString(reader.GetValue(i));
+                    }
+                    result.Add(new TableRecord(this, data));
+                }
+            }
         }
 
         public bool Insert(Dictionary<string, string> values, out Record record, out string errorMessage)
@@ -268,6 +313,12 @@ namespace Selmelio.Database.Ado
             protected override bool Save(Dictionary<string, string> values, out string errorMessage)
             {
                 return Table.Update(Id, values, out errorMessage);
+            }
+
+            protected override bool Load(out Dictionary<string, string> data)
+            {
+                data = Table.Query(new Dictionary<string, string> { { "id", Id.ToString() } }, 1).FirstOrDefault()?.Data;
+                return data != null;
             }
         }
     } // DatabaseTable

@@ -18,6 +18,20 @@ namespace Selmelio.Database.Ado
             return new SQLiteConnection(ConnectionString);
         }
 
+        /// <summary>
+        /// A pooled connection may hold the schema as it was before another connection changed a
+        /// table; a read of the schema table makes it read the schema again, so a select sees
+        /// every column.
+        /// </summary>
+        protected internal override void OnOpened(DbConnection connection)
+        {
+            using (var command = connection.CreateCommand())
+            {
+                command.CommandText = "SELECT COUNT(*) FROM sqlite_master";
+                command.ExecuteScalar();
+            }
+        }
+
         protected internal override string TableExistsStatement => "select 1 from sqlite_master where type = 'table' and name = @name";
 
         protected internal override string CreateTableStatement(string table)

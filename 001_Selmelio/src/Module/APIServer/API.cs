@@ -1,4 +1,5 @@
 using Selmelio.Sitepages.CMS;
+using Selmelio.Core;
 
 using System;
 

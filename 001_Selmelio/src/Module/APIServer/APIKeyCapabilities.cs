@@ -1,7 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Storage;
-using Selmelio.Sitepages.Runtime.Website;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;

@@ -1,4 +1,5 @@
 using Selmelio.Sitepages.CMS;
+using Selmelio.Core;
 using Selmelio.Module.SolriVan;
 using Selmelio.Database.Collections;
 
@@ -26,7 +27,7 @@ namespace Selmelio.Module.APIServer
 		public override APIKey CreateInstance(DatastoreItem datastoreItem) => new APIKey(datastoreItem);
 
 		[SolriVan.FieldType(TYPE, "API Key")]
-		public class SolriVanField : FieldTypes.OfItemsSearchField<APIKey>
+		public class SolriVanField : SolriVan.FieldTypes.OfItemsSearchField<APIKey>
 		{
 			public const string TYPE = "apiserverAPIKeys";
 

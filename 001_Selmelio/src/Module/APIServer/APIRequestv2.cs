@@ -19,7 +19,7 @@ namespace Selmelio.Module.APIServer
 		) : base(httpContext, website, 2)
 		{ }
 
-		private APIRequestv2(HttpContext httpContext) : this(httpContext, Application.GetWebsite()) { }
+		private APIRequestv2(HttpContext httpContext) : this(httpContext, Website.INSTANCE) { }
 
 		/// <summary>
 		/// Version 2 reads the whole raw body as JSON rather than a "data" form field. An empty

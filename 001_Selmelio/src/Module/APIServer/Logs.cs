@@ -26,7 +26,7 @@ namespace Selmelio.Module.APIServer
 
 	}
 
-	public class Log : OfItem
+	public class Log : Sitepages.CMS.OfItem
 	{
 		internal const string Spid = "apiserver-logs";
 		internal const string APIKeyIdKey = "apikeyid";

@@ -2,6 +2,7 @@ using Selmelio.Core;
 using Selmelio.Module.ChartJs.Model;
 using Selmelio.Module.Pages3;
 using Selmelio.Sitepages.CMS;
+using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins;
 
 namespace Selmelio.Module.ChartJs

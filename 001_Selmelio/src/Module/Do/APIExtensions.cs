@@ -1,9 +1,5 @@
 using Selmelio.Database.Collections;
-using Selmelio.Database.Items;
-using Selmelio.Database.Items.Data;
-using Selmelio.Engine;
 using Selmelio.Module.Do.Fields;
-using Selmelio.Module.Do.ModelPlugins.Result;
 using Selmelio.Sitepages.CMS;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using Selmelio.Module.SolriVan;
 using Selmelio.Module.Do;
 using Selmelio.Module.Do.FieldTypes;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.ObjectModel;
 using Newtonsoft.Json;
 
 namespace Selmelio.Module.Do;

@@ -1,5 +1,4 @@
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.ObjectModel;
 
 namespace Selmelio.Module.Do;
 

@@ -1,7 +1,6 @@
 using Selmelio.Module.APIServer;
 using Selmelio.Module.SolriVan;
 using Selmelio.Module.Do.Fields;
-using Selmelio.Module.Do.ModelPlugins.Result;
 using Selmelio.Module.Pages3;
 using Selmelio.Sitepages.CMS;
 using System.Threading.Tasks;
@@ -91,12 +90,12 @@ public class Hooks : WebsiteHooks
     /// </summary>
     public static string[] GetJavascripts()
     {
-        if (Hooks.Version == Versions.v3)
+        if (Do.Hooks.Version == Versions.v3)
         {
             return JavsacriptsV3;
         }
 
-        if (Hooks.Version == Versions.v2)
+        if (Do.Hooks.Version == Versions.v2)
         { 
             return JavsacriptsV2;
         }
@@ -149,8 +148,8 @@ public class Hooks : WebsiteHooks
 
     #region Auto Complete Functionality - ArgyleFox Version
 
-    [ArgyleFox.ArgyleFoxRequest("do-autocomplete")]
-    public void OnAutoComplete(ArgyleFox.ArgyleFoxRequest req)
+    [ArgyleFoxRequest("do-autocomplete")]
+    public void OnAutoComplete(ArgyleFoxRequest req)
     {
         if (!this.API.AutoCompletes.GetValues(req, out AutoCompleteValue[] data, out string message))
         { req.SetErrorMessage(message); return; }
@@ -162,8 +161,8 @@ public class Hooks : WebsiteHooks
 
     #region Auto Complete Functionality - ArgyleFox VersionA Input Provider Version
 
-    [ArgyleFox.ArgyleFoxRequest("do-autocomplete-input-provider")]
-    public void OnAutoCompleteInputProvider(ArgyleFox.ArgyleFoxRequest req)
+    [ArgyleFoxRequest("do-autocomplete-input-provider")]
+    public void OnAutoCompleteInputProvider(ArgyleFoxRequest req)
     {
         // The provider is looked up by the "inputprovider" parameter; an unknown name is reported
         // in the error message.
@@ -183,8 +182,8 @@ public class Hooks : WebsiteHooks
 
     #region Auto Complete Functionality - ArgyleFox Version - Selection Inputs
 
-    [ArgyleFox.ArgyleFoxRequest("do-autocomplete-selection-inputs")]
-    public void OnAutoCompleteInputProviderSelect(ArgyleFox.ArgyleFoxRequest req)
+    [ArgyleFoxRequest("do-autocomplete-selection-inputs")]
+    public void OnAutoCompleteInputProviderSelect(ArgyleFoxRequest req)
     {
         if (!this.API.AutoCompletes.GetSelectionInputs(req, out InputField[] data, out string message))
         { req.SetErrorMessage(message); return; }

@@ -1,4 +1,3 @@
-using GALTEREX.NET8.OpenOfficeXML;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
@@ -68,12 +67,12 @@ namespace Selmelio.Module.Do {
         /// With no current value the picker starts empty; the string.Empty value is passed to the
         /// field as is.
         /// </summary>
-        public static ProvinceField AddProvinceField(this Input input, string variable) {
+        public static Fields.ProvinceField AddProvinceField(this Input input, string variable) {
             return AddProvinceField(input, variable, string.Empty);
         }
 
 
-        public static CountryField AddCountryField(this Input input, string variable) {
+        public static Fields.CountryField AddCountryField(this Input input, string variable) {
             return AddCountryField(input, variable, string.Empty);
         }
 
@@ -81,14 +80,14 @@ namespace Selmelio.Module.Do {
         /// The new field is appended to the end of input.Fields, so fields render in the order they
         /// were added.
         /// </summary>
-        public static ProvinceField AddProvinceField(this Input input, string variable, string currentValue) {
-            var field = new ProvinceField(variable, currentValue);
+        public static Fields.ProvinceField AddProvinceField(this Input input, string variable, string currentValue) {
+            var field = new Fields.ProvinceField(variable, currentValue);
             input.Fields.Add(field);
             return field;
         }
 
-        public static CountryField AddCountryField(this Input input, string variable, string currentValue) {
-            var field = new CountryField(variable, currentValue);
+        public static Fields.CountryField AddCountryField(this Input input, string variable, string currentValue) {
+            var field = new Fields.CountryField(variable, currentValue);
             input.Fields.Add(field);
             return field;
         }

@@ -32,7 +32,7 @@ namespace Selmelio.Module.Do {
         private ConcurrentDictionary<string, AutoCompleteProviders> AllGetter() {
             return new ConcurrentDictionary<string, AutoCompleteProviders>(new Dictionary<string, AutoCompleteProviders> {
                 { typeof(WebsiteRequest).FullName, new AutoCompleteProviders<WebsiteRequest>(WEBSITE) },
-                { typeof(Module.ArgyleFox.ArgyleFoxRequest).FullName, new AutoCompleteProviders<Module.ArgyleFox.ArgyleFoxRequest>(WEBSITE) }
+                { typeof(Module.SolriVan.ArgyleFoxRequest).FullName, new AutoCompleteProviders<Module.SolriVan.ArgyleFoxRequest>(WEBSITE) }
             });
         }
 

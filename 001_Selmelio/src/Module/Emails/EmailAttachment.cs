@@ -4,7 +4,7 @@ using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 
 namespace Selmelio.Module.Emails;
-public class EmailAttachment : OfItem {
+public class EmailAttachment : Sitepages.CMS.OfItem {
 	public const string Spid = "email-queue-attachment";
 	public const string ParentIdKey = "categoryid";
 	public API API { get; }

@@ -1,6 +1,5 @@
 using System.Linq;
 using Selmelio.Core;
-using Selmelio.Module.ObjectModel;
 using Selmelio.Module.Search;
 using Selmelio.Sitepages.CMS;
 using ArgyleFoxFieldTypes = Selmelio.Module.SolriVan.FieldTypes;
@@ -8,7 +7,7 @@ using ArgyleFoxField = Selmelio.Module.SolriVan.DatastoreField;
 
 namespace Selmelio.Module.Emails
 {
-    [ArgyleFox.FieldType(NAME, "Email Sending Provider")]
+    [SolriVan.FieldType(NAME, "Email Sending Provider")]
     public class EmailSendingProviderSelector : ArgyleFoxFieldTypes.SearchField<EmailSendingProvider>
     {
         public const string NAME = "emailsendingproviderselector";

@@ -44,7 +44,7 @@ public class Settings(API api, DatastoreItem item) : OfItem(item) {
 			.Add("Emailing")
 			.AddFields(Spid, Id,
 				EmailSendingProviderSelector.ToModel("emailsendingproviderid", "Email Sending Provider"),
-				FieldTypes.HtmlFullPage.ToModel("template", "Email Template"),
+				SolriVan.FieldTypes.HtmlFullPage.ToModel("template", "Email Template"),
 				new HtmlField("signature", "Signature")
 			);
 		if(GetEmailSendingProvider(out var provider)) {

@@ -81,7 +81,7 @@ public class SmtpProvider(DatastoreItem item) : EmailSendingProvider(item) {
 	public override bool ReceiveInput(ArgyleFoxRequest req, out string? errorMessage) {
 		Dictionary<string, string?> data = [];
 		// host
-		var host = req.Q("");
+		var host = req.Q("smtpserver");
 		if(host.IsEmpty()) {
 			errorMessage = "A host is required.";
 			return false;
@@ -125,8 +125,8 @@ public class SmtpProvider(DatastoreItem item) : EmailSendingProvider(item) {
 		}
 		data["replyemail"] = replyto;
 		// password
-		if(!req.Q("").IsEmpty()) {
-			data["smtpserverpassword"] = req.Q("");
+		if(!req.Q("smtpserverpassword").IsEmpty()) {
+			data["smtpserverpassword"] = req.Q("smtpserverpassword");
 		}
 		Data.Update(data, out string _);
 		if(!Test(req.Session.User.Email, out errorMessage)) {
@@ -195,7 +195,7 @@ public class SmtpProvider(DatastoreItem item) : EmailSendingProvider(item) {
 			}
 		}
 		if (errors.Any()) {
-			return Task.FromResult<AsyncResult>(new(message.ErrorMessages));
+			return Task.FromResult<AsyncResult>(new(string.Join(" ", errors)));
 		}
 		else {
 			return Task.FromResult<AsyncResult>(new(true));

@@ -152,14 +152,14 @@ namespace Selmelio.Module.Excel
             // Move to Front If Defined.
             if (isEnabled != null)
             {
-                properties.SetListOrder(isEnabled);
+                properties.SetListOrder(isEnabled, null);
             }
 
             var name = properties.FirstOrDefault(m => m.Name == "Name");
             // Move to Front If Defined.
             if (name != null)
             {
-                properties.SetListOrder(name);
+                properties.SetListOrder(name, null);
             }
 
             // Since each move puts its property at the front, the last one applied comes first:
@@ -168,7 +168,7 @@ namespace Selmelio.Module.Excel
             // Move to Front If Defined.
             if (id != null)
             {
-                properties.SetListOrder(id);
+                properties.SetListOrder(id, null);
             }
 
 

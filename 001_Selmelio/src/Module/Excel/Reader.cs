@@ -52,7 +52,7 @@ namespace Selmelio.Module.Excel
           }
           else
           {
-            KEYS[col] = value.ToString().ToSlug();
+            KEYS[col] = ((string)value.ToString()).ToSlug();
           }
         }
         else
@@ -69,7 +69,7 @@ namespace Selmelio.Module.Excel
     /// </summary>
     private string Key(int fCol)
     {
-      return KEYS[fCol + 1];
+      return KEYS[fCol + 1].ToString();
     }
 
     public DICT ToDICT()

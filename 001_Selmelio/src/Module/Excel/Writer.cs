@@ -35,7 +35,7 @@ public class Writer
             GRID[CURSOR_Y] = new DICT();
             foreach (string k1 in COLUMNKEYS.K())
             {
-                string k2 = COLUMNKEYS[k1];
+                string k2 = COLUMNKEYS[k1].ToString();
                 GRID[CURSOR_Y][k2] = ROW[k1];
             }
             CURSOR_Y++;

@@ -21,7 +21,7 @@ namespace Selmelio.Module.Notifications
             ByTypes = Lookups.CreateGroup(n => n.GetType().FullName);
         }
 
-        private OfItems<Notification>.OfItemsLookupGroup<string> ByTypes { get; }
+        private Database.Collections.OfItems<Notification>.OfItemsLookupGroup<string> ByTypes { get; }
 
         /// <summary>
         /// Finds a legacy notification that matches on name, spid and link id; all three are

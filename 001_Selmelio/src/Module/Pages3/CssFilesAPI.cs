@@ -99,7 +99,7 @@ namespace Selmelio.Module.Pages3
  
     }
 
-    public class CSSFiles : OfItems<CSSFile, Model>
+    public class CSSFiles : OfItems<CSSFile, CSSFile.Model>
     {
         public CSSFiles(API api) : base(api.WEBSITE, "pages3-css-files")
         {
@@ -113,7 +113,7 @@ namespace Selmelio.Module.Pages3
         /// The head markup is cached, so it is invalidated here, otherwise the new stylesheet would
         /// not appear until the next invalidation.
         /// </summary>
-        public override CSSFile Create(Model model)
+        public override CSSFile Create(CSSFile.Model model)
         {
             var item = base.Create(model);
             APIExtensions.PagesAPI(WEBSITE).Pages.Headers.Invalidate();

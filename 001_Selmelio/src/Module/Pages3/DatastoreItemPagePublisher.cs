@@ -1,7 +1,6 @@
 using Selmelio.Core;
 using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Modules.Pages3;
 using System;
 using System.Collections.Generic;
 using System.Linq;

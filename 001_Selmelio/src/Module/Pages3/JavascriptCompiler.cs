@@ -2,7 +2,6 @@ using Selmelio.Core;
 using Selmelio.Database.Collections;
 using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Connectors;
 using Selmelio.Sitepages.CMS.HtmlElements;
 using Newtonsoft.Json;
 using System;
@@ -14,7 +13,7 @@ using System.Reflection;
 
 namespace Selmelio.Module.Pages3
 {
-	public abstract class JavascriptCompiler : OfItem
+	public abstract class JavascriptCompiler : Selmelio.Sitepages.CMS.OfItem
 	{
 		public const string Spid = "pages3-javascript-compilers";
 

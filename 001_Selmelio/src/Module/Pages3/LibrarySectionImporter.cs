@@ -28,12 +28,12 @@ namespace Selmelio.Module.Pages3
             _Logger = ApplicationExtensions.GetLazy(() => WEBSITE.SERVICE.GetLogger(this));
         }
 
-        public string Module => Data.Get("module");
-        public string Section => Data.Get("section");
-        public string Name => Data.Get("name");
-        public string Spid => Data.Get("spid");
+        public string Module => Data.Get<string>("module");
+        public string Section => Data.Get<string>("section");
+        public string Name => Data.Get<string>("name");
+        public string Spid => Data.Get<string>("spid");
         public int SpidId => Data.Get<int>("spidid");
-        public string Description => Data.Get("description");
+        public string Description => Data.Get<string>("description");
         public bool IsSearchable => Data.Get<bool>("isSearchable");
         public List<string> UpgradeFromModules => Data.Get<string[]>("upgradeFrom").ToList();
         /// <summary>
@@ -50,7 +50,7 @@ namespace Selmelio.Module.Pages3
             get {
                 if (_Selector == null) {
                     if (Data.Exists("selector")) {
-                        _Selector = Data.Get("selector");
+                        _Selector = Data.Get<string>("selector");
                     } else {
                         _Selector = "section." + Name ;
                     }
@@ -161,7 +161,7 @@ namespace Selmelio.Module.Pages3
             data["item"] = Item.ToDict().ToJson();
             data["items"] = Items.ToDict().ToJson();
             data["displayinbuilder"] = Data.Get<int>("displayInBuilder").ToString();
-            data["displayname"] = Data.Get("displayName");
+            data["displayname"] = Data.Get<string>("displayName");
             data["spid"] = Spid;
             data["spidid"] = SpidId.ToString();
             data["allowspacingoverride"] = Data.Get<int>("allowSpacingOverride").ToString();
@@ -170,8 +170,8 @@ namespace Selmelio.Module.Pages3
             data["pageable"] = IsPageable.ToInteger().ToString();
             data["usespagespidid"] = UsesPageSpidId.ToInteger().ToString();
             data["nobackground"] = Data.Get<int>("nobackground").ToString();
-            data["backgroundimage"] = Data.Get("backgroundimage");
-            data["backgroundcolor"] = Data.Get("backgroundcolor");
+            data["backgroundimage"] = Data.Get<string>("backgroundimage");
+            data["backgroundcolor"] = Data.Get<string>("backgroundcolor");
             data["foregroundcolor"] = Data.Get<int>("foregroundcolor").ToString();
             data["topspacing"] = Data.Get<int>("topspacing").ToString();
             data["bottomspacing"] = Data.Get<int>("bottomspacing").ToString();

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Selmelio.Core;
 using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 using Selmelio;
@@ -22,17 +23,17 @@ namespace Selmelio.Module.Pages3
             Module = module;
             FilePath = resourcePath;
             _Logger = ApplicationExtensions.GetLazy(() => WEBSITE.SERVICE.GetLogger(this));
-            _Data = ApplicationExtensions.GetLazy<LibrarySection.JsonModel?>(DataGetter);
+            _Data = ApplicationExtensions.GetLazy<Model.LibrarySectionDataModel?>(DataGetter);
         }
 
-        private Lazy<LibrarySection.JsonModel?> _Data { get; }
-        private LibrarySection.JsonModel? Data => _Data.Value;
+        private Lazy<Model.LibrarySectionDataModel?> _Data { get; }
+        private Model.LibrarySectionDataModel? Data => _Data.Value;
 
         /// <summary>
         /// Runs once through the lazy _Data; an empty or missing file, or invalid JSON, yields
         /// null, and Import then returns false.
         /// </summary>
-        private LibrarySection.JsonModel? DataGetter()
+        private Model.LibrarySectionDataModel? DataGetter()
         {
             var json = WEBSITE.RESOURCES.Text(FilePath);
             if (json.IsEmpty()) {
@@ -40,7 +41,7 @@ namespace Selmelio.Module.Pages3
                 return null;
             }
             try {
-                var data = JsonConvert.DeserializeObject<LibrarySection.JsonModel>(json)!;
+                var data = JsonConvert.DeserializeObject<Model.LibrarySectionDataModel>(json)!;
                 // Module comes from the constructor, not the file, so the JSON cannot place the
                 // section under another module.
                 data.Module = Module;
@@ -73,10 +74,10 @@ namespace Selmelio.Module.Pages3
         {
             // Dereferences Data without a null check; it is reached only through Import, after
             // Data has been checked for null.
-            if (Data.ItemSpid.IsEmpty()) {
+            if (Data.Spid.IsEmpty()) {
                 return;
             }
-            WEBSITE.Datastores.GetOrCreate(Data.ItemSpid);
+            WEBSITE.Datastores.GetOrCreate(Data.Spid);
         }
 
         private void UpgradeModules()

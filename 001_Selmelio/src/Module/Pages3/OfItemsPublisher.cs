@@ -88,12 +88,12 @@ namespace Selmelio.Module.Pages3
 		public void Publish(Action<double, string> logger)
 		{
 			logger(0, "Starting [" + Mode.ToName() + " Mode] " + LoggerLabel);
-			// In Fast mode an item whose stored page id still resolves to a page is skipped
+			// In Optimized mode an item whose stored page id still resolves to a page is skipped
 			// entirely, so its sections and enabled flag are not re-synced.
 			this.Sort(Master.All.Values.Where(i => IsPublishable(i))).Process(pct => logger(pct, LoggerLabel), item =>
 			{
 				int pid = GetPageId(item);
-				if (Mode == PublishingModes.Fast && pid > 0 && API.Pages.Get(pid, out var _))
+				if (Mode == PublishingModes.Optimized && pid > 0 && API.Pages.Get(pid, out var _))
 					return;
 
 				// Errors from a single item are dropped here, so one bad item does not stop the

@@ -1,5 +1,4 @@
 using Selmelio.Database.Collections;
-using Selmelio.Libraries.MarkdownDeep.Library.HtmlParsing.Nodes;
 using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 
@@ -8,7 +7,7 @@ namespace Selmelio.Module.Pages3
     /// <summary>
     /// Search term record tied to a page by its Id under the "pageid" key.
     /// </summary>
-    public class PageSearchTerm : OfItem
+    public class PageSearchTerm : Selmelio.Sitepages.CMS.OfItem
     {
         public const string Spid = "pages-searchterms";
         public const string PageIdKey = "pageid";

@@ -1,6 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Module.SolriVan;
-using Selmelio.Sitepages.Browser;
 using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 using System;

@@ -9,7 +9,6 @@ using Selmelio.Module.SolriVan;
 using Selmelio.Module.Do;
 using Selmelio.Module.Pages3.FieldTypes;
 using Selmelio.Sitepages.CMS;
-using GALTEREX.NET8.Website;
 using Newtonsoft.Json;
 
 namespace Selmelio.Module.Pages3

@@ -30,9 +30,9 @@ namespace Selmelio.Module.Pages3
 
         public bool IsValid => Data != null && Data.Exists("section");
 
-        public string? Module { get => Data.Get("module"); }
+        public string? Module { get => Data.Get<string>("module"); }
 
-        public string? Section { get => Data.Get("section"); }
+        public string? Section { get => Data.Get<string>("section"); }
 
         /// <summary>
         /// Recursion stops only when rendered output holds no brace group with a colon; Level is

@@ -1,7 +1,6 @@
 using Selmelio.Core;
 using Selmelio.Module.SolriVan;
 using Selmelio.Module.SolriVan.FieldTypes;
-using Selmelio.Module.SolriVan.Types;
 using Selmelio.Sitepages.CMS;
 using System.Text;
 
@@ -273,7 +272,7 @@ namespace Selmelio.Module.Pages3
         /// Ignores html fields belonging to other datastores and items that cannot be found, so
         /// only this collection's own items contribute editor CSS.
         /// </summary>
-        public virtual void OnEditorCss(FieldTypes.Html field, StringBuilder sb)
+        public virtual void OnEditorCss(Selmelio.Module.SolriVan.FieldTypes.Html field, StringBuilder sb)
         {
             if (field.Item.Spid != Datastore.Spid)
             {

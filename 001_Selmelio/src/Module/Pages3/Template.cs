@@ -1,7 +1,6 @@
 #nullable enable
 using Selmelio.Core;
 using Selmelio.Sitepages.CMS;
-using GALTEREX.NET8.Website;
 using Newtonsoft.Json;
 #nullable restore
 

@@ -2,7 +2,6 @@
 using Selmelio.Core;
 using Selmelio.Module.Pages3.Content;
 using Selmelio.Sitepages.CMS;
-using GALTEREX.NET8.Website;
 #nullable restore
 
 namespace Selmelio.Module.Pages3

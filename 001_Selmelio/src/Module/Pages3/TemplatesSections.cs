@@ -1,6 +1,5 @@
 using Selmelio.Database.Collections;
 using Selmelio.Sitepages.CMS;
-using GALTEREX.NET8.Website;
 using System.Linq.Expressions;
 
 namespace Selmelio.Module.Pages3

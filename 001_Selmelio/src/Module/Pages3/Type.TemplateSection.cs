@@ -1,5 +1,5 @@
 using Selmelio.Sitepages.CMS;
-using GALTEREX.NET8.Website;
+using Selmelio.Core;
 using Newtonsoft.Json;
 using System;
 

@@ -1,5 +1,6 @@
 namespace Selmelio.Module.Pages3
 {
+	using Selmelio.Core;
 	using Selmelio.Sitepages.CMS;
 	using System;
 

@@ -1,5 +1,6 @@
 namespace Selmelio.Module.Pages3
 {
+	using Selmelio.Core;
 	using Selmelio.Sitepages.CMS;
 	using System;
 
@@ -34,7 +35,7 @@ namespace Selmelio.Module.Pages3
 				base.GetHeaderTags()
 				.Add("property", "og:book:author", "content", BookAuthor)
 				.Add("property", "og:book:isbn", "content", ISBN)
-				.Add("property", "og:book:release_date", "content", ReleaseDate.ToISO8601());
+				.Add("property", "og:book:release_date", "content", ReleaseDate.ToIso8601());
 
 			// Tags must not be null; each entry becomes its own og:book:tag element.
 			foreach (var tag in Tags)

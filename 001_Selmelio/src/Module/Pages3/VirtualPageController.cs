@@ -4,7 +4,6 @@ namespace Selmelio.Module.Pages3
 {
 	using Selmelio.Core;
 	using Selmelio.Database.Collections;
-	using Selmelio.Datastore.Fair;
 	using Selmelio.Sitepages.CMS;
 	using System;
 	using System.Collections;
@@ -24,7 +23,7 @@ namespace Selmelio.Module.Pages3
 			BySlug = Lookups.Create(i => i.Slug);
 		}
 
-		private OfItems<VirtualPageController>.OfItemsLookup<string> BySlug { get; }
+		private Selmelio.Sitepages.CMS.OfItems<VirtualPageController>.OfItemsLookup<string> BySlug { get; }
 
 
 		public override VirtualPageController Create(Type type) => Create(new VirtualPageController.Model(type));
@@ -114,9 +113,9 @@ namespace Selmelio.Module.Pages3
 	/// controller's base slug.
 	/// </summary>
 	public abstract class VirtualPageController<T> : VirtualPageController
-		where T : OfItem, IPageable
+		where T : Selmelio.Sitepages.CMS.OfItem, IPageable
 	{
-		protected VirtualPageController(DatastoreItem datastoreItem, string baseSlug, OfItems<T> master, OfItems<T>.OfItemsLookup<string> bySlugLookup) : base(datastoreItem, baseSlug)
+		protected VirtualPageController(DatastoreItem datastoreItem, string baseSlug, Selmelio.Sitepages.CMS.OfItems<T> master, Selmelio.Sitepages.CMS.OfItems<T>.OfItemsLookup<string> bySlugLookup) : base(datastoreItem, baseSlug)
 		{
 			Master = master;
 			BySlug = bySlugLookup;
@@ -124,15 +123,15 @@ namespace Selmelio.Module.Pages3
 
 		protected VirtualPageController(DatastoreItem datastoreItem,
 										string baseSlug,
-										OfItems<T> master,
-										OfItems<T>.OfItemsLookup<string> bySlugLookup,
+										Selmelio.Sitepages.CMS.OfItems<T> master,
+										Selmelio.Sitepages.CMS.OfItems<T>.OfItemsLookup<string> bySlugLookup,
 										string legacyPageIdKey) : this(datastoreItem, baseSlug, master, bySlugLookup)
 		{
 			LegacyPageIdKey = legacyPageIdKey;
 		}
 
-		protected OfItems<T> Master { get; }
-		protected OfItems<T>.OfItemsLookup<string> BySlug { get; }
+		protected Selmelio.Sitepages.CMS.OfItems<T> Master { get; }
+		protected Selmelio.Sitepages.CMS.OfItems<T>.OfItemsLookup<string> BySlug { get; }
 		private string LegacyPageIdKey { get; }
 
 		public override bool GetPage(string[] path, out IPage page)
@@ -287,7 +286,7 @@ namespace Selmelio.Module.Pages3
 		}
 	}
 
-	public abstract class VirtualPageController : OfItem
+	public abstract class VirtualPageController : Selmelio.Sitepages.CMS.OfItem
 	{
 		internal const string Spid = "pages3-virtual-page-controllers";
 

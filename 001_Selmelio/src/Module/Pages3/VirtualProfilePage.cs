@@ -1,6 +1,7 @@
 namespace Selmelio.Module.Pages3
 {
 	using Selmelio.Sitepages.CMS;
+	using Selmelio.Core;
 
 
 	/// <summary>
@@ -28,9 +29,9 @@ namespace Selmelio.Module.Pages3
 				.Add("property", "og:profile:last_name", "content", GetLastName())
 				.Add("property", "og:profile:username", "content", GetUsername());
 
-			// The gender tag is written only when a gender is set, so empty never reaches the
+			// The gender tag is written only when a gender is set, so none never reaches the
 			// markup.
-			if (GetGender() != OpenGraphGenders.empty)
+			if (GetGender() != OpenGraphGenders.none)
 				tags.Add("property", "og:profile:gender", "content", GetGender().ToName());
 
 			return tags;

@@ -4,20 +4,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Modules;
 using Selmelio.Database;
-using Selmelio.Database.Query;
 using Newtonsoft.Json;
-using Selmelio.Sitepages.CMS.Websites;
 using Selmelio.Database.Collections;
 using Microsoft.AspNetCore.Http;
-using Selmelio.Sitepages.CMS.Extensions;
-using Selmelio.Sitepages.CMS.Geolocations;
-using Selmelio.Sitepages.CMS.Modules.Analytics;
-using Selmelio.Sitepages.CMS.Modules.Forms;
-using Selmelio.Website.ObjectModel;
-using Selmelio.Sitepages.CMS.Connectors;
-using Selmelio.Network;
 
 
 namespace Selmelio.Module.Pages3
@@ -26,7 +16,7 @@ namespace Selmelio.Module.Pages3
 	/// A stored page visit by one visitor, read from a database record. Query string and log are
 	/// kept as JSON text and parsed lazily on first access.
 	/// </summary>
-	public class VisitorVisit : DbItem
+	public class VisitorVisit : Selmelio.Sitepages.CMS.DbItem
 	{
 		public const string Spid = "pages3-visitors-visits";
 		public const string VisitorIdKey = "visitorid";

@@ -3,7 +3,6 @@ using Selmelio.Database;
 using Selmelio.Database.Collections;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
-using Selmelio.Website.ObjectModel;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
@@ -16,7 +15,7 @@ namespace Selmelio.Module.Pages3
 	/// A tracked visitor, identified by the tracking cookie value, which is stored as the record
 	/// name.
 	/// </summary>
-	public class Visitor : DbItem
+	public class Visitor : Selmelio.Sitepages.CMS.DbItem
 	{
 		public const string Spid = "pages3-visitors";
 		internal const string TableName = "pages3visitors";
@@ -24,7 +23,7 @@ namespace Selmelio.Module.Pages3
 		public Visitor(Record item) : base(item)
 		{
 			_Visits = Selmelio.Sitepages.CMS.ApplicationExtensions.GetLazy(() => new VisitorVisits(this));
-			CustomData = new OfItemCustomData(item);
+			CustomData = new DatastoreItemCustomData(item);
 		}
 
 		public override string Name => Cookie;
@@ -34,7 +33,7 @@ namespace Selmelio.Module.Pages3
 			get => Data.Get("ip");
 			private set => Data.Update("ip", value);
 		}
-		public OfItemCustomData CustomData { get; }
+		public DatastoreItemCustomData CustomData { get; }
 		public string? FirstReferer => Data.Get("firstreferer");
 
 		public DateTime FirstVisit => Data.Get<DateTime>("dateadded");

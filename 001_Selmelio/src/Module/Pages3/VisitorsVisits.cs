@@ -2,8 +2,6 @@ using Selmelio.Core;
 using Selmelio.Database;
 using Selmelio.Database.Collections;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Repositories.RepositoryItems;
-using Selmelio.Website.ObjectModel;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using System;

@@ -1,6 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.SolriVan.DatastoreField;
 using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 using System;

@@ -18,7 +18,7 @@ namespace Selmelio.Module.Pages3
             ByTypeFullName = Lookups.Create(i => i.GetType().FullName);
         }
 
-        internal OfItems<WebResourcePack>.OfItemsLookup<string> ByTypeFullName { get; }
+        internal Selmelio.Sitepages.CMS.OfItems<WebResourcePack>.OfItemsLookup<string> ByTypeFullName { get; }
 
 
         public override WebResourcePack Create(Type type) => Create(new WebResourcePack.Model(type));

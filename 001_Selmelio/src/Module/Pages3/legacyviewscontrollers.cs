@@ -87,8 +87,8 @@ namespace Selmelio.Module.Pages3
 		/// </summary>
 		public string ToHtml(DICT sectionData, Page page)
 		{
-			string module = sectionData.Get("module");
-			string section = sectionData.Get("section");
+			string module = sectionData.Get<string>("module");
+			string section = sectionData.Get<string>("section");
 
 			// Missing module or section renders nothing.
 			if (module.IsEmpty() || section.IsEmpty()) {

@@ -73,7 +73,7 @@ public abstract class Report : OfItem
         return input;
     }
 
-    public abstract bool Generate(ReportRequest data, Action<double, string> logger, out File file, out string errorMessage);
+    public abstract bool Generate(ReportRequest data, Action<double, string> logger, out Excel.File file, out string errorMessage);
 
     /// <summary>
     /// Always succeeds here; each call creates and stores a new request for this report.
@@ -175,9 +175,9 @@ public abstract class ReportAbstract<T> : Report
     /// <summary>
     /// Header goes in row 1 and values start at row 2; the sheet is named after the document title.
     /// </summary>
-    public sealed override bool Generate(ReportRequest data, Action<double, string> logger, out File file, out string errorMessage)
+    public sealed override bool Generate(ReportRequest data, Action<double, string> logger, out Excel.File file, out string errorMessage)
     {
-        file = new File();
+        file = new Excel.File();
         var sheet = file.AddSheet(_GetDocumentTitle(data));
         AddHeaderTo(sheet);
         if(!AddValues(data, logger, sheet, 2, out errorMessage)) { return false; }

@@ -1,5 +1,4 @@
 using Selmelio.Core;
-using Selmelio.Module.Browser;
 using Selmelio.Sitepages.CMS;
 using Microsoft.AspNetCore.Mvc;
 using System;

@@ -7,8 +7,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using static Selmelio.Sitepages.CMS.ConsoleLogger;
 using static Selmelio.Sitepages.CMS.ApplicationExtensions;
-using Selmelio.Module.Global;
-using Selmelio.Module.Datastore;
 
 namespace Selmelio.Module.Search
 {

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using static Selmelio.Core.StringExtensions;
 using static Selmelio.Module.Search.APIExtensions;
 using static Selmelio.Sitepages.CMS.ConsoleLogger;
-using Selmelio.Core.NET8;
 
 namespace Selmelio.Module.Search
 {

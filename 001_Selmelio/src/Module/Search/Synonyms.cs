@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 
 namespace Selmelio.Module.Search
 {
-    public class Synonym : OfItem
+    public class Synonym : Sitepages.CMS.OfItem
     {
         public const string Spid = "search-synonyms";
         public Synonym(DatastoreItem datastoreItem) : base(datastoreItem)

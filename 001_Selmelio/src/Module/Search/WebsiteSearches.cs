@@ -1,9 +1,6 @@
 using Selmelio.Sitepages.CMS;
 using Selmelio.Database.Collections;
-using Selmelio.Module.Datastore;
-using Selmelio.Controls;
 using Selmelio.Core;
-using Selmelio.Forms;
 using System.ComponentModel.DataAnnotations;
 using static Selmelio.Core.NumberExtensions;
 

@@ -1,7 +1,5 @@
 #nullable enable
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Applets;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Sections;
 using System;
 using System.Linq;
 using Selmelio.Sitepages.CMS;
@@ -40,7 +38,7 @@ namespace Selmelio.Module.SolriVan
             return WEBSITE.RESOURCES.Text(Tab.HtmlResourcePath())
             .ReplacePlaceholder("js", Tab.JavascriptResourcePaths().Select(i => i.ToJavascriptResourceScriptTag()).Join(Environment.NewLine))
             .ReplacePlaceholder("css", Tab.CssResourcePaths().Select(i => i.ToCssResourceLinkTag()).Join(Environment.NewLine))
-            .ReplacePlaceholder("id", this.Tab.Id());
+            .ReplacePlaceholder("id", this.Tab.Id().ToString());
         }
     }
 }

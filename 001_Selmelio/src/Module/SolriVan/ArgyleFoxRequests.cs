@@ -1,5 +1,4 @@
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Responses;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;

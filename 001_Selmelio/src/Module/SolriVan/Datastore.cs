@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Newtonsoft.Json;
-using Selmelio.Api.NET8.CMS;
 using Selmelio.Core;
 using Selmelio.Sitepages.CMS;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Selmelio.Sitepages.CMS.Resources;
 using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.SolriVan

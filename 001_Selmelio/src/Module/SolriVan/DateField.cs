@@ -1,7 +1,6 @@
 using Selmelio.Core;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Sections;
 
 namespace Selmelio.Module.SolriVan
 {

@@ -2,10 +2,8 @@ using Selmelio.Database.Collections;
 using Selmelio.Module.Do;
 using Selmelio.Module.Pages3;
 using Selmelio.Module.Pages3.Responses;
-using Selmelio.Module.Tables;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Attributes;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
@@ -80,12 +78,12 @@ public class EditorProviders : OfItemsAbstractSingletons<EditorProvider, EditorP
 
     public static class Hooks
     {
-        internal static ConcurrentDictionary<string, ConcurrentBag<Action<DatastoreItemEditor>>> OnEdit { get; } = new();
+        internal static ConcurrentDictionary<string, ConcurrentBag<System.Action<DatastoreItemEditor>>> OnEdit { get; } = new();
 
         /// <summary>
         /// Callbacks accumulate; subscribing the same delegate twice runs it twice.
         /// </summary>
-        public static void Subscribe(string spid, Action<DatastoreItemEditor> callback)
+        public static void Subscribe(string spid, System.Action<DatastoreItemEditor> callback)
         {
             if (OnEdit.TryGetValue(spid, out var callbacks))
             {
@@ -101,7 +99,7 @@ public class EditorProviders : OfItemsAbstractSingletons<EditorProvider, EditorP
     }
 }
 
-public abstract class EditorProvider : OfItem
+public abstract class EditorProvider : Selmelio.Sitepages.CMS.OfItem
 {
     /// <summary>
     /// Datastore spid under which the provider items themselves are stored.
@@ -163,14 +161,14 @@ public abstract class EditorProvider : OfItem
 /// Adds edit and delete global actions for items of T stored in the collection returned by
 /// GetMaster.
 /// </summary>
-public abstract class OfItemsEditorProviderBase<T> : EditorProvider where T : OfItem, IEditable
+public abstract class OfItemsEditorProviderBase<T> : EditorProvider where T : Selmelio.Sitepages.CMS.OfItem, IEditable
 {
     protected OfItemsEditorProviderBase(DatastoreItem d) : base(d)
     {
 
     }
 
-    protected abstract OfItems<T> GetMaster();
+    protected abstract Selmelio.Sitepages.CMS.OfItems<T> GetMaster();
 
     protected virtual Task<AsyncResult<T>> GetAsync(int id)
     {
@@ -297,7 +295,7 @@ public abstract class OfItemsEditorProviderBase<T> : EditorProvider where T : Of
 /// <summary>
 /// Provider for top-level items, adding create and an optional management view.
 /// </summary>
-public abstract class OfItemsEditorProvider<T> : OfItemsEditorProviderBase<T> where T : OfItem, IEditable
+public abstract class OfItemsEditorProvider<T> : OfItemsEditorProviderBase<T> where T : Selmelio.Sitepages.CMS.OfItem, IEditable
 {
     protected OfItemsEditorProvider(DatastoreItem d) : base(d)
     {
@@ -392,9 +390,9 @@ public abstract class OfItemsEditorProvider<T> : OfItemsEditorProviderBase<T> wh
         }
     }
 
-    protected Action<Instance, T> _ConfigureManager { get; private set; }
+    protected System.Action<Instance, T> _ConfigureManager { get; private set; }
 
-    protected void WithManager(Action<Instance, T> onManager)
+    protected void WithManager(System.Action<Instance, T> onManager)
     {
         IsManagerEnabled = true;
 
@@ -498,7 +496,7 @@ public abstract class OfItemsEditorProvider<T> : OfItemsEditorProviderBase<T> wh
 /// <summary>
 /// Provider for items owned by a TParent; create and delete operate through the parent.
 /// </summary>
-public abstract class OfItemsEditorProvider<TParent, T> : OfItemsEditorProviderBase<T> where TParent : OfItem, IEditable where T : OfItem, IEditable
+public abstract class OfItemsEditorProvider<TParent, T> : OfItemsEditorProviderBase<T> where TParent : Selmelio.Sitepages.CMS.OfItem, IEditable where T : Selmelio.Sitepages.CMS.OfItem, IEditable
 {
     protected OfItemsEditorProvider(DatastoreItem d) : base(d)
     {
@@ -510,7 +508,7 @@ public abstract class OfItemsEditorProvider<TParent, T> : OfItemsEditorProviderB
 
     View _Manager;
 
-    protected abstract OfItems<TParent> GetParentMaster();
+    protected abstract Selmelio.Sitepages.CMS.OfItems<TParent> GetParentMaster();
     protected abstract Task<AsyncResult<TParent>> GetParent(T item);
     protected abstract Task<AsyncResult> DeleteAsync(TParent parent, T item);
 
@@ -625,9 +623,9 @@ public abstract class OfItemsEditorProvider<TParent, T> : OfItemsEditorProviderB
         }
     }
 
-    protected Action<Instance, T> _ConfigureManager { get; private set; }
+    protected System.Action<Instance, T> _ConfigureManager { get; private set; }
 
-    protected void WithManager(Action<Instance, T> onManager)
+    protected void WithManager(System.Action<Instance, T> onManager)
     {
         IsManagerEnabled = true;
 

@@ -287,7 +287,7 @@ public class EditorTab
 		return this;
 	}
 
-	public EditorTab AddFields(string spid, int id, DatastoreField.Model[] fields)
+	public EditorTab AddFields(string spid, int id, params DatastoreField.Model[] fields)
 	{
 		foreach (DatastoreField.Model field in fields)
 		{

@@ -1,11 +1,9 @@
 using Selmelio.Core;
 using Selmelio.Module.SolriVan.FieldTypes;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Serialized;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
 using Selmelio.Module.Images;
 
-using Serialized = Selmelio.Sitepages.CMS.Serialized;
 using Selmelio.Module.SolriVan;
 using Selmelio.Module.FontAwesome;
 using Selmelio.Module.Pages3;
@@ -13,7 +11,6 @@ using Selmelio.Sitepages.CMS.Views;
 using Selmelio.Module.Logs;
 using Selmelio.Module.Do;
 using Selmelio.Module.Do.Fields;
-using Selmelio.Module.Do.Controls;
 
 namespace Selmelio.Module.SolriVan;
 
@@ -250,7 +247,7 @@ public static partial class APIExtensions
         return datastore.WEBSITE.ArgyleFoxAPI().Fields.For(datastore);
     }
 
-    public static bool Field(iWebsite website, string spid, int id, string field, out DatastoreItemField datastoreItemField, out string errorMessage)
+    public static bool Field(this iWebsite website, string spid, int id, string field, out DatastoreItemField datastoreItemField, out string errorMessage)
     {
         if (!DatastoreItems.Get(website, spid, id, out var item))
         {
@@ -358,13 +355,13 @@ public static partial class APIExtensions
 // Values
 public static partial class APIExtensions
 {
-    public static async Task<DatastoreItemEditor> ToEditor(this DatastoreItem datastoreItem, ArgyleFoxRequest req, bool isRefresh)
+    public static async Task<DatastoreItemEditor> ToEditor(this DatastoreItem datastoreItem, ArgyleFoxRequest req, bool isRefresh = false)
     {
         var editor = await DatastoreItemEditor.New(req, datastoreItem, isRefresh);
 
         return editor;
     }
-    internal static DatastoreItemMenu GetMenu(this DatastoreItem datastoreItem, Serialized.User user)
+    internal static DatastoreItemMenu GetMenu(this DatastoreItem datastoreItem, User user)
     {
         return new DatastoreItemMenu(datastoreItem, user);
     }

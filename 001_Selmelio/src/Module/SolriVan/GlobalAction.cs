@@ -7,11 +7,9 @@ using Selmelio.Module.Do;
 using Selmelio.Module.FontAwesome;
 using Selmelio.Module.Pages3.Content;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Controllers;
 using Selmelio.Sitepages.CMS.Views;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins;
-using Selmelio.Sitepages.Tools;
 using HtmlAgilityPack;
 using Microsoft.AspNetCore.Http;
 
@@ -83,7 +81,7 @@ public abstract class GlobalAction
 
   internal virtual Type? GetItemType() => null;
 
-  public virtual Button ToButton(int id) 
+  public virtual Selmelio.Module.Pages3.Content.Button ToButton(int id) 
   {
     var attributes = new Dictionary<string, string>()
     {
@@ -92,7 +90,7 @@ public abstract class GlobalAction
       { "data-contains-input"         , ContainsInput.ToString().ToLower() },
     };
 
-    return new Button(Label, Icon) { Attributes = attributes };
+    return new Selmelio.Module.Pages3.Content.Button(Label, Icon) { Attributes = attributes };
   }
 }
 public abstract class GlobalAction<T> : GlobalAction where T : class
@@ -241,7 +239,7 @@ public abstract class GlobalUploadAction<T> : GlobalAction<T> where T : class
       NumberOfColumns = 1,
       Fields = new List<InputField>()
       {
-        new UploadField(UploadAction.OrDefault("do-upload"))
+        new Selmelio.Module.Do.UploadField(UploadAction.OrDefault("do-upload"))
         {
           Question            = Label,
           Variable            = "__upload__",

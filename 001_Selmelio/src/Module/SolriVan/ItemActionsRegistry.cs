@@ -7,7 +7,6 @@ using Selmelio.Module.Do;
 using Selmelio.Module.FontAwesome;
 using Selmelio.Module.Pages3.Content;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Controllers;
 
 namespace Selmelio.Module.SolriVan;
 

@@ -19,7 +19,7 @@ namespace Selmelio.Module.SolriVan
         /// Adds a non-value edit column labelled "Edit", and the column fills in the row's SPID and
         /// ID placeholders.
         /// </summary>
-        public static Column<ArgyleFoxRequest, T> AddEditButton<T>(this TableColumnsPlugin<ArgyleFoxRequest, T>.Columns columns) where T : class
+        public static Column<ArgyleFoxRequest, T> AddEditButton<T>(this Columns<ArgyleFoxRequest, T> columns) where T : class
         {
             return AddEditButton<T>(columns, "Edit");
         }
@@ -27,7 +27,7 @@ namespace Selmelio.Module.SolriVan
         /// Returns the link column first and the edit column second, in the order the columns are
         /// appended to the table.
         /// </summary>
-        public static List<Column<ArgyleFoxRequest, T>> AddEditPageButtonAndLink<T>(this TableColumnsPlugin<ArgyleFoxRequest, T>.Columns columns, Func<T, int?> pageIdGetter) where T : class
+        public static List<Column<ArgyleFoxRequest, T>> AddEditPageButtonAndLink<T>(this Columns<ArgyleFoxRequest, T> columns, Func<T, int?> pageIdGetter) where T : class
         {
             var cols = new List<Column<ArgyleFoxRequest, T>>()
             {
@@ -36,7 +36,7 @@ namespace Selmelio.Module.SolriVan
             };
             return cols;
         }
-        public static Column<ArgyleFoxRequest, T> AddEditButton<T>(this TableColumnsPlugin<ArgyleFoxRequest, T>.Columns columns, string label) where T : class
+        public static Column<ArgyleFoxRequest, T> AddEditButton<T>(this Columns<ArgyleFoxRequest, T> columns, string label) where T : class
         {
             // The column key is "_edit", so a table that calls this twice gets two columns with
             // the same key.
@@ -47,7 +47,7 @@ namespace Selmelio.Module.SolriVan
             return col;
         }
 
-        public static Column<ArgyleFoxRequest, T> AddEditPageButton<T>(this TableColumnsPlugin<ArgyleFoxRequest, T>.Columns columns, Func<T, int?> pageIdGetter) where T : class
+        public static Column<ArgyleFoxRequest, T> AddEditPageButton<T>(this Columns<ArgyleFoxRequest, T> columns, Func<T, int?> pageIdGetter) where T : class
         {
             return columns.AddEditButton("Edit Page", "pages3", (i) => PageIdGetterNullable(i, pageIdGetter));
         }
@@ -69,7 +69,7 @@ namespace Selmelio.Module.SolriVan
         /// This renders nothing when the id is null or the spid is empty, and the id is checked
         /// first so spidGetter is not called for rows without an id.
         /// </summary>
-        public static Column<ArgyleFoxRequest, T> AddEditButton<T>(this TableColumnsPlugin<ArgyleFoxRequest, T>.Columns columns, string label, Func<T, string> spidGetter, Func<T, int?> idGetter) where T : class
+        public static Column<ArgyleFoxRequest, T> AddEditButton<T>(this Columns<ArgyleFoxRequest, T> columns, string label, Func<T, string> spidGetter, Func<T, int?> idGetter) where T : class
         {
             var col = new Column<ArgyleFoxRequest, T>(columns.Table.ItemConfiguration, label, (item) => 
             {
@@ -87,7 +87,7 @@ namespace Selmelio.Module.SolriVan
         /// Unlike the overload that takes a spid getter, this one passes a null id straight to
         /// EditButton.Get with no guard.
         /// </summary>
-        public static Column<ArgyleFoxRequest, T> AddEditButton<T>(this TableColumnsPlugin<ArgyleFoxRequest, T>.Columns columns, string label, string spid, Func<T, int?> idGetter) where T : class
+        public static Column<ArgyleFoxRequest, T> AddEditButton<T>(this Columns<ArgyleFoxRequest, T> columns, string label, string spid, Func<T, int?> idGetter) where T : class
         {
             var col = new Column<ArgyleFoxRequest, T>(columns.Table.ItemConfiguration, label, (item) => 
             {
@@ -96,7 +96,7 @@ namespace Selmelio.Module.SolriVan
             columns.All.Add(col);
             return col;
         }
-        public static Column<ArgyleFoxRequest, T> AddEditLink<T>(this TableColumnsPlugin<ArgyleFoxRequest, T>.Columns columns, string label, Func<T, string>? textGetter = default) where T : class
+        public static Column<ArgyleFoxRequest, T> AddEditLink<T>(this Columns<ArgyleFoxRequest, T> columns, string label, Func<T, string>? textGetter = default) where T : class
         {
             Column<ArgyleFoxRequest, T> col = new Column<ArgyleFoxRequest, T>(columns.Table.ItemConfiguration, label, (item) =>
             {
@@ -121,11 +121,11 @@ namespace Selmelio.Module.SolriVan
         /// <summary>
         /// Uses the linked item's Name as the link text.
         /// </summary>
-        public static Column<ArgyleFoxRequest, T> AddEditLink<T, TLinkItem>(this TableColumnsPlugin<ArgyleFoxRequest, T>.Columns columns, string label, Func<T, TLinkItem?> itemGetter) where T : class where TLinkItem : Database.Collections.OfItem
+        public static Column<ArgyleFoxRequest, T> AddEditLink<T, TLinkItem>(this Columns<ArgyleFoxRequest, T> columns, string label, Func<T, TLinkItem?> itemGetter) where T : class where TLinkItem : Database.Collections.OfItem
         {
             return AddEditLink(columns, label, itemGetter, (i, p) => p.Name);
         }
-        public static Column<ArgyleFoxRequest, T> AddEditLink<T, TLinkItem>(this TableColumnsPlugin<ArgyleFoxRequest, T>.Columns columns, string label, Func<T, TLinkItem?> itemGetter, Func<T, TLinkItem, string>? labelGetter = null) where T : class where TLinkItem : Database.Collections.OfItem
+        public static Column<ArgyleFoxRequest, T> AddEditLink<T, TLinkItem>(this Columns<ArgyleFoxRequest, T> columns, string label, Func<T, TLinkItem?> itemGetter, Func<T, TLinkItem, string>? labelGetter = null) where T : class where TLinkItem : Database.Collections.OfItem
         {
             var col = new Column<ArgyleFoxRequest, T>(columns.Table.ItemConfiguration, label, (item) =>
             {
@@ -150,7 +150,7 @@ namespace Selmelio.Module.SolriVan
         /// Renders one edit link per linked item, separated by &lt;br /&gt;. A null array gives an
         /// empty cell, and so does an empty array.
         /// </summary>
-        public static Column<ArgyleFoxRequest, T> AddEditLinks<T, TLinkItem>(this TableColumnsPlugin<ArgyleFoxRequest, T>.Columns columns, string label, Func<T, TLinkItem[]?> itemsGetter, Func<T, TLinkItem, string> labelGetter) where T : class where TLinkItem : Sitepages.CMS.OfItem
+        public static Column<ArgyleFoxRequest, T> AddEditLinks<T, TLinkItem>(this Columns<ArgyleFoxRequest, T> columns, string label, Func<T, TLinkItem[]?> itemsGetter, Func<T, TLinkItem, string> labelGetter) where T : class where TLinkItem : Sitepages.CMS.OfItem
         {
             var col = new Column<ArgyleFoxRequest, T>(columns.Table.ItemConfiguration, label, (item) =>
             {
@@ -176,7 +176,7 @@ namespace Selmelio.Module.SolriVan
         /// <summary>
         /// Delete is added as a table action and not as a template column.
         /// </summary>
-        public static Column<ArgyleFoxRequest, T> AddDeleteButton<T>(this TableColumnsPlugin<ArgyleFoxRequest, T>.Columns columns) where T : class
+        public static Column<ArgyleFoxRequest, T> AddDeleteButton<T>(this Columns<ArgyleFoxRequest, T> columns) where T : class
         {
             return columns.AddAction(typeof(Delete));
         }

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Web;
 using static Selmelio.Module.SolriVan.DynamicPluginView;
-using static Selmelio.Module.Do;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace Selmelio.Module.SolriVan

@@ -1,6 +1,3 @@
-using Selmelio.Module.SolriVanAgent;
-using Selmelio.Module.Sftp;
-using Selmelio.Module.ExchangeWebService;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Core;
 

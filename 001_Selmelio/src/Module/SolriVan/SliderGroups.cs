@@ -1,5 +1,4 @@
 using Selmelio.Core;
-using Selmelio.Database.DatastoreDB;
 using Selmelio.Sitepages.CMS;
 using Microsoft.VisualBasic;
 using Newtonsoft.Json;

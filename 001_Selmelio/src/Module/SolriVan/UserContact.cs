@@ -2,10 +2,7 @@ using System;
 using System.Linq;
 using Selmelio.Core;
 using Selmelio.Module.Do;
-using Selmelio.Module.Pages3.SpecialFields;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Controllers;
-using Selmelio.Module.Pages;
 
 namespace Selmelio.Module.SolriVan;
 

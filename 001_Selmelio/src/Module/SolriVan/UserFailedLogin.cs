@@ -5,7 +5,6 @@ using Selmelio.Core;
 using Selmelio.Module.Do;
 using Selmelio.Module.Emails;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Controllers;
 using Selmelio.Sitepages.CMS.Views;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins;
@@ -54,11 +53,7 @@ namespace Selmelio.Module.SolriVan
       }
       [Newtonsoft.Json.JsonProperty("userid"        )] public int       UserId { get; set; }
       [Newtonsoft.Json.JsonProperty("dateadded"     )] public DateTime? Date { get; set; }
-      /// <summary>
-      /// This is stored under "ip" but IpAddress reads "ipaddress", so the property only sees a
-      /// value if something else writes that key.
-      /// </summary>
-      [Newtonsoft.Json.JsonProperty("ip"            )] public string    IpAddress { get; set; }
+      [Newtonsoft.Json.JsonProperty("ipaddress"     )] public string    IpAddress { get; set; }
       [Newtonsoft.Json.JsonProperty("issuspicious"  )] public bool?     IsSuspicious { get; set; }
 
       /// <summary>
@@ -190,7 +185,7 @@ namespace Selmelio.Module.SolriVan
       }
       [Newtonsoft.Json.JsonProperty("userid"   )] public int       UserId { get; set; }
       [Newtonsoft.Json.JsonProperty("dateadded")] public DateTime? Date { get; set; }
-      [Newtonsoft.Json.JsonProperty("ip"       )] public string    IpAddress { get; set; }
+      [Newtonsoft.Json.JsonProperty("ipaddress")] public string    IpAddress { get; set; }
       [Newtonsoft.Json.JsonProperty("sessionid")] public int?      SessionId { get; set; }
     }
   }

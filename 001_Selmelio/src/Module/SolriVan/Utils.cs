@@ -1,4 +1,3 @@
-using Selmelio.Module.Primavera;
 using Selmelio.Module.Search;
 using Selmelio.Sitepages.CMS;
 

@@ -9,7 +9,7 @@ namespace Selmelio.Module.SolriVan;
 /// Tab whose content is a table of items of type T.
 /// </summary>
 public interface iPluginViewTab<T> : iPluginViewTab
-    where T : OfItem
+    where T : Selmelio.Sitepages.CMS.OfItem
 {
     /// <summary>
     /// columns may be null; rows come from itemsGetter.

@@ -1,4 +1,3 @@
-using Selmelio.Module.SolriVan.DatastoreField;
 using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.TinyMce

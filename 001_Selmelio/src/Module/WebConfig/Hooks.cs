@@ -1,4 +1,3 @@
-using Selmelio.Module.WebConfig.Model;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Database;
 

@@ -7,7 +7,6 @@ using Selmelio.Core;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using System.Collections.Concurrent;
 using Newtonsoft.Json;
-using Selmelio.Library.Application;
 
 namespace Selmelio.Sitepages.CMS {
 

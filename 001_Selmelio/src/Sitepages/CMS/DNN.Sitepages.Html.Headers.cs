@@ -336,38 +336,38 @@ namespace Selmelio.Sitepages.CMS
 
 	public class HtmlHeadersMetaTags
 	{
-		private List<Meta> Elements {get;} = new List<Meta>();
+		private List<HtmlElements.Meta> Elements {get;} = new List<HtmlElements.Meta>();
 
 
 		/// <summary>
 		/// This overload checks for duplicates by reference; the key and value overloads always
 		/// add.
 		/// </summary>
-		public void Add(Meta element)
+		public void Add(HtmlElements.Meta element)
 		{
 			if (!this.Elements.Contains(element))
 				this.Elements.Add(element);
 		}
-		private Meta GetElement(string key, string value)
+		private HtmlElements.Meta GetElement(string key, string value)
 		{
-			return new Meta(key, value);
+			return new HtmlElements.Meta(key, value);
 		}
-		private Meta GetElement(string key1, string value1, string key2, string value2)
+		private HtmlElements.Meta GetElement(string key1, string value1, string key2, string value2)
 		{
-			return new Meta(key1, value1, key2, value2);
+			return new HtmlElements.Meta(key1, value1, key2, value2);
 		}
 
 
 		public HtmlHeadersMetaTags Add(string key, string value)
 		{
-			Meta Element = this.GetElement(key, value);
+			HtmlElements.Meta Element = this.GetElement(key, value);
 			this.Elements.Add(Element);
 
 			return this;
 		}
 		public HtmlHeadersMetaTags Add(string key1, string value1, string key2, string value2)
 		{
-			Meta Element = this.GetElement(key1, value1, key2, value2);
+			HtmlElements.Meta Element = this.GetElement(key1, value1, key2, value2);
 			this.Elements.Add(Element);
 
 			return this;
@@ -376,14 +376,14 @@ namespace Selmelio.Sitepages.CMS
 
 		public HtmlHeadersMetaTags Prepend(string key, string value)
 		{
-			Meta Element = this.GetElement(key, value);
+			HtmlElements.Meta Element = this.GetElement(key, value);
 			this.Elements.Insert(0, Element);
 
 			return this;
 		}
 		public HtmlHeadersMetaTags Prepend(string key1, string value1, string key2, string value2)
 		{
-			Meta Element = this.GetElement(key1, value1, key2, value2);
+			HtmlElements.Meta Element = this.GetElement(key1, value1, key2, value2);
 			this.Elements.Insert(0, Element);
 
 			return this;
@@ -406,7 +406,7 @@ namespace Selmelio.Sitepages.CMS
 		{
 			var dict = new DICT(true);
 
-			foreach (Meta element in this.Elements)
+			foreach (HtmlElements.Meta element in this.Elements)
 				dict.Push(element.ToHtml());
 
 			return dict;

@@ -1,4 +1,4 @@
-using GALTEREX.NET8.Website.ObjectModel;
+using Selmelio.Database;
 using System.Collections.Concurrent;
 using Selmelio.Core;
 

@@ -1,3 +1,4 @@
+using Selmelio.Database;
 using Selmelio.Database.Collections;
 using Newtonsoft.Json;
 
@@ -36,7 +37,7 @@ public class DatastoreItem
         // Lazy so list orders and custom data are parsed only when first used.
         _ListOrders = ApplicationExtensions.GetLazy(() => new OfItemListOrders(data));
 
-        _CustomData = ApplicationExtensions.GetLazy(() => new OfItemCustomData(data));
+        _CustomData = ApplicationExtensions.GetLazy(() => new DatastoreItemCustomData(data));
     }
 
     public string Name
@@ -81,9 +82,9 @@ public class DatastoreItem
         }
     }
 
-    private Lazy<OfItemCustomData> _CustomData { get; }
+    private Lazy<DatastoreItemCustomData> _CustomData { get; }
 
-    public OfItemCustomData CustomData
+    public DatastoreItemCustomData CustomData
     {
         get
         {
@@ -162,7 +163,7 @@ public class DatastoreItem
             return;
         }
 
-        if (values.TryGetValue(OfItemCustomData.Key, out var value))
+        if (values.TryGetValue(DatastoreItemCustomData.Key, out var value))
         {
             CustomData.Merge(value);
         }

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Selmelio.Database;
 using System.Collections.Concurrent;
 
 namespace Selmelio.Sitepages.CMS;

@@ -5,6 +5,7 @@ using Selmelio;
 using Selmelio.Core;
 using Selmelio.Database;
 using Selmelio.Database.Ado;
+using DatabaseTable = Selmelio.Database.Ado.DatabaseTable;
 using Selmelio.Module.SolriVan;
 using Selmelio.Module.Do;
 

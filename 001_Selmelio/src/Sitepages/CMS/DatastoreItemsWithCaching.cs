@@ -1,5 +1,4 @@
 using Selmelio.Core;
-using Selmelio.Core.Merger;
 using Selmelio.Database;
 using System;
 using System.Collections.Concurrent;
@@ -147,7 +146,7 @@ namespace Selmelio.Sitepages.CMS
             var stopWatch = Stopwatch.StartNew();
             // While the fetch runs, the timer logs elapsed time every 15 seconds; disposing it at
             // the end of the using block stops the progress messages.
-            using (var time = new Timer())
+            using (var time = new System.Timers.Timer())
             {
                 time.AutoReset = true;
                 time.Enabled = true;

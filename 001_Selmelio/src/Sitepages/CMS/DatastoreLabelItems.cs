@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using Selmelio.Database;
 
 namespace Selmelio.Sitepages.CMS;
 

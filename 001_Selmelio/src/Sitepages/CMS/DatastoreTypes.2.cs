@@ -1,6 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Database;
-using Selmelio.Database.Addins.Platform.SEO;
 using Selmelio.Database.Collections;
 using System;
 using System.Collections.Concurrent;

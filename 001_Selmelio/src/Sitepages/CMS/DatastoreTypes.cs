@@ -1,6 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Database;
-using Selmelio.Database.Addins.Platform.SEO;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -44,9 +43,9 @@ namespace Selmelio.Sitepages.CMS
 
         /// <summary>
         /// This is static, so replacing it changes how stores are built for every website; types
-        /// must have a constructor that takes a Record.
+        /// must have a constructor that takes the website and a Record.
         /// </summary>
-        public static Func<Type, Record, Datastore> InstanceCreator { get; set; } = (type, data) => Activator.CreateInstance(type, data) as Datastore;
+        public static Func<Type, Record, Datastore> InstanceCreator { get; set; } = (type, data) => Activator.CreateInstance(type, Website.INSTANCE, data) as Datastore;
         private Datastore CreateInstance(Type type, Record record) => InstanceCreator(type, record);
 
         internal Datastore CreateInstance(string spid, Record record)

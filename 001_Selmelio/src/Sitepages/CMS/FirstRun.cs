@@ -14,7 +14,7 @@ public class FirstRun {
 		WEBSITE = website;
 	}
 	public static class Hooks {
-		public static ConcurrentBag<Action> OnFirstRun { get; } = new();
+		public static ConcurrentBag<System.Action> OnFirstRun { get; } = new();
 	}
 	public void Trigger() {
 		// Column-create notices are off for the whole run and set back to the saved value at the

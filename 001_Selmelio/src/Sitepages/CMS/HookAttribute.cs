@@ -1,6 +1,4 @@
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.ObjectModel;
-using Selmelio.Sitepages.ObjectModel.Interfaces;
 using System;
 
 namespace Selmelio.Sitepages.CMS

@@ -1,5 +1,4 @@
 using Selmelio.Core;
-using Selmelio.Sitepages.Controllers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -19,12 +19,12 @@ internal class HourlyCronJobService
     {
         if (Instance is null)
         {
-            Instance = new HourlyCronJobService(Selmelio.Core.Website.INSTANCE);
+            Instance = new HourlyCronJobService(Website.INSTANCE);
             Instance.StartIfNecessary();
         }
     }
 
-    internal HourlyCronJobService(Selmelio.Core.iWebsite website)
+    internal HourlyCronJobService(iWebsite website)
     {
         WEBSITE = website;
         Logger = website.SERVICE.GetLogger(this);
@@ -40,7 +40,7 @@ internal class HourlyCronJobService
         Timer.Elapsed += Timer_Elapsed;
     }
 
-    Selmelio.Core.iWebsite WEBSITE { get; }
+    iWebsite WEBSITE { get; }
     ConsoleLogger Logger { get; }
 
     System.Timers.Timer Timer { get; }
@@ -83,7 +83,7 @@ internal class HourlyCronJobService
         }
         {
             // Stamp the timestamp regardless
-            Module.ArgyleFox.APIExtensions.ArgyleFoxAPI(WEBSITE).Settings.LastHourlyJobFinishedAt = DateTime.Now;
+            Module.SolriVan.APIExtensions.ArgyleFoxAPI(WEBSITE).Settings.LastHourlyJobFinishedAt = DateTime.Now;
         }
 
         // Cleared only after the timestamp is written, so the next tick can run.
@@ -102,7 +102,7 @@ internal class HourlyCronJobService
         // Handle the when the server might not have been running when the cron job was supposed to be run
         //
 
-        if ((DateTime.Now - Module.ArgyleFox.APIExtensions.ArgyleFoxAPI(WEBSITE).Settings.LastHourlyJobFinishedAt).TotalMinutes >= 60)
+        if ((DateTime.Now - Module.SolriVan.APIExtensions.ArgyleFoxAPI(WEBSITE).Settings.LastHourlyJobFinishedAt).TotalMinutes >= 60)
         {
             // Makes up a missed run at startup when the last finish was 60 or more minutes ago,
             // e.g. after the server was down; it runs in the background so startup is not held up.

@@ -1,7 +1,6 @@
 using Selmelio.Core;
 using System.IO;
 using System;
-using GALTEREX.NET8.OpenOfficeXML;
 using System.Reflection;
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
@@ -27,7 +26,7 @@ namespace Selmelio.Sitepages.CMS
 
         static ConcurrentDictionary<string, string> AllGetter()
         {
-            var resource = AssemblyExtensions.TextResource(Assembly.GetExecutingAssembly(), "Selmelio.Resources.Definitions.mimetypes.json");
+            var resource = Selmelio.Core.AssemblyExtensions.TextResource(Assembly.GetExecutingAssembly(), "Selmelio.Resources.Definitions.mimetypes.json");
             return JsonConvert.DeserializeObject<ConcurrentDictionary<string, string>>(resource);
         }
 
@@ -269,7 +268,7 @@ namespace Selmelio.Sitepages.CMS
 
         static List<CanadianCity> AllGetter()
         {
-            var resource = AssemblyExtensions.TextResource(Assembly.GetExecutingAssembly(), "Selmelio.Resources.Definitions.canadiancities.json");
+            var resource = Selmelio.Core.AssemblyExtensions.TextResource(Assembly.GetExecutingAssembly(), "Selmelio.Resources.Definitions.canadiancities.json");
             return JsonConvert.DeserializeObject<List<CanadianCity>>(resource);
         }
 
@@ -338,7 +337,7 @@ namespace Selmelio.Sitepages.CMS
 
         static System.Collections.ObjectModel.ReadOnlyCollection<CanadianPostalCode> AllGetter()
         {
-            var resource = AssemblyExtensions.TextResource(Assembly.GetExecutingAssembly(), "Selmelio.Resources.Definitions.canadianpostalcodes.json");
+            var resource = Selmelio.Core.AssemblyExtensions.TextResource(Assembly.GetExecutingAssembly(), "Selmelio.Resources.Definitions.canadianpostalcodes.json");
             var data = JsonConvert.DeserializeObject<List<CanadianPostalCode>>(resource);
             // Wrapped read-only because the one loaded list is shared by all callers for the
             // process lifetime.

@@ -5,6 +5,7 @@ using System.Text;
 using Selmelio.Core;
 using Selmelio.Database;
 using Selmelio.Module.SolriVan;
+using FieldTypes = Selmelio.Module.SolriVan.FieldTypes;
 using Selmelio.Module.Pages3;
 
 namespace Selmelio.Sitepages.CMS {

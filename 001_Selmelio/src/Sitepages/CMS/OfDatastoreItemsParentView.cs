@@ -118,7 +118,7 @@ public abstract class OfDatastoreItemsParentView<TParentType, TItemType1, TItemT
 		return string.Empty;
 	}
 
-	public override string ToHtml(iDict sectionData, Page page)
+	public override string ToHtml(Selmelio.Core.iDict sectionData, Page page)
 	{
 		Logger.Important("Data(iDict section, Page page) returned null.  You need to override this method with something meaningful.");
 		return string.Empty;

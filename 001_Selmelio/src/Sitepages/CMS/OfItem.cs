@@ -39,7 +39,7 @@ namespace Selmelio.Sitepages.CMS
                 return DatastoreItem.Id;
             }
         }
-        public override OfItemCustomData CustomData
+        public override DatastoreItemCustomData CustomData
         {
             get
             {

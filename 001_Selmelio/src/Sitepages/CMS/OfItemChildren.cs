@@ -512,11 +512,27 @@ abstract public class OfItemChildrenSyncable<
       ParentIdSetter = parentIdSetter;
 		}
 
+		/// <summary>
+		/// The parent id is read from and written to the parentIdKey field.
+		/// </summary>
+		public OfItemsCategory(
+        		TParent parent,
+				OfItems<T> master,
+				string parentIdKey)
+			: this(
+				parent,
+				master,
+				i => GetParentId(i, parentIdKey),
+				(u, parentId) => { if (!parentIdKey.IsEmpty()) u[parentIdKey] = parentId.ToString(); })
+		{
+      ParentIdField = parentIdKey;
+		}
+
     public Action<Dictionary<string, string>, int> ParentIdSetter { get; }
 
     /// <summary>
-    /// Never assigned here, so Import writes the parent id into the data only if a derived type
-    /// sets ParentIdField.
+    /// Set only by the constructor that takes the parent id key, so Import writes the parent id
+    /// into the data only for a category made with it.
     /// </summary>
     public string ParentIdField {get;}
 

@@ -1,9 +1,8 @@
 using Selmelio.Core;
 using Selmelio.Database;
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.SolriVan.DatastoreField;
+using static Selmelio.Module.SolriVan.DatastoreField;
 using Selmelio.Module.Do;
-using Selmelio.Module.Payment;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -493,10 +492,10 @@ namespace Selmelio.Sitepages.CMS
             input.AddField("Address", InputFieldTypes.Line, "address1", Address1).IsRequired = false;
             input.AddField("Address (line 2)", InputFieldTypes.Line, "address2", Address2).IsRequired = false;
             input.AddField("City", InputFieldTypes.Line, "city", City).IsRequired = false;
-            var provinceField = APIExtensions.Province(Province);
+            var provinceField = Selmelio.Module.Do.APIExtensions.Province(Province);
             provinceField.IsRequired = false;
             input.Fields.Add(provinceField);
-            var countryField = APIExtensions.Country(Country);
+            var countryField = Selmelio.Module.Do.APIExtensions.Country(Country);
             countryField.IsRequired = false;
             input.Fields.Add(countryField);
             input.AddField("Postal Code", InputFieldTypes.Line, "pcode", PostalCode).IsRequired = false;

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using Selmelio.Core;
-using Selmelio.Core.CrossExtensions;
 using Selmelio.Module.SolriVan;
 
 namespace Selmelio.Sitepages.CMS;

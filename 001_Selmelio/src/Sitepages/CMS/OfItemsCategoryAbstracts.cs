@@ -45,7 +45,7 @@ namespace Selmelio.Sitepages.CMS
             // Subscribes to CRUD events from the master collection so the caches here stay in step
             // with it.
             this.Master.Subscribe(CreateMasterCallback());
-            this.Models.Subscribe<TParent>(OnMasterRefresh);
+            Models.Subscribe<TParent>(OnMasterRefresh);
         }
 
         private Lazy<OfItemsLookups> _Lookups { get; }

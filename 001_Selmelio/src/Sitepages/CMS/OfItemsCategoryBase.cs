@@ -563,7 +563,7 @@ public abstract class OfItemsCategoryBase<TKey, TParent, T> : iOfItemsCategory<T
     /// One item per key: when two items share a key, TryAdd keeps whichever is added first, and
     /// with Parallel.ForEach that winner is not fixed.
     /// </summary>
-    public class OfItemsLookup<TTKey> : Selmelio.Database.Collections.OfItems<T>.OfItemsLookup<TTKey>
+    public class OfItemsLookup<TTKey> : Selmelio.Database.Collections.OfItems<T>.OfItemsLookup<TTKey>, IItemsLookup<T, TTKey>
     {
         #region Members
 
@@ -776,7 +776,7 @@ public abstract class OfItemsCategoryBase<TKey, TParent, T> : iOfItemsCategory<T
     /// Groups items by key into per-key dictionaries keyed by item id; one item belongs to one
     /// group at a time.
     /// </summary>
-    public class OfItemsLookupGroup<TTKey> : Selmelio.Database.Collections.OfItems<T>.OfItemsLookupGroup<TTKey>
+    public class OfItemsLookupGroup<TTKey> : Selmelio.Database.Collections.OfItems<T>.OfItemsLookupGroup<TTKey>, IItemsLookupGroup<T, TTKey>
     {
         #region Members
 

@@ -77,7 +77,7 @@ namespace Selmelio.Sitepages.CMS
                 pageSection.Output.Extend(sectionData.ToDict());
                 return this.ToHtml(pageSection, page);
             }
-            LibrarySection section = WEBSITE.PagesAPI().LibrarySections.Find(sectionData.Get("module"), sectionData.Get("section"));
+            LibrarySection section = WEBSITE.PagesAPI().LibrarySections.Find(sectionData.Get<string>("module"), sectionData.Get<string>("section"));
             if (section != null)
             {
                 return ToHtml(section, page);

@@ -24,7 +24,7 @@ public static class WebApplicationExtensions
     // Called before Website.Instance is created / ArgyleFoxSettings has been loaded
     //
 
-    internal static Selmelio.Core.iWebsite WEBSITE => Selmelio.Core.Website.INSTANCE;
+    internal static iWebsite WEBSITE => Website.INSTANCE;
 
     /// <summary>
     /// Binds the "ArgyleFox" section, registers CORS only when AllowedOrigins is present, and turns
@@ -85,9 +85,12 @@ public static class WebApplicationExtensions
     {
         builder.Services.AddSingleton<Microsoft.AspNetCore.Http.IHttpContextAccessor, Microsoft.AspNetCore.Http.HttpContextAccessor>();
 
+        // The "ArgyleFox" section of the configuration overrides the settings given.
+        builder.Configuration.GetSection("ArgyleFox").Bind(argyleFoxSettings);
+
         // Plugin assemblies must be loaded before the controller and startup scans below, or their
         // types are not found.
-        Selmelio.Core.Plugins.EnsureAllAssembliesLoaded();
+        Plugins.EnsureAllAssembliesLoaded();
 
         var controllerBuilder = AddExternalControllers(builder);
 
@@ -153,7 +156,7 @@ public static class WebApplicationExtensions
             {
                 var controllerTypes = assembly
                 .GetTypes()
-                .Where(t => t.IsDefined(typeof(ApiControllerAttribute)));
+                .Where(t => t.IsDefined(typeof(ApiControllerAttribute), true));
 
                 foreach (var controllerType in controllerTypes)
                 {
@@ -186,7 +189,7 @@ public static class WebApplicationExtensions
                 foreach (var _static in items)
                 {
                     var methodInfos = _static.GetMethods(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public)
-                        .Where(i => i.IsDefined(typeof(WebApplicationBuilderStartupAttribute)));
+                        .Where(i => i.IsDefined(typeof(WebApplicationBuilderStartupAttribute), true));
 
                     foreach (var methodInfo in methodInfos)
                     {
@@ -245,7 +248,7 @@ public static class WebApplicationExtensions
 
         // The website instance must exist before anything below that reads Website.INSTANCE, such
         // as the hourly job service.
-        await Selmelio.Core.Website.CreateInstance(CONTEXT, settings);
+        await Website.CreateInstance(CONTEXT, settings);
 
         // UseCors is added after UseAuthorization here, so CORS runs later in the pipeline than
         // authorization.

@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using Newtonsoft.Json;
 using Selmelio.Core;
 using Selmelio.Database.Collections;
-using Selmelio.Sitepages.CMS.ObjectModel;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 
 namespace Selmelio.Sitepages.CMS
@@ -36,7 +35,7 @@ namespace Selmelio.Sitepages.CMS
             await website.Start();
             return website;
         }
-        public static Action<Action> WithStoppedSite { get; set; }
+        public static System.Action<Action> WithStoppedSite { get; set; }
         public static Website INSTANCE { get; private set; }
         static bool _IsCronJob;
 

@@ -1,6 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Database.Collections;
-using Selmelio.Sitepages.CMS.ObjectModel;
 using System;
 using System.IO;
 

@@ -1,6 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Module.Pages3;
-using Selmelio.Website.ObjectModel;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Http.Features;

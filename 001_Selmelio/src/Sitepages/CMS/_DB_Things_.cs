@@ -16,7 +16,7 @@ namespace Selmelio.Sitepages.CMS;
 /// Contract for a store of items of one type, keyed by integer id, bound to a site and its
 /// datastore.
 /// </summary>
-public interface iOfItems<T> where T : OfItem
+public interface iOfItems<T> where T : Selmelio.Database.Collections.OfItem
 {
     iWebsite WEBSITE { get; }
     Datastore Datastore { get; }

@@ -22,6 +22,7 @@ namespace Selmelio.Sitepages.CMS {
 
             _BaseSlug =      ApplicationExtensions.GetLazy<string> (BaseSlugGetter);
             _Page =          new Cached<Page>(PageGetter);
+            _RootId =        ApplicationExtensions.GetLazy<int> (() => Datastore.Data.Get<int> ("rootpid"));
             _LibrarySections =  ApplicationExtensions.GetLazy<DatastoreLibrarySections> (() => new DatastoreLibrarySections (datastore, DatastoreLibrarySections.Types.ForItems));
             _BasePageLibrarySections =  ApplicationExtensions.GetLazy<DatastoreLibrarySections> (() => new DatastoreLibrarySections (datastore, DatastoreLibrarySections.Types.ForBasePage));
             _Logger =        ApplicationExtensions.GetLazy<ConsoleLogger> (() => this.Datastore.WEBSITE.SERVICE.GetLogger (this));
@@ -101,12 +102,12 @@ namespace Selmelio.Sitepages.CMS {
         public string IdField { get {
 
             // The field name is lower-cased; when unset it falls back to "pid".
-            var field = Datastore.Data.Get ("pidfield").ToLower();
-            if (field.IsEmpty()) {
-                field = DefaultPageIdField;
+            var @field = Datastore.Data.Get ("pidfield").ToLower();
+            if (@field.IsEmpty()) {
+                @field = DefaultPageIdField;
             }
 
-            return field;
+            return @field;
 
         }}
 

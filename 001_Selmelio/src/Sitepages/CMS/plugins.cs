@@ -66,7 +66,7 @@ namespace Selmelio.Sitepages.CMS
                 // Compares by file name without extension, lowercased, against the names of
                 // assemblies already known, so an already loaded assembly is not loaded a second
                 // time.
-                if (!AssemblyExtensions.Assemblies.Any(a => a.ToName() == file.Name.ToLower().StripTrailing(".dll")))
+                if (!Selmelio.Core.AssemblyExtensions.Assemblies.Any(a => a.ToName() == file.Name.ToLower().StripTrailing(".dll")))
                 {
                     try
                     {
@@ -215,7 +215,7 @@ namespace Selmelio.Sitepages.CMS
         System.Type[] FindPluginsFromAllAssemblies()
         {
             var types = new List<System.Type>();
-            foreach (var assembly in AssemblyExtensions.Assemblies)
+            foreach (var assembly in Selmelio.Core.AssemblyExtensions.Assemblies)
             {
                 try
                 {

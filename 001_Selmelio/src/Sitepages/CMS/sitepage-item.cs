@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Selmelio.Core;
-using Selmelio.Database.Sql;
 using Newtonsoft.Json;
 
 namespace Selmelio.Sitepages.CMS

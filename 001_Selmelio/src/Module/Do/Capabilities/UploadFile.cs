@@ -1,9 +1,6 @@
 using Selmelio.Core;
 using Selmelio.Module.APIServer;
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.SolriVan.Core.Visitors;
-using Selmelio.Module.Asset;
-using Selmelio.Module.Do.Capabilities.UploadFileModel;
 using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.Do.Capabilities

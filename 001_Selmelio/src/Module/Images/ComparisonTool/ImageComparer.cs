@@ -5,6 +5,7 @@ using System.IO;
 
 namespace Selmelio.Module.Images.ComparisonTool
 {
+    using Image = System.Drawing.Image;
     public class ImageComparer
     {
         /// <summary>

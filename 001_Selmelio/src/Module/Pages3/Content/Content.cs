@@ -1,7 +1,6 @@
 using System.Text;
 using Selmelio.Core;
 using Selmelio.Module.Do;
-using Selmelio.Module.Do.Actions;
 using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 using Selmelio.Sitepages.CMS.HtmlStyles;

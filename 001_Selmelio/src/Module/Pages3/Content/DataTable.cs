@@ -1,4 +1,3 @@
-using Selmelio.Page.CMS;
 using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 using System;
@@ -17,7 +16,7 @@ namespace Selmelio.Module.Pages3.Content
         public List<DataTableColumn> Columns { get; set; } = new List<DataTableColumn>();
         public DataTableOptions Options { get; set; } = new DataTableOptions();
         
-        public DataTable(T[] items) : base(placeHolderIdentifier: "Selmelio.Module.Pages3.Content.DataTable")
+        public DataTable(T[] items) : base(type: "Selmelio.Module.Pages3.Content.DataTable")
         {
             Items = items;
         }

@@ -13,7 +13,7 @@ namespace Selmelio.Module.Pages3.FieldTypes
         {
             DomType = "pagelayouteditor";
         }
-        public override ArgyleFox.Field ToSerializable()
+        public override Sitepages.CMS.Field ToSerializable()
         {
             return new PageLayoutSerializable(this);
         }

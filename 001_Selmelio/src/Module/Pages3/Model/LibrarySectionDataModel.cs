@@ -9,6 +9,12 @@ namespace Selmelio.Module.Pages3.Model
 	/// </summary>
 	public class LibrarySectionDataModel
 	{
+		[JsonProperty("module")]
+		public string Module { get; set; }
+
+		[JsonProperty("section")]
+		public string Section { get; set; }
+
 		[JsonProperty("name")]
 		public string Name { get; set; }
 

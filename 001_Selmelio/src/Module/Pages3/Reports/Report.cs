@@ -1,7 +1,6 @@
 using Selmelio.Module.SolriVan;
 using Selmelio.Module.Pages3.Responses;
 using Selmelio.Module.Reporting.Dynamic;
-using Selmelio.Module.Reporting.Dynamic.Visualizations;
 using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.Pages3.Reports

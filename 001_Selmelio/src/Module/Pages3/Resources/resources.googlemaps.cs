@@ -15,15 +15,15 @@ namespace Selmelio.Module.Pages3.Resources
 		public override string[] Css()
 		{
 			return [
-				$"{ResourceController.ResourcePath}/google-maps-places/google-maps-places-autocomplete-field.scss",
+				$"{Pages3.ResourceController.ResourcePath}/google-maps-places/google-maps-places-autocomplete-field.scss",
 			];
 		}
 
 		public override string[] Javascript()
 		{
 			return [
-				$"{ResourceController.ResourcePath}/google-maps-places/google-maps-places-autocomplete-field.js",
-				$"{ResourceController.ResourcePath}/google-maps-places/google-maps-places-form-plugin.js",
+				$"{Pages3.ResourceController.ResourcePath}/google-maps-places/google-maps-places-autocomplete-field.js",
+				$"{Pages3.ResourceController.ResourcePath}/google-maps-places/google-maps-places-form-plugin.js",
 			];
 		}
 	}

@@ -14,14 +14,14 @@ namespace Selmelio.Module.Pages3.Resources
 		public override string[] Css()
 		{
 			return [
-				$"{ResourceController.ResourcePath}/plugins/videojs/v8/videojs.scss",
+				$"{Pages3.ResourceController.ResourcePath}/plugins/videojs/v8/videojs.scss",
 			];
 		}
 
 		public override string[] Javascript()
 		{
 			return [
-				$"{ResourceController.ResourcePath}/plugins/videojs/v8/videojs.js",
+				$"{Pages3.ResourceController.ResourcePath}/plugins/videojs/v8/videojs.js",
 			];
 		}
 	}

@@ -1,6 +1,4 @@
 using System.Reflection;
-using Selmelio.Core.AssemblyLoader;
-using ObjectModel;
 
 namespace Selmelio.Module.Pages3.Responses
 {

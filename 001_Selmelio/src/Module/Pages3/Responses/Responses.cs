@@ -229,7 +229,7 @@ namespace Selmelio.Module.Pages3.Responses
 
    public class RemoveDom : Response
    {
-      public RemoveDom(string[] selectors) : base("RemoveDom")
+      public RemoveDom(params string[] selectors) : base("RemoveDom")
       {
          Selectors = selectors;
       }

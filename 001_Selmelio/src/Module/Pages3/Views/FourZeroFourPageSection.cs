@@ -1,7 +1,6 @@
 using Selmelio.Core;
 using Newtonsoft.Json;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.PageClasses;
 
 namespace Selmelio.Module.Pages3.Views
 {

@@ -1,5 +1,4 @@
 using Selmelio.Core;
-using Selmelio.Sitepages.CMS.PageClasses;
 using System;
 using System.Reflection;
 using Selmelio.Module.ChartJs;

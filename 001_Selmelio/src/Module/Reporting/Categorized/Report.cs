@@ -167,7 +167,7 @@ public abstract class Report<TPrimary, TSecondary, T> :
     /// Accepts colours with or without a leading '#', so "E0E0E0" and "#E0E0E0" give the same
     /// colour.
     /// </summary>
-    private static Color GetColorFrom( string hex )
+    private static System.Drawing.Color GetColorFrom( string hex )
     {
         if( !hex.StartsWith( "#" ) ) hex = "#" + hex;
         return System.Drawing.ColorTranslator.FromHtml( hex.ToUpper() );

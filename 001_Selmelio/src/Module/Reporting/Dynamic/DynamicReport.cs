@@ -106,13 +106,13 @@ namespace Selmelio.Module.Reporting.Dynamic
       {
         selectColumnsTab.Fields.AddRange(
           [
-            new ToggleField($"p_{columnKey.ToLower()}", columnKey.ToLabelFromTitleCase(), false),
+            new Do.Fields.ToggleField($"p_{columnKey.ToLower()}", columnKey.ToLabelFromTitleCase(), false),
           ]);
         queryTab.Fields.AddRange(
           [
-          new ToggleField($"q_{columnKey.ToLower()}", columnKey.ToLabelFromTitleCase(), false),
+          new Do.Fields.ToggleField($"q_{columnKey.ToLower()}", columnKey.ToLabelFromTitleCase(), false),
           new EnumField<Operators>($"q_{columnKey.ToLower()}_op", "Operator").NotRequired(),
-          new TextField($"q_{columnKey.ToLower()}_va", "Value").NotRequired(),
+          new Do.Fields.TextField($"q_{columnKey.ToLower()}_va", "Value").NotRequired(),
           ]);
       }
     }

@@ -1,4 +1,5 @@
 using Selmelio.Core;
+using Selmelio.Module.Do;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;

@@ -1,4 +1,3 @@
-using Selmelio.Module.SolriVanAgent;
 using Selmelio.Module.Do;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 

@@ -1,5 +1,6 @@
 using Selmelio.Core;
 using Selmelio.Module.Do;
+using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.SolriVan.FieldTypes;
 [FieldType("buttonLabel", "Button + Label")]

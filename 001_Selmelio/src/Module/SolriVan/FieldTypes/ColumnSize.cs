@@ -1,6 +1,6 @@
 using Selmelio.Module.Do;
-using Selmelio.Module.Pages;
 using Selmelio.Module.Pages3;
+using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.SolriVan.FieldTypes;
 [FieldType(TYPE, "Column Size")]

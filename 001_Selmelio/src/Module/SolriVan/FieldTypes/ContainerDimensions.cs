@@ -1,6 +1,7 @@
 using Selmelio.Core;
 using Selmelio.Module.Do;
 using Selmelio.Module.Pages3;
+using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.SolriVan.FieldTypes
 {

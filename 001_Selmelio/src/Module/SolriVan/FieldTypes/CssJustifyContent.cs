@@ -1,4 +1,5 @@
 using Selmelio.Module.Do;
+using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.SolriVan.FieldTypes;
 /// <summary>

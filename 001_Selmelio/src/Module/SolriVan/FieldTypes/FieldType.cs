@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 using Selmelio.Core;
 using Selmelio.Module.SolriVan.FieldTypes;
@@ -20,7 +21,7 @@ namespace Selmelio.Module.SolriVan.FieldTypes
 
         public override IDictionary<string, string> GetValues()
         {
-            var data = APIExtensions.ArgyleFoxAPI(WEBSITE).FieldTypes.All.Values.OrderBy(t => t.ToLabel()).ToConcurrentDictionary(i => i.Name, i => i.ToLabel() + " (" + i.Name + ")");
+            var data = APIExtensions.ArgyleFoxAPI(WEBSITE).FieldTypes.All.Values.OrderBy(t => t.ToLabel()).ToConcurrentDictionary(i => i.GetCustomAttribute<FieldTypeAttribute>()?.Type ?? i.FullName, i => i.ToLabel() + " (" + i.Name + ")");
 
             return data;
         }

@@ -34,11 +34,11 @@ namespace Selmelio.Module.SolriVan.FieldTypes
 
         public HtmlFullPage(DatastoreItem item, DatastoreField field) : base(item, field) { }
 
-        public override TinyMce.Configuration TinyMceOptionsGetter()
+        public override Selmelio.Module.TinyMce.Configuration TinyMceOptionsGetter()
         {
             // Validation is turned off and the fullpage plugin is added, so the editor works on a
             // whole document rather than a body fragment.
-            var options = new TinyMce.Configuration().DisableValidation();
+            var options = new Selmelio.Module.TinyMce.Configuration().DisableValidation();
 
             options.Plugins.Add(new List<string>() {
                 "fullpage"

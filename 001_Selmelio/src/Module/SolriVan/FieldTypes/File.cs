@@ -1,6 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Module.Do;
-using Selmelio.Module.Files;
 using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.SolriVan.FieldTypes

@@ -1,3 +1,4 @@
+using Selmelio.Core;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Module.Search;
 

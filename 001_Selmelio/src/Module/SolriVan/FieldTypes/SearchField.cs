@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Selmelio.Core;
 using Selmelio.Module.Search;
 using Newtonsoft.Json;
+using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.SolriVan.FieldTypes
 {

@@ -1,5 +1,4 @@
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Fields;
 
 namespace Selmelio.Module.SolriVan.FieldTypes
 {

@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmelio.Core;
-using Selmelio.Core.JqueryJson;
 using Selmelio.Module.Do;
-using GALTEREX.NET8.OpenOfficeXML;
-using GALTEREX.NET8.OpenOfficeXML.DocumentFormat.OpenXml.Drawing.Charts;
-using Selmelio.Modules.OpenXMLSuite;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Module.Pages3;
 namespace Selmelio.Module.SolriVan.FieldTypes

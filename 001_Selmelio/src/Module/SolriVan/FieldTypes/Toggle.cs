@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Selmelio.Modules.OpenXMLSuite;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Module.Do;
 using Selmelio.Core;
-using GALTEREX.NET8.OpenOfficeXML;
 
 namespace Selmelio.Module.SolriVan.FieldTypes
 {

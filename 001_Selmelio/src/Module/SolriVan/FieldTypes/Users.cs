@@ -1,6 +1,5 @@
 using Selmelio.Database.Collections;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Fields;
 
 namespace Selmelio.Module.SolriVan.FieldTypes
 {
@@ -20,7 +19,7 @@ namespace Selmelio.Module.SolriVan.FieldTypes
 		/// <summary>
 		/// Search candidates come from the directory service's user collection.
 		/// </summary>
-		public override OfItems<User> MasterGetter()
+		public override Selmelio.Database.Collections.OfItems<User> MasterGetter()
 		{
 			return API.Users;
 		}

@@ -1,5 +1,3 @@
-using Selmelio.Library.Collections.Object;
-using Selmelio.Library.Collections.Toolbag;
 
 namespace Selmelio.Sitepages.CMS.HtmlElements
 {

@@ -1,4 +1,3 @@
-using GALTEREX.NET8.Website;
 using LibSassHost;
 namespace Selmelio.Sitepages.CMS.Libraries
 {

@@ -64,8 +64,8 @@ namespace Selmelio.Module.APIServer.Views.APIKeyManager
 
             // Each tab gets the loaded key so it reads the key's own capabilities, logs and
             // addresses.
-            this.Tabs.Add(new Capabilities(this, item));
-            this.Tabs.Add(new Logs(this, item));
+            this.Tabs.Add(new Tabs.Capabilities(this, item));
+            this.Tabs.Add(new Tabs.Logs(this, item));
             this.Tabs.Add(new IPAddresses(this, item));
         }
     }

@@ -58,8 +58,8 @@ namespace Selmelio.Module.APIServer.Views.APIServerManager
         {
             Title = "API Server Manager";
 
-            this.Tabs.Add(new APIKeys(this));
-            this.Tabs.Add(new Logs(this));
+            this.Tabs.Add(new Tabs.APIKeys(this));
+            this.Tabs.Add(new Tabs.Logs(this));
         }
     }
 }

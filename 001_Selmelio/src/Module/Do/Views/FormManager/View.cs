@@ -1,7 +1,5 @@
 using Selmelio.Database.Collections;
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.SolriVan.Menus;
-using Selmelio.Module.Do.ModelPlugins.Result;
 using Selmelio.Module.Do.Views.FormManager.Actions;
 using Selmelio.Module.Do.Views.FormManager.Tabs;
 using Selmelio.Sitepages.CMS;

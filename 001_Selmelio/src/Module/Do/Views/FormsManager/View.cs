@@ -1,5 +1,4 @@
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.Do.ModelPlugins.Result;
 using Selmelio.Module.Do.Views.FormsManager.Actions;
 using Selmelio.Module.Do.Views.FormsManager.Tabs;
 using Selmelio.Sitepages.CMS;

@@ -18,7 +18,7 @@ namespace Selmelio.Module.Emails.Views.EmailQueue
             Title = "Emails Manager";
             Tabs.Add(new FailedToSend(this));
             Tabs.Add(new Sent(this));
-            Tabs.Add(new Templates(this));
+            Tabs.Add(new Tabs.Templates(this));
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Selmelio.Module.Emails.Views.EmailQueue
             AddAction(new AssignHook(this));
             AddAction(new CreateTemplate(this));
             AddAction(new RemoveHook(this));
-            AddAction(new Settings(this));
+            AddAction(new Actions.Settings(this));
             AddAction(new Test(this));
             AddAction(new DeleteOld(this));
         }

@@ -1,5 +1,3 @@
-using Selmelio.Core.Extensions;
-using Selmelio.Core.Services.ModuleServices;
 using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;
 using static HtmlAgilityPack.HtmlEntity;

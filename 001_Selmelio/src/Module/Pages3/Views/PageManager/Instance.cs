@@ -38,10 +38,10 @@ namespace Selmelio.Module.Pages3.Views.PageManager
                 SubTitles.Add("<h1>" + page.Name + "</h1>");
                 SubTitles.Add("Page Manager");
 
-                Tabs.Add(new PageSections(this, page));
-                Tabs.Add(new Pages(this, page));
+                Tabs.Add(new Tabs.PageSections(this, page));
+                Tabs.Add(new Tabs.Pages(this, page));
                 Tabs.Add(new SearchTerms(this, page));
-                Tabs.Add(new Page301s(this, page));
+                Tabs.Add(new Tabs.Page301s(this, page));
                 Tabs.Add(new LinkedItems(this, page));
             }
         }

@@ -1,5 +1,4 @@
 using Selmelio.Core;
-using Selmelio.Core.Services.ModuleServices;
 using Selmelio.Module.Do;
 using Newtonsoft.Json;
 using Selmelio.Sitepages.CMS;

@@ -1,6 +1,5 @@
 using Selmelio.Module.SolriVan;
 using Selmelio.Module.Pages3.Views.PagesManager.Tabs;
-using Selmelio.Sitepages.CMS.Renderer.Html.Static.Bootstrap3;
 
 namespace Selmelio.Module.Pages3.Views.PagesManager
 {
@@ -15,10 +14,10 @@ namespace Selmelio.Module.Pages3.Views.PagesManager
 		public override void Configure()
 		{
 			Title = "Pages Manager";
-			Tabs.Add(new Pages(this));
-			Tabs.Add(new Redirects(this));
-			Tabs.Add(new Templates(this));
-			Tabs.Add(new f404s(this));
+			Tabs.Add(new Tabs.Pages(this));
+			Tabs.Add(new Tabs.Redirects(this));
+			Tabs.Add(new Tabs.Templates(this));
+			Tabs.Add(new Tabs.f404s(this));
 		}
 	}
 

@@ -17,7 +17,7 @@ namespace Selmelio.Module.Pages3.Views.PagesManager
 			sliderSection.Buttons.AddManagementButton("Pages Manager", View.Name, "pages3-label", "chrome");
 		}
 
-		public View(iWebsite website) : base(website)
+		public View(Selmelio.Sitepages.CMS.iWebsite website) : base(website)
 		{
 
 		}

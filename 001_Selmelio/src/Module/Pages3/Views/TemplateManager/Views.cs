@@ -1,22 +1,9 @@
-using ArgyleFox.Model.ItemFields;
-using Selmelio.Core.Extensions;
-using Selmelio.Core.LambdaCompilers;
 using Selmelio.Database.Collections;
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.ReSharper;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.PageClasses;
-using Selmelio.Sitepages.CMS.Pages;
-using Selmelio.Sitepages.CMS.Pages.ItemsSaveGame;
 using Selmelio.Sitepages.CMS.Views;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Notes;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Refreshers;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables.Links;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Toolbar;
-using AddButton = Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Buttons.AddButton;
-using SubRequester = Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Requesters.SubRequester;
 
 namespace Selmelio.Module.Pages3.Views.TemplateManager
 {

@@ -1,12 +1,8 @@
 using Selmelio.Core;
 using Selmelio.Module.Do;
-using Selmelio.Modules.OpenXMLSuite;
 using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 using System;
-using GALTEREX.NET8.OpenOfficeXML;
-using GALTEREX.NET8.OpenOfficeXML.CustomXmlSchemaReferencesPart1;
-using Selmelio.Sitepages.CMS.HttpParameters.Collections;
 
 namespace Selmelio.Module.SolriVan.FieldTypes.Code
 {

@@ -1,12 +1,7 @@
 using System;
 using Selmelio.Core;
-using Selmelio.Module.CoreModels;
 using Selmelio.Module.Do;
-using Selmelio.Modules.OpenXMLSuite;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Views.Json;
-using GALTEREX.NET8.OpenOfficeXML;
-using GALTEREX.NET8.OpenOfficeXML.DocumentFormat.OpenXml.Office.CustomUI;
 using Newtonsoft.Json;
 
 namespace Selmelio.Module.SolriVan.FieldTypes.Code

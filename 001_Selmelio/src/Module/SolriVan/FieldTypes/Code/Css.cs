@@ -1,20 +1,10 @@
 using Selmelio.Core;
 using Selmelio.Module.Do;
-using Selmelio.Modules.OpenXMLSuite;
 using Selmelio.Module.Pages3;
 using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 using System;
-using Selmelio.Sitepages.CMS.Views.Json;
-using Selmelio.Sitepages.CMS.XForms.Managers;
-using GALTEREX.NET8.OpenOfficeXML;
-using GALTEREX.NET8.OpenOfficeXML.AdditionalCharacteristics;
-using GALTEREX.NET8.OpenOfficeXML.CustomXmlSchemaReferencesPart1;
-using GALTEREX.NET8.OpenOfficeXML.DocumentFormat.OpenXml.Bibliography;
-using GALTEREX.NET8.OpenOfficeXML.DocumentFormat.OpenXml.Office2019.Drawing.Diagram11SP;
-using GALTEREX.NET8.OpenOfficeXML.DocumentFormat.OpenXml.Wordprocessing;
 using Selmelio.Sitepages.CMS.Libraries;
-using Selmelio.Module.CoreModels;
 namespace Selmelio.Module.SolriVan.FieldTypes.Code
 {
     /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using Selmelio.Sitepages.CMS;
-using GALTEREX.NET8.OpenOfficeXML;
-using GALTEREX.NET8.OpenOfficeXML.CustomXmlSchemaReferencesPart1;
 namespace Selmelio.Module.SolriVan.FieldTypes.Code
 {
     /// <summary>

@@ -1,9 +1,7 @@
 using System;
 using Selmelio.Core;
-using Selmelio.Module.CoreModels;
 using Selmelio.Module.Do;
 using Selmelio.Sitepages.CMS;
-using GALTEREX.NET8.OpenOfficeXML;
 using Newtonsoft.Json;
 namespace Selmelio.Module.SolriVan.FieldTypes.Code
 {

@@ -1,9 +1,6 @@
 using System;
 using Selmelio.Module.Do;
 using Selmelio.Sitepages.CMS;
-using GALTEREX.NET8.OpenOfficeXML;
-using GALTEREX.NET8.OpenOfficeXML.DocumentFormat.OpenXml.Office.CustomUI;
-using GALTEREX.NET8.OpenOfficeXML.DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Selmelio.Module.SolriVan.FieldTypes.Code
 {

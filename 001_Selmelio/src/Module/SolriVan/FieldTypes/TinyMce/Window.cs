@@ -2,20 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmelio.Core;
-using Selmelio.Core.JqueryJson;
-using Selmelio.Modules.OpenXMLSuite;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Module.Do;
 using Selmelio.Sitepages.CMS.HtmlElements;
-using Selmelio.Sitepages.CMS.Views.List;
-using GALTEREX.NET8.OpenOfficeXML.DocumentFormat.OpenXml.Bibliography;
 using Newtonsoft.Json;
-using Selmelio.Sitepages.CMS.HttpParameters;
-using Selmelio.Sitepages.CMS.HttpParameters.Collections;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
-using Selmelio.Sitepages.CMS.Modules;
 using System.Text;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Cards;
 
 namespace Selmelio.Module.SolriVan.FieldTypes.TinyMce
 {

@@ -1,6 +1,3 @@
-using Selmelio.Sitepages.CMS.Datastores;
-using Selmelio.Sitepages.CMS.Datastores.ArgyleFox;
-using Selmelio.Sitepages.CMS.Securities;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 
 namespace Selmelio.Module.SolriVan.Views.ControlPanelManagerView {

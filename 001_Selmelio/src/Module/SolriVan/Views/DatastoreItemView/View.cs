@@ -1,7 +1,5 @@
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Forms;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tabs;
 using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.SolriVan.Views.DatastoreItemView

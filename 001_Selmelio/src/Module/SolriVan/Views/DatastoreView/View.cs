@@ -1,6 +1,5 @@
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tabs;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views;
 

@@ -26,7 +26,7 @@ namespace Selmelio.Module.SolriVan.Views.InstanceConfigurationManager
                 {
                         this.Title = "Instance Configuration Manager";
                         Tabs.Add(new Exceptions(this));
-                        Tabs.Add(new Modules(this));
+                        Tabs.Add(new Tabs.Modules(this));
                 }
         }
 }

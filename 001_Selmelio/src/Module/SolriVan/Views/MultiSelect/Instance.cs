@@ -1,10 +1,7 @@
 using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Fields;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Lists;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tabs;
 
 namespace Selmelio.Module.SolriVan.Views.MultiSelect {
 	/// <summary>

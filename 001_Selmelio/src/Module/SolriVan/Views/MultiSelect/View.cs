@@ -2,7 +2,6 @@ using Selmelio.Core;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tabs;
 
 namespace Selmelio.Module.SolriVan.Views.MultiSelect {
 	/// <summary>

@@ -2,8 +2,6 @@ using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Forms;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Panels;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
 
 namespace Selmelio.Module.SolriVan.Views.PermissionsManager {

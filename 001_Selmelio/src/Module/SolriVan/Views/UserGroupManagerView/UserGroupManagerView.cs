@@ -3,12 +3,7 @@ using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using System.Linq;
 using Selmelio.Core;
-using GALTEREX.NET8.OpenOfficeXML.DocumentFormat.OpenXml.Office.CustomUI;
-using GALTEREX.NET8.OpenOfficeXML.DocumentFormat.OpenXml.Office2010.ExcelAc;
 using Newtonsoft.Json;
-using Selmelio.Core.JqueryJson;
-using Selmelio.Sitepages.CMS.Modules;
-using Selmelio.Database.Constraints;
 using Selmelio.Module.SolriVan;
 
 namespace Selmelio.Module.SolriVan.Views.UserGroupManagerView

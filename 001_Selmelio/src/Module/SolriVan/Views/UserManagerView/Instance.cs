@@ -25,8 +25,8 @@ namespace Selmelio.Module.SolriVan.Views.UserManagerView
 
 			this.Title = user.Name;
 			SubTitles.Add("User Manager");
-			Tabs.Add(new Roles(this, user));
-			Tabs.Add(new Emails(this, user));
+			Tabs.Add(new Tabs.Roles(this, user));
+			Tabs.Add(new Tabs.Emails(this, user));
 			// Successful and failed logins share one group, so they show as two tabs under Logins.
 			Tabs.AddGroup("Logins", new Tab<SolriVanRequest>[] { new Logins(this, user), new FailedLogins(this, user) });
 			Tabs.Add(new Sessions(this, user));

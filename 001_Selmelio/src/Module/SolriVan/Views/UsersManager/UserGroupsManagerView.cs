@@ -1,10 +1,6 @@
-using Selmelio.Database.Models;
 using Selmelio.Module.Do;
 using Selmelio.Module.FontAwesome;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Datastores;
-using Selmelio.Sitepages.CMS.Datastores.ArgyleFox;
-using Selmelio.Sitepages.CMS.Datastores.Events;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 
 namespace Selmelio.Module.SolriVan.Views.UsersManager {

@@ -49,7 +49,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews {
 		/// <summary>
 		/// With no icon set, a random icon is chosen for each action instance.
 		/// </summary>
-		public string Icon { get; protected set; } = FontAwesome.Icons.Random();
+		public string Icon { get; protected set; } = Icons.Random();
 		public bool RefreshAfter { get; protected set; } = true;
 		public string ButtonTemplate { get; set; } = ActionBase<TRequest>.ActionButtonTemplate;
 

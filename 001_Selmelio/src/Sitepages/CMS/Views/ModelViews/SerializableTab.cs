@@ -1,5 +1,3 @@
-using Selmelio.Library.Server;
-using Selmelio.Module.Pages3.HtmlElements;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Serializables;
 using System;
 using System.Linq.Expressions;

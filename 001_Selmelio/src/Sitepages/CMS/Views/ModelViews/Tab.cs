@@ -13,7 +13,6 @@ using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
 
 using HtmlAgilityPack;
 using Selmelio.Core;
-using Selmelio.Modules.Orm;
 using System.Linq.Expressions;
 
 namespace Selmelio.Sitepages.CMS.Views.ModelViews

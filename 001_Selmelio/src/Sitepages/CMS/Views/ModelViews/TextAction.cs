@@ -1,6 +1,4 @@
 using Selmelio.Core;
-using Selmelio.Core.Common;
-using Selmelio.Core.Generics;
 
 namespace Selmelio.Sitepages.CMS.Views.ModelViews {
 	public abstract class TextAction<TRequest, T> : InternalAction<TRequest, T>

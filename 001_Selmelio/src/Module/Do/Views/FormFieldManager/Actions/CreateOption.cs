@@ -3,7 +3,6 @@ using System;
 using Newtonsoft.Json;
 
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.SolriVan.Pages.Pages.Editor.RegistryFileModel;
 using Selmelio.Module.Do.Capabilities;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Core;

@@ -5,10 +5,8 @@ using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Module.Do.Capabilities;
 using Selmelio.Core;
 using Selmelio.Module.Do.Fields;
-using Selmelio.Module.SolriVan.Pages.Pages.Editor.RegistryFileModel;
 using Selmelio.Module.Pages3.Content;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Module.Do._MySqlTable.ModelView;
 
 namespace Selmelio.Module.Do.Views.FormFieldManager.Tabs
 {

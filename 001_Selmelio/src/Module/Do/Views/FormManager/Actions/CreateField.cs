@@ -1,7 +1,5 @@
 using Selmelio.Core;
-using Selmelio.Database.RecordChange;
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.Do.ModelPlugins.Result;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using System;
@@ -81,7 +79,7 @@ public partial class CreateField : PluginViewAction
     /// <returns></returns>
     public override Input Input(InstanceRequest<ArgyleFoxRequest> req)
     {
-        Input input = new Input() { Title = LABEL, Type = Selmelio.Sitepages.CMS.Input.Types.Plain };
+        Input input = new Input() { Title = LABEL, Type = Selmelio.Module.Do.Input.Types.Plain };
         input.AddField("Question", InputFieldTypes.ShortText, "name");
         // Offers every InputFieldTypes value, with ShortText preselected.
         input.AddField<InputFieldTypes>("Type", "fieldtype", InputFieldTypes.ShortText);

@@ -1,7 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.SolriVan.Views.Editor.Actions;
-using Selmelio.Module.Do.ModelPlugins.Result;
 using System.Linq;
 
 namespace Selmelio.Module.Do.Views.FormManager.Tabs;

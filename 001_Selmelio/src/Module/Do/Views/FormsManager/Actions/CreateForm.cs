@@ -1,5 +1,4 @@
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.Do.ModelPlugins.Result;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using System;
 

@@ -1,7 +1,4 @@
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.SolriVan.Menus;
-using Selmelio.Module.SolriVan.Options;
-using Selmelio.Module.Do.ModelPlugins.Result;
 using Selmelio.Module.Do.Views.FormsManager.Actions;
 using System.Linq;
 

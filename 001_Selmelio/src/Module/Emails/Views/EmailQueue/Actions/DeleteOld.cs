@@ -51,7 +51,7 @@ namespace Selmelio.Module.Emails.Views.EmailQueue.Actions
         }
         public override Input Input(InstanceRequest<SolriVanRequest> req)
         {
-            Input input = new Input { Title = "Delete Old Emails...", Type = Input.Types.Modal };
+            Input input = new Input { Title = "Delete Old Emails...", Type = Do.Input.Types.Modal };
             // Defaults to 90 days.
             input.AddField("Delete all emails older than this many days", InputFieldTypes.Integer, "days", "90");
             return input;

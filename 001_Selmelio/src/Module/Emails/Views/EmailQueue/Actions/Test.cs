@@ -45,7 +45,7 @@ namespace Selmelio.Module.Emails.Views.EmailQueue.Actions
         }
         public override Input Input(InstanceRequest<SolriVanRequest> req)
         {
-            Input input = new Input { Type = Input.Types.Default, Title = "Send a Test Email..." };
+            Input input = new Input { Type = Do.Input.Types.Default, Title = "Send a Test Email..." };
             input.AddField("Email Address To Send To", InputFieldTypes.Text, "email");
             return input;
         }

@@ -25,7 +25,7 @@ namespace Selmelio.Module.Emails.Views.EmailQueue.Tabs
             // Tables
             var emails = AddTable(() => API.Emails.All.Values.Where(em => em.IsQueued).OrderByDescending(pp => pp.Id));
             emails.Columns.Add("Id", (i) => i.Id).OrderBy(true);
-            emails.Columns.Add("Date", (i) => i.Date, OrderBy: true);
+            emails.Columns.Add("Date", (i) => i.Date).OrderBy(true);
             emails.Columns.Add("Subject", (i) => i.Subject);
             emails.Columns.Add("Error Message", (i) => i.ErrorMessages);
             emails.Columns.Add("To", (i)=> i.Recipients.All.Select(r => r.EmailAddress).ToUL());

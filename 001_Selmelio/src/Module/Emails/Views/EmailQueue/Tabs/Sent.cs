@@ -25,7 +25,7 @@ namespace Selmelio.Module.Emails.Views.EmailQueue.Tabs
             // Tables
             var emails = AddTable(() => API.Emails.All.Values.Where(em=>em.IsSent).OrderByDescending(pp=>pp.Id));
             emails.Columns.Add("Id", (i) => i.Id).OrderBy(true);
-            emails.Columns.Add("Date", (i) => i.Date, OrderBy: true);
+            emails.Columns.Add("Date", (i) => i.Date).OrderBy(true);
             emails.Columns.Add("Subject", (i) => i.Subject);
             emails.Columns.Add("To", (i) => i.Recipients.All.Select(r => r.EmailAddress).ToUL());
             // Entities keep the address from being read as an HTML tag.

@@ -31,9 +31,9 @@ namespace Selmelio.Module.Emails.Views.EmailView.Tabs
             recipients.Columns.AddEditButton();
             // Toggling sets IsSent on the single recipient only; the parent email's state is not
             // changed here.
-            recipients.Columns.AddToggleButton(name: "Sent?", 
-                                               set: delegate (EmailRecipient r, bool status) { r.IsSent = status; }, 
-                                               get: (r) => r.IsSent);
+            recipients.Columns.AddToggleButton(label: "Sent?", 
+                                               updateHandler: delegate (EmailRecipient r, bool status) { r.IsSent = status; }, 
+                                               statusGetter: (r) => r.IsSent);
         }
     }
 }

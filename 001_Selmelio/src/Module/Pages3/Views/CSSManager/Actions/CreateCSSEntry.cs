@@ -10,7 +10,7 @@ namespace Selmelio.Module.Pages3.Views.CSSManager.Actions
         public const string ACTION = "create-css";
         public const string LABEL = "Add a CSS Entry";
 
-        private API API => WEBSITE.PagesAPI();
+        private Selmelio.Module.Pages3.API API => WEBSITE.PagesAPI();
 
         public CreateCSSEntry(PluginView view) : base(view)
         {

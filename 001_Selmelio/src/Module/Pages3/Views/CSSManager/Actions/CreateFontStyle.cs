@@ -1,6 +1,7 @@
 namespace Selmelio.Module.Pages3.Views.CSSManager.Actions
 {
     using System;
+    using Selmelio.Core;
     using Selmelio.Sitepages.CMS.Views.ModelViews;
     using Selmelio.Module.SolriVan;
     using Selmelio.Module.Do;
@@ -10,7 +11,7 @@ namespace Selmelio.Module.Pages3.Views.CSSManager.Actions
         public const string ACTION = "create-site-font-style";
         public const string LABEL = "Add a Font Style";
 
-        private API API => WEBSITE.PagesAPI();
+        private Selmelio.Module.Pages3.API API => WEBSITE.PagesAPI();
 
         public CreateFontStyle(PluginView view) : base(view)
         {

@@ -10,7 +10,7 @@ namespace Selmelio.Module.Pages3.Views.CSSManager.Actions
         public const string ACTION = "UploadCSSFile";
         public const string LABEL = "Upload a CSS File";
 
-        private API API => WEBSITE.PagesAPI();
+        private Selmelio.Module.Pages3.API API => WEBSITE.PagesAPI();
 
         public UploadCSSFile(PluginView view) : base(view)
         {

@@ -1,4 +1,3 @@
-using Selmelio.Core.Objects.Containers;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using System.Collections.Generic;

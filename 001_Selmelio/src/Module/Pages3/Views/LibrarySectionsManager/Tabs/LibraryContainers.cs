@@ -1,4 +1,3 @@
-using Selmelio.Core.Objects.Containers;
 using Selmelio.Database.Collections;
 using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;

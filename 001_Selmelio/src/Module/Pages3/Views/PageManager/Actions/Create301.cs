@@ -1,6 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Module.SolriVan;
-using Selmelio.Sitepages.CMS.Data.Website3;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,5 @@
 using Selmelio.Module.SolriVan;
 using Selmelio.Module.Do;
-using Selmelio.Sitepages.CMS.Data;
-using Selmelio.Sitepages.CMS.Data.Http;
-using Selmelio.Sitepages.CMS.Data.Website3;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using System;
 

@@ -1,5 +1,4 @@
 using Selmelio.Module.SolriVan;
-using Selmelio.Sitepages.CMS.Data.Website3;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using System;
 

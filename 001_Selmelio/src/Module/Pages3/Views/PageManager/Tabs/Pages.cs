@@ -1,4 +1,5 @@
 using Selmelio.Module.SolriVan;
+using Selmelio.Core;
 using Selmelio.Module.Attributes;
 using Selmelio.Module.Pages3.Views.PageManager.Actions;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins;

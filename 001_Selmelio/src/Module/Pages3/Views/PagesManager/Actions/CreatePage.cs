@@ -1,9 +1,6 @@
 using Selmelio.Core;
 using Selmelio.Module.SolriVan;
 using Selmelio.Module.Do;
-using Selmelio.Sitepages.CMS.Data;
-using Selmelio.Sitepages.CMS.Data.Http;
-using Selmelio.Sitepages.CMS.Data.Website3;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using System;
 using System.Linq;

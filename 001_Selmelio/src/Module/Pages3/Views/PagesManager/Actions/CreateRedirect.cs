@@ -3,8 +3,6 @@ using System;
 using Selmelio.Core;
 using Selmelio.Module.SolriVan;
 using Selmelio.Module.Do;
-using Selmelio.Sitepages.CMS.Data;
-using Selmelio.Sitepages.CMS.Data.Website3;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 
 namespace Selmelio.Module.Pages3.Views.PagesManager.Actions

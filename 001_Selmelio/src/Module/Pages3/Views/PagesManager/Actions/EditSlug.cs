@@ -1,7 +1,6 @@
 using Selmelio.Module.SolriVan;
 using Selmelio.Module.Pages3.Views.PageManager.Actions;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap3.Dom;
 
 namespace Selmelio.Module.Pages3.Views.PagesManager.Actions
 {

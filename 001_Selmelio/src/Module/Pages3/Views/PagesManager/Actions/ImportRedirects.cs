@@ -1,7 +1,6 @@
 using Selmelio.Module.SolriVan;
 using Selmelio.Module.SolriVan.Actions;
 using Selmelio.Module.Do;
-using Selmelio.Sitepages.CMS.Data;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 
 namespace Selmelio.Module.Pages3.Views.PagesManager.Actions

@@ -2,11 +2,7 @@ using Selmelio.Module.SolriVan;
 using Selmelio.Module.Pages3.Views.PagesManager.Actions;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
 using System.Linq;
-using static Selmelio.Database.Query;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Dom;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Widgets;
 using Table = Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables.Table;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap4.Dom;
 
 namespace Selmelio.Module.Pages3.Views.PagesManager.Tabs
 {

@@ -2,14 +2,9 @@ using Selmelio.Database;
 using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
 using System.Linq;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap3.Dom;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Widgets;
 using Table = Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables.Table;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Dom;
 
 
-using static Selmelio.Database.Query;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap4.Dom;
 using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.Pages3.Views.PagesManager.Tabs

@@ -2,14 +2,8 @@ using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
 using System;
 using System.Linq;
-using static Selmelio.Database.Query;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap3.Dom;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Dom;
 using Table = Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables.Table;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Widgets;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap4.Dom;
 using static Selmelio.Module.ChartJs.Model.Types;
-using Holder = Selmelio.Sitepages.CMS.Renderer.Html.HTML<Selmelio.Module.SolriVan.ArgyleFoxRequest>;
 
 namespace Selmelio.Module.Pages3.Views.PagesManager.Tabs
 {

@@ -1,6 +1,5 @@
 using Selmelio.Database.Collections;
 using Selmelio.Module.SolriVan;
-using Selmelio.Module.ReSharper;
 using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.Pages3.Views.TemplateManager.Tabs

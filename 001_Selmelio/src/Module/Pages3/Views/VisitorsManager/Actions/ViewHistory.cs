@@ -1,9 +1,7 @@
 using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap3.Dom;
 using Selmelio.Module.Pages3.Views.PagesManager;
 using System;
-using Img = Selmelio.Export.ExportImage;
 
 namespace Selmelio.Module.Pages3.Views.VisitorsManager.Actions
 {

@@ -6,18 +6,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using static Selmelio.Database.Query;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap3.Dom;
 using Selmelio.Module.Pages3;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Dom;
 using Table = Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables.Table;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Widgets;
 using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 using Selmelio.Core;
-using static Selmelio.Export.Export;
-using Two = Selmelio.Module.Pages3.Views.PagesManager.Two;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap4.Dom;
 
 namespace Selmelio.Module.Pages3.Views.VisitorsManager.Tabs
 {
@@ -53,7 +46,7 @@ namespace Selmelio.Module.Pages3.Views.VisitorsManager.Tabs
 
         public override void Configure()
         {
-            AddChart(ChartGetter);
+            this.AddChart(ChartGetter);
         }
 
         private Chart ChartGetter()

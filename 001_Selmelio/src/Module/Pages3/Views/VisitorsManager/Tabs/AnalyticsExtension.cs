@@ -1,5 +1,4 @@
 using Selmelio.Core;
-using Selmelio.Database.Helpers;
 using System;
 using System.Collections.Concurrent;
 

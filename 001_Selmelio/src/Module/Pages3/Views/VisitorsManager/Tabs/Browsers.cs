@@ -5,18 +5,11 @@ using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Selmelio.Database.Query;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap3.Dom;
 using Selmelio.Module.Pages3;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Dom;
 using Table = Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables.Table;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Widgets;
 using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 using Selmelio.Core;
-using static Selmelio.Export.Export;
-using Two = Selmelio.Module.Pages3.Views.PagesManager.Two;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap4.Dom;
 
 namespace Selmelio.Module.Pages3.Views.VisitorsManager.Tabs
 {
@@ -48,7 +41,7 @@ namespace Selmelio.Module.Pages3.Views.VisitorsManager.Tabs
         
         public override void Configure()
         {
-            AddChart(ChartGetter);
+            this.AddChart(ChartGetter);
         }
 
         private Chart ChartGetter()

@@ -6,7 +6,6 @@ using Selmelio.Sitepages.CMS;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Selmelio.Module.ReSharper;
 
 namespace Selmelio.Module.Pages3.Views.VisitorsManager.Tabs
 {

@@ -3,11 +3,8 @@ using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
 using Selmelio.Module.Pages3.Views.VisitorsManager.Actions;
 using System.Linq;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Dom;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Vanilla.Widgets;
 using Selmelio.Core;
 using Table = Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables.Table;
-using static Selmelio.Sitepages.CMS.Renderer.Html.Async.Bootstrap4.Dom;
 
 
 namespace Selmelio.Module.Pages3.Views.VisitorsManager.Tabs

@@ -45,7 +45,7 @@ public class PublishKeywordPages : PluginViewAction
         var input = new Input
         {
             Title = Label,
-            Type = Selmelio.Sitepages.CMS.Views.ModelViews.Input.Types.Form
+            Type = Selmelio.Module.Do.Input.Types.Form
         };
 
         // The confirmation is the only input; the action carries no parameters of its own.

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Selmelio.Core;
-using Selmelio.Core.JqueryJson;
 using Newtonsoft.Json;
 
 namespace Selmelio.Module.SolriVan.RealityEngine.Requests.Authenticate

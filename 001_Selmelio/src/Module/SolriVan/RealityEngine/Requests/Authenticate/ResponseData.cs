@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Selmelio.Core;
-using Selmelio.Core.JqueryJson;
 using Newtonsoft.Json;
 
 namespace Selmelio.Module.SolriVan.RealityEngine.Requests.Authenticate

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Selmelio.Core;
-using Selmelio.Core.JqueryJson;
 using Selmelio.Module.SolriVan.RealityEngine.Requests.Authenticate;
 using Newtonsoft.Json;
 

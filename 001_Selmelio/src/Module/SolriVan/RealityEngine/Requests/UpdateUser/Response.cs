@@ -1,6 +1,5 @@
 using System;
 using Selmelio.Core;
-using Selmelio.Core.JqueryJson;
 using Newtonsoft.Json;
 using static System.Net.Mime.MediaTypeNames;
 

@@ -1,6 +1,5 @@
 using System;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Module.Plugin;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Core;
 using Selmelio.Module.Logs;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Selmelio.Module.Do;
-using Selmelio.Module.Plugin;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Module.Pages3;

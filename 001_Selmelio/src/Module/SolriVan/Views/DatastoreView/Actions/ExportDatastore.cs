@@ -1,5 +1,4 @@
 using System.IO.Compression;
-using Selmelio.Module.Plugin;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views;
 using Selmelio.Sitepages.CMS.Views.ModelViews;

@@ -1,6 +1,5 @@
 using System;
 using Selmelio.Module.Do;
-using Selmelio.Module.Plugin;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Module.Pages3;

@@ -1,5 +1,4 @@
 using System;
-using Selmelio.Module.Plugin;
 using Selmelio.Sitepages.CMS;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Module.Pages3;

@@ -65,10 +65,10 @@ namespace Selmelio.Module.SolriVan.Views.InstanceConfigurationManager.Actions
                 Fields = new ()
                 {
                     new EnumField<EnvironmentType>("mode", "Mode", WEBSITE.ENVIRONMENT.Type).SetColumnsTo(2),
-                    new ToggleField("hourlyjobs", "Hourly Cron Jobs", WEBSITE.ENVIRONMENT.HasHourlyJobs),
-                    new ToggleField("dailyjobs", "Daily Cron Jobs", WEBSITE.ENVIRONMENT.HasDailyJobs),
-                    new ToggleField("sslenabled", "SSL Enabled", WEBSITE.ENVIRONMENT.Ssl?.IsEnabled),
-                    new TextField("domain", "Domain", WEBSITE.ENVIRONMENT.Ssl?.Domain),
+                    new Do.Fields.ToggleField("hourlyjobs", "Hourly Cron Jobs", WEBSITE.ENVIRONMENT.HasHourlyJobs),
+                    new Do.Fields.ToggleField("dailyjobs", "Daily Cron Jobs", WEBSITE.ENVIRONMENT.HasDailyJobs),
+                    new Do.Fields.ToggleField("sslenabled", "SSL Enabled", WEBSITE.ENVIRONMENT.Ssl?.IsEnabled),
+                    new Do.Fields.TextField("domain", "Domain", WEBSITE.ENVIRONMENT.Ssl?.Domain),
                 }
             };
         }

@@ -18,8 +18,8 @@ namespace Selmelio.Module.SolriVan.Views.InstanceConfigurationManager.Tabs
 			// Newest last occurrence comes first; ties fall back to the newest first occurrence.
 			Table<SolriVanRequest,Selmelio.Sitepages.CMS.Exception_> em = AddTable(() => WEBSITE.Exceptions.All.Values.OrderByDescending(c => c.LastOccurence).ThenByDescending(c => c.FirstOccurence));
 
-			em.Columns.Add("Last Occurence", i => i.LastOccurence, allowSorting: true);
-			em.Columns.Add("First Occurence", i => i.FirstOccurence, allowSorting: true);
+			em.Columns.Add("Last Occurence", i => i.LastOccurence, true);
+			em.Columns.Add("First Occurence", i => i.FirstOccurence, true);
 			// Quantity counts repeats of the same exception, which share one row.
 			em.Columns.Add("Total Occurences", i => i.Quantity);
 			em.Columns.Add("Exception", i => i.Name);

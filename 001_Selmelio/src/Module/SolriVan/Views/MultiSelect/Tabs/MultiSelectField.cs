@@ -2,13 +2,8 @@ using Selmelio.Core;
 using Selmelio.Database;
 using Selmelio.Database.Collections;
 using Selmelio.Sitepages.CMS;
-using Selmelio.Sitepages.CMS.Fields;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Forms;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Lists;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tabs;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Panels;
 
 namespace Selmelio.Module.SolriVan.Views.MultiSelect.Tabs {
 	/// <summary>

@@ -8,7 +8,7 @@ namespace Selmelio.Module.SolriVan.Views.UserManagerView.Actions
 	{
 		public const string ACTION = "change-password";
 			
-		public ChangePassword(Sitepages.CMS.Views.ModelViews.Plugins.PluginView view) : base(view) 
+		public ChangePassword(PluginView view) : base(view) 
 		{
 			Icon = "history";
 			ContainsInput = true;

@@ -28,7 +28,7 @@ namespace Selmelio.Module.SolriVan.Views.UserManagerView.Tabs
 			// address.
 			Table<SolriVanRequest,Email> table = this.AddTable(() => WEBSITE.EmailsAPI().Emails.All.Values.Where(e => e.ListOfRecipients.Contains(Parent.Email)) );
 			
-			table.Columns.Add("Date", (e) => e.Date, allowSorting: true);
+			table.Columns.Add("Date", (e) => e.Date, true);
 			table.Columns.Add("Subject", (e) => e.Subject);
 			table.Columns.Add("Queued?", (e) => e.IsQueued);
 			table.Columns.Add("Sent?", (e) => e.IsSent);

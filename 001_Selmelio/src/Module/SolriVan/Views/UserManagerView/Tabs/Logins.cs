@@ -19,7 +19,7 @@ namespace Selmelio.Module.SolriVan.Views.UserManagerView.Tabs
 		public override void Configure()
 		{
 			// Reads only this user's successful logins, sorted by date by default; this Date
-			// column is not user-sortable, unlike the failed-logins one.
+			// column shows the date only, unlike the failed-logins one, which adds the time.
 			Table<SolriVanRequest,UserLogin> table = this.AddTable(() => Parent.Logins.Ordered);
 
 			table.Columns.Add("Date", (e) => e.Date).OrderBy(true);
@@ -42,11 +42,11 @@ namespace Selmelio.Module.SolriVan.Views.UserManagerView.Tabs
 
 		public override void Configure()
 		{
-			// Failed attempts are kept apart from successful ones and are sortable by date, newest
+			// Failed attempts are kept apart from successful ones and dated with their time, newest
 			// order set by OrderBy(true).
 			Table<SolriVanRequest,UserFailedLogin> table = this.AddTable(() => Parent.FailedLogins.Ordered);
 
-			table.Columns.Add("Date", (e) => e.Date, allowSorting: true).OrderBy(true);
+			table.Columns.Add("Date", (e) => e.Date, true).OrderBy(true);
 			table.Columns.Add("IP Address", (e) => e.IpAddress);
 		}
 	}

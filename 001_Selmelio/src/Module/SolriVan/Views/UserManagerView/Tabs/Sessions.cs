@@ -22,7 +22,7 @@ namespace Selmelio.Module.SolriVan.Views.UserManagerView.Tabs
 			Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables.Table<SolriVanRequest,UserSession> table = this.AddTable(() => Parent.Sessions.Ordered);
 
 			// OrderBy(true) makes this column the default sort of the table.
-			table.Columns.Add("Date", (e) => e.LastRequest, allowSorting: true).OrderBy(true);
+			table.Columns.Add("Date", (e) => e.LastRequest, true).OrderBy(true);
 			table.Columns.Add("IP Address", (e) => e.IpAddress);
 			table.Columns.Add("Browser", (e) => e.UserAgent);
 		}

@@ -1,11 +1,7 @@
 using System;
 using Selmelio.Core;
-using Selmelio.Database.Interfaces;
-using Selmelio.Database.Models;
 using Selmelio.Module.Do;
 using Selmelio.Module.FontAwesome;
-using Selmelio.Sitepages.CMS.Datastores;
-using Selmelio.Sitepages.CMS.Datastores.ArgyleFox;
 using Selmelio.Sitepages.CMS.Views.ModelViews;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables;
 

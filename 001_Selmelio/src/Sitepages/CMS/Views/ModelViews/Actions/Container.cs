@@ -18,7 +18,7 @@ public class Container<TRequest> : InternalAction<TRequest>
     public override string Name => ACTION;
     public override string Label => "";
 
-    public override Func<Selmelio.Module.Do.InstanceRequest<TRequest>, bool> Invoke => OnRequest;
+    public override Func<InstanceRequest<TRequest>, bool> Invoke => OnRequest;
 
     /// <summary>
     /// Puts the container built from the request into "data" for the client; this path always

@@ -1,6 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Module.Do;
-using Selmelio.Module.GetForms.Input;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Actions;
 
 namespace Selmelio.Sitepages.CMS.Views.ModelViews.Actions;

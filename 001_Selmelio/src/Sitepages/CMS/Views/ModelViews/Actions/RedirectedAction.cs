@@ -1,4 +1,3 @@
-using GALTEREX.NET8.OpenOfficeXML;
 using Selmelio.Module.Do;
 using System.Collections.Generic;
 

@@ -21,7 +21,7 @@ public abstract class SetAsDefault<TRequest,T> : InternalAction<TRequest,T>
     }
 
 
-    public override Func<Selmelio.Module.Do.InstanceRequest<TRequest>, bool> Invoke => OnRequest;
+    public override Func<InstanceRequest<TRequest>, bool> Invoke => OnRequest;
 
     /// <summary>
     /// The id comes from req.GetIdFor(this); an unknown id fails with "item not found." and leaves

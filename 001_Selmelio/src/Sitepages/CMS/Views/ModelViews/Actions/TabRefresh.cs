@@ -18,7 +18,7 @@ public class TabRefresh<TRequest> : InternalAction<TRequest>
     public override string Name => ACTION;
     public override string Label => "";
 
-    public override Func<Selmelio.Module.Do.InstanceRequest<TRequest>, bool> Invoke => OnRequest;
+    public override Func<InstanceRequest<TRequest>, bool> Invoke => OnRequest;
 
     /// <summary>
     /// The tab name comes from the request's "name" value; unlike GetTab, the instance is not

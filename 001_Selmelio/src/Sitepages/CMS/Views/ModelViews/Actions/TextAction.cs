@@ -1,7 +1,5 @@
-using Selmelio.Core.WebsiteRequest;
 using Selmelio.Module.Pages3;
 using Selmelio.Module.Pages3.Content;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tabs;
 using Microsoft.AspNetCore.Http;
 using System.Net;
 

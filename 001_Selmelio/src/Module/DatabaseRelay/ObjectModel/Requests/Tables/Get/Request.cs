@@ -1,5 +1,4 @@
 using Selmelio.Core;
-using Selmelio.Module.APIServer.Middleware;
 using Selmelio.Sitepages.CMS;
 using Newtonsoft.Json;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using System.Data.Common;
 using Selmelio.Module;
-using Selmelio.Module.Web.Links;
 
 namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Calendars {
     /// <summary>

@@ -1,4 +1,3 @@
-using Selmelio.BaseBusiness;
 using Selmelio.Core;
 
 namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Calendars

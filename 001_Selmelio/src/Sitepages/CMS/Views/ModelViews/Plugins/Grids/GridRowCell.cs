@@ -36,7 +36,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Grids
                     Row.Item.Id, 
                     Row.Table.ValueFor(Column.Item, Row.Item), 
                     string.Empty,
-                    data: new Dictionary<string, string> { { "x", Column.Item.Id.ToString() } }
+                    vars: new Dictionary<string, string> { { "x", Column.Item.Id.ToString() } }
                 )
             );
             return builder.Append("</td>");

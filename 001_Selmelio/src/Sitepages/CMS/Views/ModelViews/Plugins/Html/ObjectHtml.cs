@@ -1,8 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using Selmelio.Core;
-using Selmelio.Module.Pages3.Content.Web.Tables;
-using Selmelio.Core.Http;
 
 namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Html {
     /// <summary>

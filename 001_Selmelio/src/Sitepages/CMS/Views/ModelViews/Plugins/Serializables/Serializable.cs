@@ -11,6 +11,6 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Serializables
         /// Filled by SerializablePlugin with the buttons keyed by action name just before
         /// serialization.
         /// </summary>
-        public Dictionary<string, Button> Actions { get; internal set; }
+        public Dictionary<string, Selmelio.Module.Pages3.Content.Button> Actions { get; internal set; }
     }
 }

@@ -38,9 +38,9 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Serializables
             return s;
         }
 
-        private Dictionary<string, Button> GetButtons()
+        private Dictionary<string, Selmelio.Module.Pages3.Content.Button> GetButtons()
         {
-            var buttons = new Dictionary<string, Button>();
+            var buttons = new Dictionary<string, Selmelio.Module.Pages3.Content.Button>();
             var view = Tab.View;
 
             var actions = view.Actions.Where(i => i.IsButton).ToArray();

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text;
 
 
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables.Views;
 
 
 namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
@@ -127,7 +126,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
         public ObjectTable<TRequest, T> Table { get; }
 
         public int Maximum { get; set; } = Tables.Table.Hooks.DefaultMaximumRows;
-        public ConcurrentBag<Action<Row<TRequest, T>>> OnRow { get; } = new ConcurrentBag<Action<Row<TRequest, T>>>();
+        public ConcurrentBag<System.Action<Row<TRequest, T>>> OnRow { get; } = new ConcurrentBag<System.Action<Row<TRequest, T>>>();
 
         public Rows(ObjectTable<TRequest, T> table)
         {

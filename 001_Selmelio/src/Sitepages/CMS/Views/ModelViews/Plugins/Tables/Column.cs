@@ -1,14 +1,11 @@
 using Selmelio.Core;
 using Selmelio.Database.Collections;
-using Selmelio.Module.Do.Collections;
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Archives;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
-using static Selmelio.Module.Pages.Parsing.HTML;
 using Style = Selmelio.Sitepages.CMS.HtmlStyles.Element;
 namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
 {
@@ -185,7 +182,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
         public Func<T, string>? ToHtmlAction { get; set; }
 
         public Func<T, bool> ToggleStatusHandler { get; set; }
-        public Action<T, bool> ToggleHandler { get; set; }
+        public System.Action<T, bool> ToggleHandler { get; set; }
 
         public ItemConfiguration<T> ItemConfiguration { get; }
 
@@ -202,7 +199,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
 
     public class iItemColumns<TRequest, T>: Columns<TRequest, T>
         where TRequest: class, iWebsiteRequest
-        where T: Database.Collections.OfItem
+        where T: OfItem
     {
 
         public iItemColumns(Table<TRequest, T> table): base(table)
@@ -239,7 +236,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
         public Column<TRequest, T> AddIncludeToggleButton(string label, iOfItemsCategoryXrefs<T> itemsCategory)
         {
             Table.Tab.View.EnableToggle();
-            var baseAction = Table.Tab.View.FindAction(typeof(Actions.Toggle<TRequest>));
+            var baseAction = Table.Tab.View.FindAction(typeof(ModelViews.Actions.Toggle<TRequest>));
             var c = new Column<TRequest, T>(Table.ItemConfiguration, baseAction)
             {
                 IsValue = false,
@@ -258,7 +255,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
             // Set after the initializer because the lambda captures c, which only exists once the
             // object is built.
             c.ToHtmlAction = item => {
-                return Actions.Toggle<TRequest>.ToHtml<T>(c, item);
+                return ModelViews.Actions.Toggle<TRequest>.ToHtml<T>(c, item);
             };
             // Inserted at position 0 so the include toggle is the first column.
             this.All.Insert(0, c);
@@ -303,10 +300,10 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
                 var pageId = pageIdGetter(witem);
                 // Items with no page id below 1, or with an id whose page cannot be found, show a
                 // publish button instead. Only an existing page gets a link to its slug.
-                if (pageId < 1) return Actions.PublishPage<TRequest>
+                if (pageId < 1) return ModelViews.Actions.PublishPage<TRequest>
                         .GetPublishPageButton(Table.Tab.View, witem.GetSpid(), witem.Id);
                 var page = Module.Pages3.APIExtensions.PagesAPI(Table.Tab.View.WEBSITE).Pages.Get(pageId);
-                if (page == null) return Actions.PublishPage<TRequest>
+                if (page == null) return ModelViews.Actions.PublishPage<TRequest>
                         .GetPublishPageButton(Table.Tab.View, witem.GetSpid(), witem.Id);
                 return ActionBase<TRequest>
                             .GetExternalLinkButton(page.Slug);

@@ -163,11 +163,11 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
             return cols;
         }
 
-        public Column<TRequest, T> AddToggleButton(Action<T, bool> updateHandler, Func<T, bool> statusGetter) =>
+        public Column<TRequest, T> AddToggleButton(System.Action<T, bool> updateHandler, Func<T, bool> statusGetter) =>
             AddToggleButton("Toggle", updateHandler, statusGetter);
-        public Column<TRequest, T> AddToggleButton(string label, Action<T, bool> updateHandler, Func<T, bool> statusGetter) =>
+        public Column<TRequest, T> AddToggleButton(string label, System.Action<T, bool> updateHandler, Func<T, bool> statusGetter) =>
             AddToggleButton(label, updateHandler, statusGetter, true);
-        public Column<TRequest, T> AddToggleButton(string label, Action<T, bool> updateHandler, Func<T, bool> statusGetter, bool insertToTop)
+        public Column<TRequest, T> AddToggleButton(string label, System.Action<T, bool> updateHandler, Func<T, bool> statusGetter, bool insertToTop)
         {
             Table.Tab.View.EnableToggle();
             var TableToggler = Table.Tab.View.FindAction(typeof(Toggle<TRequest>));

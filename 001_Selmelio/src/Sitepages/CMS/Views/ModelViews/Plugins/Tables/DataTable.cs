@@ -1,6 +1,5 @@
 using Selmelio;
 using Selmelio.Database.Collections;
-using Selmelio.Database.Data;
 using Selmelio.Module.Pages3.Content;
 using Newtonsoft.Json;
 using System;

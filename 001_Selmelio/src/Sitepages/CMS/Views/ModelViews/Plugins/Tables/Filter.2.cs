@@ -1,7 +1,6 @@
 using Selmelio.Core;
 using Selmelio.Database.Collections;
 using Selmelio.Module.Do;
-using Selmelio.Module.Do.Collections;
 using Selmelio.Module.Do.Fields;
 using Newtonsoft.Json;
 using System;

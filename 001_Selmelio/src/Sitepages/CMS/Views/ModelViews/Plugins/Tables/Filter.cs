@@ -2,19 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmelio.Core;
-using Selmelio.Core.Http;
 using Selmelio.Module;
 using Selmelio.Module.Do;
 using Selmelio.Module.Do.Fields;
 using Selmelio.Module.Pages3;
 using Selmelio.Module.Pages3.Content;
-using Selmelio.Module.Pages3.Content.Views;
-using Selmelio.Module.Pages3.Content.Web;
-using Selmelio.Module.Pages3.Data;
-using Selmelio.Module.Pages3.Data.Queries;
-using Selmelio.Module.Pages3.Home.Views;
-using Selmelio.Module.Pages3.InlineSections;
-using Selmelio.Module.Pages3.Content.Web.Tables;
 
 namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
 {
@@ -83,12 +75,12 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
         }
 
         /// <summary>
-        /// Stores nothing for All, so an unset filter adds no entries to the saved values.
+        /// Stores nothing for NotSet, so an unset filter adds no entries to the saved values.
         /// </summary>
         public override void SetValue(Dictionary<string, string> values, Dictionary<string, string> post)
         {
             var filterValue = (BooleanFilterOptions)post.Get<int>(Key);
-            if (filterValue == BooleanFilterOptions.All)
+            if (filterValue == BooleanFilterOptions.NotSet)
                 return;
 
            values[Key] = ((int)filterValue).ToString();

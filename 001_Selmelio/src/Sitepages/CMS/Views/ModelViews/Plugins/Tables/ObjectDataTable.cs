@@ -1,7 +1,6 @@
 using Selmelio;
 using Selmelio.Core;
 using Selmelio.Database.Collections;
-using Selmelio.Database.Data;
 using Selmelio.Module.Pages3.Content;
 using Newtonsoft.Json;
 using System;

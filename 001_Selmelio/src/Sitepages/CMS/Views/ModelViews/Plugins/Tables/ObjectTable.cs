@@ -1,8 +1,6 @@
-using Selmelio.Core.WebsiteRequest;
 using Selmelio.Module.Pages3;
 using Selmelio.Module.Pages3.Content;
 using Selmelio.Module.Search;
-using GALTEREX.NET8.OpenOfficeXML;
 using System.Collections.Concurrent;
 using System.Text;
 

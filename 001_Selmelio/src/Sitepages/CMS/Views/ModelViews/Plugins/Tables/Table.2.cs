@@ -1,7 +1,5 @@
 #nullable enable
 
-using Selmelio.Sitepages.CMS.Views.ModelViews.Factories.ListFactory;
-using GALTEREX.NET8.Website.ObjectModel;
 using HtmlAgilityPack;
 
 namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables

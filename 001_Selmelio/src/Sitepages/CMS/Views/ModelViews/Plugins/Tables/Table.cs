@@ -1,7 +1,5 @@
 using Selmelio.Core;
 using Selmelio.Database.Collections;
-using Selmelio.Database.Data;
-using Selmelio.Database.Models;
 using System;
 using System.Collections.Generic;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables.Actions;

@@ -1,13 +1,8 @@
 using System;
 using System.Linq;
 using Selmelio.Core;
-using Selmelio.Core.Http;
-using Selmelio.Core.Json;
 using Selmelio.Module;
 using Selmelio.Module.Do;
-using Selmelio.Module.Extensibility.SystemLogger;
-using Selmelio.Module.Security;
-using Selmelio.Module.Web.Links;
 using Selmelio.Sitepages.CMS.Views.ModelViews.Actions;
 using Newtonsoft.Json;
 

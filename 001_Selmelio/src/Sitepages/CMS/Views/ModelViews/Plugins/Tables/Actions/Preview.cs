@@ -1,4 +1,3 @@
-using Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Popups;
 
 namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables.Actions
 {

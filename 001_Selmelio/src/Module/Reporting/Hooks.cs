@@ -1,0 +1,29 @@
+using Selmelio.Sitepages.CMS;
+
+namespace Selmelio.Module.Reporting;
+
+/// <summary>
+/// Runs the cron jobs the reporting module starts.
+/// </summary>
+public class Hooks : WebsiteHooks
+{
+    private API API => WEBSITE.ReportingAPI();
+
+    public Hooks(iWebsite website) : base(website)
+    {
+    }
+
+    /// <summary>
+    /// Generates and emails a report request; other cron actions are left alone.
+    /// </summary>
+    [Hook(CronJob.Hook)]
+    public void OnCronJob(CronJob cronJob)
+    {
+        if (cronJob.Action != ReportRequest.CronJobAction) return;
+        if (!API.Requests.OnCronJob(cronJob, out var errorMessage))
+        {
+            cronJob.Jobber.AddMessage(100, "Failed: " + errorMessage);
+            cronJob.Jobber.SetAsFailed();
+        }
+    }
+}
