@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net.Sockets;
+using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
 
 namespace Tests.PlcServer;
@@ -16,6 +17,64 @@ public sealed class PlcServerProgram : IAsyncLifetime
     public HttpClient Http { get; } = new() { BaseAddress = new Uri("http://127.0.0.1:8000/"), Timeout = TimeSpan.FromSeconds(60) };
     public ConcurrentQueue<string> Output { get; private set; } = new();
     private Process Process;
+
+    public const string AccountKey = "account-key-1";
+    public static readonly int[] PortalPresses = { 41, 42, 43, 45 };
+
+    /// <summary>
+    /// What the portal stand-in holds; it answers https://portal.example and
+    /// https://api.service.example (stubs/trust-stubs.sh points them here).
+    /// </summary>
+    public Portal.Store Portal { get; private set; }
+    private WebApplication PortalApp;
+
+    /// <summary>
+    /// The events of the stream from the start of the current run.
+    /// </summary>
+    public EventStream Events { get; private set; }
+
+    private async Task StartPortal()
+    {
+        var data = Path.Combine(Folder, "accounts.json");
+        File.WriteAllText(data, Newtonsoft.Json.JsonConvert.SerializeObject(new[]
+        {
+            new { APIKey = AccountKey, Presses = PortalPresses.Select(i => new { Id = i, APIKey = "press-key-" + i }) }
+        }));
+        PortalApp = global::Portal.Portal.Create(new[]
+        {
+            "--data", data, "--urls", "https://127.0.0.1:443", "--Logging:LogLevel:Default=Warning",
+            "--Kestrel:Certificates:Default:Path=/etc/ssl/backend-stubs/stubs.pfx", "--Kestrel:Certificates:Default:Password="
+        }, out var store);
+        Portal = store;
+        await PortalApp.StartAsync();
+    }
+
+    private PortalClient Registered;
+
+    /// <summary>
+    /// The account key goes through the program's own route; the registration that follows reads
+    /// the Windows registry, which is missing here, so the portal registers the client as that step
+    /// would and its result is stored in the settings row; then the program is started again.
+    /// </summary>
+    public async Task<PortalClient> EnsureRegistered()
+    {
+        if (Registered != null) return Registered;
+        await Http.PostAsync("api/messages/apikey", Json(new { APIKey = AccountKey }));
+        await Stop();
+        var client = Portal.Register(AccountKey, new global::PlcServer.ObjectModel.CreateClientRequest { MachineId = "machine-1", MachineName = "plc-box" });
+        var settings = Table("plcserversettings").FirstOrCreate();
+        Assert.True(settings.Update(new Dictionary<string, string>
+        {
+            ["clientapikey"] = client.APIKey, ["clientid"] = client.Id, ["vpnconfig"] = Portal.VPNConfig(client), ["vpnipaddress"] = client.IpAddress
+        }, out var error), error);
+        await Start();
+        return Registered = new PortalClient(client.Id, client.APIKey, client.IpAddress);
+    }
+
+    public record PortalClient(string Id, string APIKey, string IpAddress);
+
+    public static StringContent Json(object value) =>
+        new(Newtonsoft.Json.JsonConvert.SerializeObject(value), System.Text.Encoding.UTF8, "application/json");
 
     public static string Root
     {
@@ -76,10 +135,18 @@ public sealed class PlcServerProgram : IAsyncLifetime
                 throw new Exception("PlcServer did not start:\n" + string.Join("\n", Output));
             await Task.Delay(500);
         }
+        Events = await OpenStream();
+        VpnStatusAtStart.Add(Events.WaitFor("vpn-connection-status", e => true, 20));
     }
+
+    /// <summary>
+    /// The first VPN status of each run, in the order of the runs.
+    /// </summary>
+    public List<JObject> VpnStatusAtStart { get; } = new();
 
     public async Task Stop()
     {
+        Events?.Dispose();
         if (Process == null || Process.HasExited) return;
         Process.Kill(true);
         await Process.WaitForExitAsync();
@@ -92,12 +159,17 @@ public sealed class PlcServerProgram : IAsyncLifetime
         await Start();
     }
 
-    public Task InitializeAsync() => Start();
+    public async Task InitializeAsync()
+    {
+        await StartPortal();
+        await Start();
+    }
 
     public async Task DisposeAsync()
     {
         await Stop();
         Http.Dispose();
+        if (PortalApp != null) await PortalApp.DisposeAsync();
     }
 
     public Selmelio.Database.Ado.DatabaseTable Table(string name) =>
