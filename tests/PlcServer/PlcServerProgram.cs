@@ -52,7 +52,8 @@ public sealed class PlcServerProgram : IAsyncLifetime
     private PortalClient Registered;
 
     /// <summary>
-    /// The account key goes through the program's own route; the registration that follows reads
+    /// The account key goes through the program's own route; the admin's password is changed on the
+    /// command line while the program is stopped; the registration that follows reads
     /// the Windows registry, which is missing here, so the portal registers the client as that step
     /// would and its result is stored in the settings row; then the program is started again.
     /// </summary>
@@ -61,6 +62,8 @@ public sealed class PlcServerProgram : IAsyncLifetime
         if (Registered != null) return Registered;
         await Http.PostAsync("api/messages/apikey", Json(new { APIKey = AccountKey }));
         await Stop();
+        (ChangePasswordOutput, _) = await Run($"{AdminEmail}\nsecond-secret\n", "-action", "change-password");
+        AdminPassword = "second-secret";
         var client = Portal.Register(AccountKey, new global::PlcServer.ObjectModel.CreateClientRequest { MachineId = "machine-1", MachineName = "plc-box" });
         var settings = Table("plcserversettings").FirstOrCreate();
         Assert.True(settings.Update(new Dictionary<string, string>
@@ -159,10 +162,43 @@ public sealed class PlcServerProgram : IAsyncLifetime
         await Start();
     }
 
+    public const string AdminEmail = "admin@plc.example";
+
+    /// <summary>
+    /// The admin's password: set by create-user before the first run, changed by change-password
+    /// before the run after the registration.
+    /// </summary>
+    public string AdminPassword { get; private set; } = "first-secret";
+
+    public string CreateUserOutput { get; private set; }
+    public string ChangePasswordOutput { get; private set; }
+
     public async Task InitializeAsync()
     {
         await StartPortal();
+        (CreateUserOutput, _) = await Run($"{AdminEmail}\nAda\nLovelace\n{AdminPassword}\n", "-action", "create-user");
         await Start();
+        FirstSignIn = await Authenticate(AdminEmail, AdminPassword);
+    }
+
+    /// <summary>
+    /// The admin's sign-in on the first run, with the password create-user gave.
+    /// </summary>
+    public JObject FirstSignIn { get; private set; }
+
+    /// <summary>
+    /// Signs the admin in; the session id.
+    /// </summary>
+    public async Task<string> SignIn() => (string)(await Authenticate(AdminEmail, AdminPassword))["sid"];
+
+    /// <summary>
+    /// The answer (data) of the sign-in action; the password goes base64, as the sign-in page sends it.
+    /// </summary>
+    public async Task<JObject> Authenticate(string email, string password)
+    {
+        var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["password"] = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(password)) });
+        var response = await Http.PostAsync("remote/?action=backend-authenticate", form);
+        return (JObject)JObject.Parse(await response.Content.ReadAsStringAsync())["data"];
     }
 
     public async Task DisposeAsync()
