@@ -44,10 +44,10 @@ namespace Selmelio.Core
         /// The parent supplies only the context. The path is mapped on its own rather than relative
         /// to the parent.
         /// </summary>
-        public Folder(Folder parent, string path, FolderOptions options) : this(parent.CONTEXT, new DirectoryInfo(parent.CONTEXT.MapPath(path)), options) { }
+        public Folder(Folder parent, string path, FolderOptions options) : this(parent.CONTEXT, new DirectoryInfo(parent.CONTEXT.FileSystem.castLocalFile(path)), options) { }
 
-        public Folder(iContext context, string path, FolderOptions options) : this(context, new DirectoryInfo(context.MapPath(path)), options) { }
-        public Folder(iContext context, string path) : this(context, new DirectoryInfo(context.MapPath(path))) { }
+        public Folder(iContext context, string path, FolderOptions options) : this(context, new DirectoryInfo(context.FileSystem.castLocalFile(path)), options) { }
+        public Folder(iContext context, string path) : this(context, new DirectoryInfo(context.FileSystem.castLocalFile(path))) { }
 
         public bool SyncableOnly
         {

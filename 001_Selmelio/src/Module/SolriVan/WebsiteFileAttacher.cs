@@ -35,8 +35,8 @@ namespace Selmelio.Module.SolriVan
                 return;
             }
 
-            var field = Converters.ToString(req["field"]);
-            var filename = Converters.ToString(req["filename"]);
+            string field = Converters.ToString(req["field"]);
+            string filename = Converters.ToString(req["filename"]);
 
             if (field.IsEmpty())
             {
