@@ -90,11 +90,12 @@ namespace Selmelio.Module.SolriVan
 
         /// <summary>
         /// Each type is registered under its full name and under its attribute's Type. TryAdd keeps
-        /// the first type when two share a key.
+        /// the first type when two share a key. Keys ignore case, as DatastoreField.Type is read
+        /// lower-cased ("buttonLabel" is stored, "buttonlabel" is looked up).
         /// </summary>
         ConcurrentDictionary<string, Type> AllGetter()
         {
-            ConcurrentDictionary<string, Type> result = new ConcurrentDictionary<string, Type>();
+            ConcurrentDictionary<string, Type> result = new ConcurrentDictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
             foreach (Type type in WEBSITE.Plugins.TypesFor<DatastoreItemField>())
             {
                 result.TryAdd(type.FullName, type);
