@@ -173,9 +173,12 @@ public sealed class PlcServerProgram : IAsyncLifetime
     public string CreateUserOutput { get; private set; }
     public string ChangePasswordOutput { get; private set; }
 
+    private WebApplication SignInServerApp;
+
     public async Task InitializeAsync()
     {
         await StartPortal();
+        SignInServerApp = await SignInServer.Start(Folder);
         (CreateUserOutput, _) = await Run($"{AdminEmail}\nAda\nLovelace\n{AdminPassword}\n", "-action", "create-user");
         await Start();
         FirstSignIn = await Authenticate(AdminEmail, AdminPassword);
@@ -206,6 +209,7 @@ public sealed class PlcServerProgram : IAsyncLifetime
         await Stop();
         Http.Dispose();
         if (PortalApp != null) await PortalApp.DisposeAsync();
+        if (SignInServerApp != null) await SignInServerApp.DisposeAsync();
     }
 
     public Selmelio.Database.Ado.DatabaseTable Table(string name) =>

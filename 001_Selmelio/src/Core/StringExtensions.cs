@@ -140,12 +140,12 @@ namespace Selmelio.Core
         }
 
         /// <summary>
-        /// Replaces [key] and {key} with the value.
+        /// Replaces [key] and {key} with the value, in any case: templates write {TITLE} for "title".
         /// </summary>
         public static string PopulatePlaceholder(this string data, string key, string value)
         {
             if (data == null) return data;
-            return data.Replace("[" + key + "]", value ?? string.Empty).Replace("{" + key + "}", value ?? string.Empty);
+            return data.Replace("[" + key + "]", value ?? string.Empty, StringComparison.OrdinalIgnoreCase).Replace("{" + key + "}", value ?? string.Empty, StringComparison.OrdinalIgnoreCase);
         }
 
         public static int ToInteger(this string value)

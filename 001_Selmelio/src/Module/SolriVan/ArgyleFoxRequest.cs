@@ -46,6 +46,18 @@ namespace Selmelio.Module.SolriVan
 
             return Hooks.TryGetValue(action, out var list) && list.Count > 0;
         }
+
+        /// <summary>
+        /// Attaches the back-office handlers of every website hooks instance, and lets the website
+        /// requests that no website handler serves ("/remote/?action=...") run as back-office
+        /// requests.
+        /// </summary>
+        public void WireUp()
+        {
+            WebsiteAssemblyExtensions.WireUp(this);
+
+            WebsiteRequest.AuthorizedRequestHandler = new ArgyleFoxRequest.RemoteRequestHandler();
+        }
     }
 
     /// <summary>
@@ -172,6 +184,25 @@ namespace Selmelio.Module.SolriVan
                 return Q(expectedVariable).OrDefault(() => P(expectedVariable));
 
             return P(expectedVariable).OrDefault(() => Q(expectedVariable));
+        }
+
+        /// <summary>
+        /// Runs a website request of a back-office action as a back-office request; the back-office
+        /// request writes the answer.
+        /// </summary>
+        public class RemoteRequestHandler : AuthorizedRequestHandlerObject
+        {
+            public override async Task<AsyncResult<Results>> Process(WebsiteRequest req)
+            {
+                if (!Hooks.Contains(req.Action))
+                    return new AsyncResult<Results>(Results.NotAnAuthorizedRequest);
+
+                await new ArgyleFoxRequest(req.HttpContext, req.WEBSITE).Process();
+
+                req.End();
+
+                return new AsyncResult<Results>(Results.Success);
+            }
         }
 
         /// <summary>

@@ -340,7 +340,7 @@ namespace Selmelio.Module.SolriVan
 
       await req.HttpContext.Response.WriteAsync(html);
 
-      req.End();
+      websiteRequest.End();
     }
 
     [WebsiteRequest("argylefox-background")]

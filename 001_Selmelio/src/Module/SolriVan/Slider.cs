@@ -13,6 +13,7 @@ namespace Selmelio.Module.SolriVan
     /// (sections), each panel holding buttons, trees and html blocks. Plugins add their buttons
     /// through the "cms-slider" hook; each user sees what its roles allow.
     /// </summary>
+    [HookEmitter(Slider.Hook, typeof(Slider))]
     public class Slider
     {
         public const string Hook = "cms-slider";

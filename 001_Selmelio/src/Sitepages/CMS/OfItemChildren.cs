@@ -350,12 +350,14 @@ abstract public class OfItemChildrenSyncable<
 		}
 
     /// <summary>
-    /// A parent with no group gets a new empty dictionary rather than null.
+    /// A copy of the parent's group in the master, kept up to date by the master's callbacks: a
+    /// child the master has already taken out of its group is still found here when the delete
+    /// callback comes. A parent with no group gets a new empty dictionary rather than null.
     /// </summary>
     protected override ConcurrentDictionary<int, TChild> LookupGetter() 
     {
       if (MasterLookup.TryGetDictionary(GetParentId(Parent), out var lookup))
-        return lookup;
+        return new(lookup);
 
       return new();
     }

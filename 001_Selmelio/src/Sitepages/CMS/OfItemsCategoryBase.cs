@@ -858,9 +858,12 @@ public abstract class OfItemsCategoryBase<TKey, TParent, T> : iOfItemsCategory<T
 
         #region Operations
 
+        /// <summary>
+        /// True while the group of the key holds an item; a group emptied by deletes holds none.
+        /// </summary>
         public bool ContainsKey(TTKey key)
         {
-            return All.ContainsKey(NormalizeKey(key));
+            return All.TryGetValue(NormalizeKey(key), out var subset) && !subset.IsEmpty;
         }
 
         public virtual bool TryGetValue(TTKey key, out T[] items)
@@ -909,10 +912,9 @@ public abstract class OfItemsCategoryBase<TKey, TParent, T> : iOfItemsCategory<T
             if (!_All.IsValueCreated)
                 return;
 
-            // Only existing groups are extended; an item with a key not seen at build time is not
-            // added until the next rebuild.
-            if (GetKey(item, out var key) && All.TryGetValue(key, out var subset))
-                subset.TryAdd(item.Id, item);
+            // An item with a key not seen before starts the group of that key.
+            if (GetKey(item, out var key))
+                All.GetOrAdd(key, _ => new ConcurrentDictionary<int, T>()).TryAdd(item.Id, item);
         }
 
         public void OnRefresh()
