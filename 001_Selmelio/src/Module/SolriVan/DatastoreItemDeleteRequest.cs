@@ -17,7 +17,7 @@ namespace Selmelio.Module.SolriVan
         public DatastoreItem DatastoreItem { get; }
         public Datastore Datastore => DatastoreItem.Datastore;
 
-        iWebsite WEBSITE => Request.WEBSITE;
+        iWebsite WEBSITE => DatastoreItem.WEBSITE;
 
         public string Spid => Datastore.Spid;
         public int Id => DatastoreItem.Id;

@@ -107,15 +107,16 @@ namespace Selmelio.Module.SolriVan
         private string FieldName => Field.Name;
 
         /// <summary>
-        /// Listeners on "item-update-before" may call Invalidate or change FinalValue, so validity
-        /// is checked only after they run. The after-hooks run only once the field update has
-        /// succeeded.
+        /// Listeners on "item-update-before" and the [OnUpdate] methods of the datastore may call
+        /// Invalidate or change FinalValue, so validity is checked only after they run. The
+        /// after-hooks run only once the field update has succeeded.
         /// </summary>
         internal async Task<AsyncResult> Update()
         {
             if (TriggerHooks)
             {
                 await WEBSITE.HOOKS.Trigger("item-update-before", this);
+                await OnUpdateAttribute.Hooks.Invoke(this);
             }
 
             if (!IsValid)
@@ -130,7 +131,6 @@ namespace Selmelio.Module.SolriVan
 
             if (TriggerHooks)
             {
-                await OnUpdateAttribute.Hooks.Invoke(this);
                 await WEBSITE.HOOKS.Trigger("item-update", this);
                 Hooks.Trigger(this);
             }

@@ -118,7 +118,6 @@ public static partial class APIExtensions
 
         if (!result)
         {
-            req.SetErrorMessage(result.ErrorMessage);
             return result;
         }
 
