@@ -140,12 +140,12 @@ namespace Selmelio.Core
         }
 
         /// <summary>
-        /// Replaces [key] and {key} with the value.
+        /// Replaces [key] and {key}, in any letter case ({KEY} for "key"), with the value.
         /// </summary>
         public static string PopulatePlaceholder(this string data, string key, string value)
         {
             if (data == null) return data;
-            return data.Replace("[" + key + "]", value ?? string.Empty).Replace("{" + key + "}", value ?? string.Empty);
+            return data.Replace("[" + key + "]", value ?? string.Empty, StringComparison.OrdinalIgnoreCase).Replace("{" + key + "}", value ?? string.Empty, StringComparison.OrdinalIgnoreCase);
         }
 
         public static int ToInteger(this string value)
@@ -463,14 +463,15 @@ namespace Selmelio.Core
         public static string FillPlaceholder(this string data, string placeholder, Func<string> value)
         {
             if (data == null) return data;
-            if (!data.Contains("[" + placeholder + "]") && !data.Contains("{" + placeholder + "}")) return data;
+            if (!data.Contains("[" + placeholder + "]", StringComparison.OrdinalIgnoreCase) && !data.Contains("{" + placeholder + "}", StringComparison.OrdinalIgnoreCase)) return data;
             return data.PopulatePlaceholder(placeholder, value());
         }
 
         public static StringBuilder FillPlaceholder(this StringBuilder data, string placeholder, string value)
         {
             if (data == null) return data;
-            return data.Replace("[" + placeholder + "]", value ?? string.Empty).Replace("{" + placeholder + "}", value ?? string.Empty);
+            var text = data.ToString().PopulatePlaceholder(placeholder, value);
+            return data.Clear().Append(text);
         }
 
         /// <summary>

@@ -290,8 +290,8 @@ namespace Selmelio.Database.Collections
         private const int TokenLength = 32;
 
         /// <summary>
-        /// Places the item before the other one (at the end when before is null) and numbers the
-        /// list orders of all items again from 0.
+        /// Places the item just after the other one (at the front when before is null or not in
+        /// the list), as SetListOrder does, and numbers the list orders of all items again from 0.
         /// </summary>
         public bool SortHandler(T item, T before)
         {
@@ -299,7 +299,7 @@ namespace Selmelio.Database.Collections
             {
                 var ordered = All.Values.Where(i => i.Id != item.Id).OrderBy(i => i.ListOrder).ToList();
                 var index = before == null ? -1 : ordered.FindIndex(i => i.Id == before.Id);
-                ordered.Insert(index < 0 ? ordered.Count : index, item);
+                ordered.Insert(index + 1, item);
                 for (int i = 0; i < ordered.Count; i++)
                 {
                     if (ordered[i].ListOrder == i) continue;

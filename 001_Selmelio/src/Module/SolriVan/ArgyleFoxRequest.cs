@@ -104,6 +104,12 @@ namespace Selmelio.Module.SolriVan
         }
 
         /// <summary>
+        /// Back-office requests are served under /cms, so links and redirects to back-office
+        /// actions point there.
+        /// </summary>
+        public override string GetBaseUrl() => Selmelio.Mvc.Controllers.DynamicController.BackOfficePath;
+
+        /// <summary>
         /// Asks the back office to open the editor of the item.
         /// </summary>
         public void AddEditResponse(string spid, int id)

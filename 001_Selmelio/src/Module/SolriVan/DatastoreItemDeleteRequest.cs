@@ -17,7 +17,10 @@ namespace Selmelio.Module.SolriVan
         public DatastoreItem DatastoreItem { get; }
         public Datastore Datastore => DatastoreItem.Datastore;
 
-        iWebsite WEBSITE => Request.WEBSITE;
+        /// <summary>
+        /// Taken from the item, since the request may be null (a delete made by code).
+        /// </summary>
+        iWebsite WEBSITE => DatastoreItem.WEBSITE;
 
         public string Spid => Datastore.Spid;
         public int Id => DatastoreItem.Id;

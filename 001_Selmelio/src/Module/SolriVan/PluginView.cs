@@ -45,10 +45,18 @@ namespace Selmelio.Module.SolriVan
             return new PluginViewInstances(this);
         }
 
-        public override Task<InstanceRequest<ArgyleFoxRequest>> GetRequest(ArgyleFoxRequest req)
+        /// <summary>
+        /// A valid request has its instance configured, and the instance and its footer bar
+        /// written into the answer, before the action runs.
+        /// </summary>
+        public override async Task<InstanceRequest<ArgyleFoxRequest>> GetRequest(ArgyleFoxRequest req)
         {
             InstanceRequest<ArgyleFoxRequest> request = new PluginViewRequest(req, this);
-            return Task.FromResult(request);
+
+            if (request.IsValid)
+                await request._Configure();
+
+            return request;
         }
 
         /// <summary>

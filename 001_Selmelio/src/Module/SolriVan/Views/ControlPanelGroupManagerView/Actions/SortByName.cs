@@ -43,6 +43,8 @@ namespace Selmelio.Module.SolriVan.Views.ControlPanelGroupManagerView.Actions
                 section.ListOrders.Update(group.Sections.ListOrderKey, i);
                 ++i;
             }
+            // The group's ordered list is cached; it is read again with the new orders.
+            group.Sections.InvalidateArrays();
 
             return true;
         }

@@ -102,9 +102,11 @@ public class Toggle<TRequest> : InternalAction<TRequest>
             return string.Empty;
         }
         string chk = "false";
+        string icon = "toggle-off";
         if(column.ToggleStatusHandler(item))
         {
             chk = "true";
+            icon = "toggle-on";
         }
        
         // Id, name and spid come from the column's ItemConfiguration, so T does not have to be an
@@ -114,6 +116,7 @@ public class Toggle<TRequest> : InternalAction<TRequest>
                     { "name", column.ItemConfiguration.GetName(item) },
                         { "spid", column.ItemConfiguration.GetSpid(item) },
             { "checked",chk },
+            { "icon", icon },
             { "vars", string.Empty}
        });
     }

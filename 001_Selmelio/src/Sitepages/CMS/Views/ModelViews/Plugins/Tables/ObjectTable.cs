@@ -42,7 +42,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
             SearchHandler = DefaultSearchHandler;
             ItemSearchHandler = DefaultItemSearchHandler;
             // The getter runs lazily through Cached, so it is not run by the constructor;
-            // Invalidate rebuilds Rows only and keeps this cached array.
+            // Invalidate drops this cached array, so the next read runs the getter again.
             _Items = new Cached<T[]>(() => ItemsGetter.Invoke().ToArray());
             Filters = new Filters<TRequest, T>();
             // Columns must exist before Rows is built, and ColumnsGetter is virtual, so an
@@ -87,6 +87,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
 
         public void Invalidate()
         {
+            _Items.Invalidate();
             Rows = new Rows<TRequest, T>(this);
         }
 
@@ -449,7 +450,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
         }
 
         /// <summary>
-        /// The id is unused; Rows is rebuilt but the cached items stay as they are.
+        /// The id is unused; the items are read again and Rows is rebuilt.
         /// </summary>
         public void Remove(int id)
         {
