@@ -12,9 +12,10 @@ public class BackOfficePageTests(PlcServerProgram program)
     {
         var sid = await program.SignIn();
         var slider = await BackOffice.Get(program.Http, "argylefox-slider", sid);
+        // The admin section is named "Admin Settings", or "System Settings" once first-run has run.
         var sections = slider["data"]["groups"].SelectMany(g => g["sections"]).ToDictionary(s => (string)s["name"], s => s["buttons"].Select(b => (string)b["label"]).ToArray());
 
-        Assert.Superset(new HashSet<string> { "Users Manager", "Datastores Manager", "Control Panels Manager", "Diagnostics", "Clear Cache", "Re-Install Everything" }, sections["Admin Settings"].ToHashSet());
+        Assert.Superset(new HashSet<string> { "Users Manager", "Datastores Manager", "Control Panels Manager", "Diagnostics", "Clear Cache", "Re-Install Everything" }, sections.Values.Single(b => b.Contains("Users Manager")).ToHashSet());
         Assert.Superset(new HashSet<string> { "Settings", "Clear Cache" }, sections["Settings"].ToHashSet());
         Assert.Contains("PLC Server Manager", sections["Data Management"]);
         Assert.DoesNotContain(program.Output, l => l.Contains("Hook Emitter has not been declared") && l.Contains("cms-slider"));
