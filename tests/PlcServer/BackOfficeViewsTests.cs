@@ -323,7 +323,8 @@ public class BackOfficeViewsTests(PlcServerProgram program)
         Assert.Equal(new[] { "sections", "roles-assigned", "users-assigned" }, Tabs(panels));
         Assert.Equal(order[^1], moved[0].Id);
         Assert.Equal(sorted.Select(r => r.Fields["Panel"]).Order(StringComparer.Ordinal), sorted.Select(r => r.Fields["Panel"]));
-        Assert.Equal("Admin Settings", (string)buttons["WindowTitle"]);
+        // Panel 1 is "Admin Settings", named "System Settings" once first-run has run.
+        Assert.Contains((string)buttons["WindowTitle"], new[] { "Admin Settings", "System Settings" });
         Assert.Equal(new[] { "buttons", "roles-assigned", "users-assigned" }, Tabs(buttons));
         Assert.Equal(buttonRow.Id, (int)button["responses"][0]["id"]);
         Assert.Equal("You must enter a label.", (string)unnamed["message"]);
