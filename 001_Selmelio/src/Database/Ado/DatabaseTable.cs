@@ -237,6 +237,20 @@ namespace Selmelio.Database.Ado
                 errorMessage = null;
                 return true;
             }
+            return Execute($"update {Database.Quote(Name)} set {keys.Select((k, i) => $"{Database.Quote(k)} = @p{i}").Join(",")} where id = @id", id, keys, values, out errorMessage);
+        }
+
+        public bool Delete(int id, out string errorMessage)
+        {
+            return Execute($"delete from {Database.Quote(Name)} where id = @id", id, Array.Empty<string>(), null, out errorMessage);
+        }
+
+        /// <summary>
+        /// Runs a statement on the row with the id, the keys' values taken as @p0, @p1 and so on,
+        /// after the keys' columns are added to the table.
+        /// </summary>
+        private bool Execute(string commandText, int id, string[] keys, Dictionary<string, string> values, out string errorMessage)
+        {
             try
             {
                 using (var connection = Database.Open())
@@ -244,35 +258,11 @@ namespace Selmelio.Database.Ado
                     EnsureColumns(connection, keys);
                     using (var command = connection.CreateCommand())
                     {
-                        command.CommandText = $"update {Database.Quote(Name)} set {keys.Select((k, i) => $"{Database.Quote(k)} = @p{i}").Join(",")} where id = @id";
+                        command.CommandText = commandText;
                         for (int i = 0; i < keys.Length; i++)
                         {
                             Database.AddParameter(command, "@p" + i, values[keys[i]]);
                         }
-                        Database.AddParameter(command, "@id", id.ToString());
-                        command.ExecuteNonQuery();
-                    }
-                }
-                errorMessage = null;
-                return true;
-            }
-            catch (Exception ex)
-            {
-                errorMessage = ex.Message;
-                return false;
-            }
-        }
-
-        public bool Delete(int id, out string errorMessage)
-        {
-            try
-            {
-                using (var connection = Database.Open())
-                {
-                    Columns(connection);
-                    using (var command = connection.CreateCommand())
-                    {
-                        command.CommandText = $"delete from {Database.Quote(Name)} where id = @id";
                         Database.AddParameter(command, "@id", id.ToString());
                         command.ExecuteNonQuery();
                     }

@@ -108,20 +108,29 @@ namespace Selmelio.Module.Pages3
                 { "usespagespidid", model.UsesPageSpidId.ToInteger().ToString() },
             };
 
+            return CreateOrUpdate(model.Module, model.Section, data);
+        }
+
+        /// <summary>
+        /// Stores the container of the module and section with the data, or writes the fields
+        /// whose stored text differs when it already exists.
+        /// </summary>
+        private LibrarySection CreateOrUpdate(string module, string sectionName, Dictionary<string, string> data)
+        {
             lock (CreateLocker)
             {
-                var section = Find(model.Module, model.Section);
+                var section = Find(module, sectionName);
                 if (section == null)
                 {
+                    Logger.Important("Creating Section: " + module + "/" + sectionName);
                     data["active"] = "1";
-                    data["module"] = model.Module;
-                    data["section"] = model.Section;
+                    data["module"] = module;
+                    data["section"] = sectionName;
                     section = Create(data);
                     Invalidate();
                     return section;
                 }
 
-                // Only the fields whose stored text differs are written.
                 foreach (var key in data.Keys.ToArray())
                 {
                     if ((data[key] ?? string.Empty) == (section.Data.Get(key) ?? string.Empty))
@@ -195,36 +204,7 @@ namespace Selmelio.Module.Pages3
                 data["icon"] = attribute.IconResourcePath;
             }
 
-            lock (CreateLocker)
-            {
-                var section = Find(attribute.Module, type.Name);
-                if (section == null)
-                {
-                    Logger.Important("Creating Section: " + attribute.Module + "/" + type.Name);
-                    data["active"] = "1";
-                    data["module"] = attribute.Module;
-                    data["section"] = type.Name;
-                    section = Create(data);
-                    Invalidate();
-                    return section;
-                }
-
-                foreach (var key in data.Keys.ToArray())
-                {
-                    if ((data[key] ?? string.Empty) == (section.Data.Get(key) ?? string.Empty))
-                    {
-                        data.Remove(key);
-                    }
-                }
-
-                if (data.Count > 0)
-                {
-                    section.DatastoreItem.Update(data);
-                    Invalidate();
-                }
-
-                return section;
-            }
+            return CreateOrUpdate(attribute.Module, type.Name, data);
         }
 
         /// <summary>
