@@ -26,53 +26,60 @@ public sealed class PlcServerProgram : IAsyncLifetime
     /// https://api.service.example (stubs/trust-stubs.sh points them here).
     /// </summary>
     public Portal.Store Portal { get; private set; }
-    private WebApplication PortalApp;
+
+    /// <summary>
+    /// The portal stand-in, one for the whole test run, shared by the started program and the
+    /// command-line runs; it stops with the test process.
+    /// </summary>
+    public static Task<Portal.Store> PortalStandIn => StartedPortal.Value;
+    private static readonly Lazy<Task<Portal.Store>> StartedPortal = new(StartPortal);
 
     /// <summary>
     /// The events of the stream from the start of the current run.
     /// </summary>
     public EventStream Events { get; private set; }
 
-    private async Task StartPortal()
+    private static async Task<Portal.Store> StartPortal()
     {
-        var data = Path.Combine(Folder, "accounts.json");
+        var data = Path.Combine(Directory.CreateTempSubdirectory("portal-").FullName, "accounts.json");
         File.WriteAllText(data, Newtonsoft.Json.JsonConvert.SerializeObject(new[]
         {
             new { APIKey = AccountKey, Presses = PortalPresses.Select(i => new { Id = i, APIKey = "press-key-" + i }) }
         }));
-        PortalApp = global::Portal.Portal.Create(new[]
+        var app = global::Portal.Portal.Create(new[]
         {
             "--data", data, "--urls", "https://127.0.0.1:443", "--Logging:LogLevel:Default=Warning",
             "--Kestrel:Certificates:Default:Path=/etc/ssl/backend-stubs/stubs.pfx", "--Kestrel:Certificates:Default:Password="
         }, out var store);
-        Portal = store;
-        await PortalApp.StartAsync();
+        await app.StartAsync();
+        return store;
     }
 
     private PortalClient Registered;
 
     /// <summary>
-    /// The account key goes through the program's own route; the admin's password is changed on the
-    /// command line while the program is stopped; the registration that follows reads
-    /// the Windows registry, which is missing here, so the portal registers the client as that step
-    /// would and its result is stored in the settings row; then the program is started again.
+    /// The account key goes through the program's own route, which registers this machine with the
+    /// portal and brings the tunnel up; then the admin's password is changed on the command line
+    /// while the program is stopped, since the program keeps its users in memory, and the program
+    /// is started again, its tunnel from the stored configuration.
     /// </summary>
     public async Task<PortalClient> EnsureRegistered()
     {
         if (Registered != null) return Registered;
-        await Http.PostAsync("api/messages/apikey", Json(new { APIKey = AccountKey }));
+        var response = await Http.PostAsync("api/messages/apikey", Json(new { APIKey = AccountKey }));
+        Assert.Equal(200, (int)response.StatusCode);
+        var client = Portal.Clients[Table("plcserversettings").FirstOrCreate().Get("clientapikey")];
         await Stop();
         (ChangePasswordOutput, _) = await Run($"{AdminEmail}\nsecond-secret\n", "-action", "change-password");
         AdminPassword = "second-secret";
-        var client = Portal.Register(AccountKey, new global::PlcServer.ObjectModel.CreateClientRequest { MachineId = "machine-1", MachineName = "plc-box" });
-        var settings = Table("plcserversettings").FirstOrCreate();
-        Assert.True(settings.Update(new Dictionary<string, string>
-        {
-            ["clientapikey"] = client.APIKey, ["clientid"] = client.Id, ["vpnconfig"] = Portal.VPNConfig(client), ["vpnipaddress"] = client.IpAddress
-        }, out var error), error);
         await Start();
         return Registered = new PortalClient(client.Id, client.APIKey, client.IpAddress);
     }
+
+    /// <summary>
+    /// This machine's id as the registry stand-in gives it: /etc/machine-id written as a GUID.
+    /// </summary>
+    public static string MachineGuid => Guid.ParseExact(File.ReadAllText("/etc/machine-id").Trim(), "N").ToString();
 
     public record PortalClient(string Id, string APIKey, string IpAddress);
 
@@ -89,7 +96,7 @@ public sealed class PlcServerProgram : IAsyncLifetime
         }
     }
 
-    private static string Dll
+    public static string Dll
     {
         get
         {
@@ -97,6 +104,11 @@ public sealed class PlcServerProgram : IAsyncLifetime
             return Path.Combine(Root, "003_PlcServer", "bin", configuration, "net10.0", "PlcServer.dll");
         }
     }
+
+    /// <summary>
+    /// More of the program's settings (section ArgyleFox), by name, e.g. DestinationFolder.
+    /// </summary>
+    public Dictionary<string, string> Settings { get; } = new();
 
     public Process StartProcess(params string[] args)
     {
@@ -106,6 +118,7 @@ public sealed class PlcServerProgram : IAsyncLifetime
         info.Environment["ArgyleFox__Database__Type"] = "Selmelio.Database.SqLiteDatabase";
         info.Environment["ArgyleFox__Database__Server"] = DatabaseFile;
         info.Environment["ArgyleFox__Database__Password"] = "";
+        foreach (var setting in Settings) info.Environment["ArgyleFox__" + setting.Key] = setting.Value;
         return Process.Start(info);
     }
 
@@ -177,7 +190,7 @@ public sealed class PlcServerProgram : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        await StartPortal();
+        Portal = await PortalStandIn;
         SignInServerApp = await SignInServer.Start(Folder);
         (CreateUserOutput, _) = await Run($"{AdminEmail}\nAda\nLovelace\n{AdminPassword}\n", "-action", "create-user");
         await Start();
@@ -208,7 +221,6 @@ public sealed class PlcServerProgram : IAsyncLifetime
     {
         await Stop();
         Http.Dispose();
-        if (PortalApp != null) await PortalApp.DisposeAsync();
         if (SignInServerApp != null) await SignInServerApp.DisposeAsync();
     }
 

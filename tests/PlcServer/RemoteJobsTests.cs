@@ -8,9 +8,13 @@ public class RemoteJobsTests(PlcServerProgram program)
     private Task<HttpResponseMessage> PostKey(string key) => program.Http.PostAsync("api/messages/apikey", PlcServerProgram.Json(new { APIKey = key }));
 
     [Fact]
-    public async Task An_api_key_is_checked_with_the_portal_then_kept_with_the_keys_of_the_local_presses()
+    public async Task An_api_key_is_checked_with_the_portal_then_kept_with_the_press_keys_and_this_machine_registered_with_its_tunnel()
     {
         await program.Http.GetStringAsync("plc/41/connect/old-key");
+        using var stream = await program.OpenStream();
+        // The portal refuses press 41's old key: its row waits unpushed until the route gives the press its key.
+        using var plc = await PlcServerProgram.SendTelegrams(PlcServerProgram.Telegram(41, 4001, 1001, 0));
+        stream.WaitFor("message", e => (string)e["Content"]["counter"] == "00004001");
 
         var empty = await PostKey("");
         var unknown = await PostKey("no-such-account");
@@ -19,11 +23,19 @@ public class RemoteJobsTests(PlcServerProgram program)
         Assert.Equal(400, (int)empty.StatusCode);
         Assert.Equal(400, (int)unknown.StatusCode);
         Assert.Equal("Invalid API Key: error deserializing response because result is not valid because Invalid API key", await unknown.Content.ReadAsStringAsync());
-        // The client registration that follows reads the Windows registry, which this machine lacks.
-        Assert.Equal(500, (int)good.StatusCode);
-        Assert.Equal(PlcServerProgram.AccountKey, program.Table("plcserversettings").FirstOrCreate().Get("apikey"));
+        Assert.Equal(200, (int)good.StatusCode);
+        var settings = program.Table("plcserversettings").FirstOrCreate();
+        var client = program.Portal.Clients[settings.Get("clientapikey")];
+        Assert.Equal((PlcServerProgram.AccountKey, client.Id, program.Portal.VPNConfig(client), client.IpAddress),
+            (settings.Get("apikey"), settings.Get("clientid"), settings.Get("vpnconfig"), settings.Get("vpnipaddress")));
+        Assert.Equal((PlcServerProgram.AccountKey, PlcServerProgram.MachineGuid, Environment.MachineName), (client.AccountKey, client.MachineId, client.MachineName));
         Assert.Equal("press-key-41", program.Table("plcserverpresses").Query(new() { ["pressid"] = "41" }, 0).Single().Get("apikey"));
         Assert.Empty(program.Table("plcserverpresses").Query(new() { ["pressid"] = "45" }, 0));
+        Assert.Equal(client.IpAddress, (string)stream.WaitFor("vpn-connection-status", e => (string)e["State"] == "Up", 20)["Ip"]);
+        var until = DateTime.UtcNow.AddSeconds(40);
+        while (!program.Portal.Messages.Any(m => m.PressId == 41 && m.Message.MachineCounter == 4001) && DateTime.UtcNow < until)
+            await Task.Delay(500);
+        Assert.Equal(client.Id, program.Portal.Messages.Single(m => m.PressId == 41 && m.Message.MachineCounter == 4001).ClientId);
     }
 
     [Fact]

@@ -205,7 +205,7 @@ namespace Selmelio.CommandLine
         /// </summary>
         private void CheckWebConfig()
         {
-            FileInfo exe = new FileInfo(Path.Combine(TargetDirectory.FullName, "bin\\cronjob\\selmelio.cronjob.exe"));
+            FileInfo exe = new FileInfo(Path.Combine(TargetDirectory.FullName, "bin", "cronjob", "selmelio.cronjob.exe"));
             if (!exe.Exists)
             {
                 return;

@@ -16,6 +16,11 @@ namespace Selmelio.Core
 
         public string LoggingServerUrl { get; set; }
 
+        /// <summary>
+        /// The folder the deploy action copies the site into.
+        /// </summary>
+        public string DestinationFolder { get; set; }
+
         public EnvironmentConfiguration ToEnvironmentConfiguration()
         {
             return new EnvironmentConfiguration()
@@ -25,6 +30,7 @@ namespace Selmelio.Core
                 Database = Database?.Database,
                 DatabaseUsername = Database?.Username,
                 DatabasePassword = Database?.Password,
+                DestinationFolder = DestinationFolder,
             };
         }
 

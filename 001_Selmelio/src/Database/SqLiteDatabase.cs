@@ -47,7 +47,8 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 	public override Selmelio.Database.SqlStatements.Select SelectTablesStatement { get; } = new Selmelio.Database.SqlStatements.Select("sqlite_master")
 	{
 		Columns = "name",
-		Where = "type='table'"
+		// SQLite's own tables, such as sqlite_sequence, are not the site's.
+		Where = "type='table' and name not like 'sqlite_%'"
 	};
 
 	private object UpdateLocker = new object();
