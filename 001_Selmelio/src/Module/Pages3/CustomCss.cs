@@ -17,10 +17,9 @@ namespace Selmelio.Module.Pages3
         {
         }
         /// <summary>
-        /// Common is held on the instance, while Small, Medium and Large are read from Data by
-        /// their lowercased names.
+        /// Each is read from Data by its lowercased name.
         /// </summary>
-        public string Common { get; set; }
+        public string Common => Data.Get("common");
         public string Small => Data.Get("small");
         public string Medium => Data.Get("medium");
         public string Large => Data.Get("large");

@@ -316,11 +316,13 @@ namespace Selmelio.Module.Pages3
         }
 
         /// <summary>
-        /// Drops the cached output of every page and the shared head markup, so the next request
-        /// renders again.
+        /// Drops the cached output of every page, their pre-rendered files and the shared head
+        /// markup, so the next request renders again.
         /// </summary>
         public void Invalidate()
         {
+            API.ClearLiveSiteCache();
+
             if (IsValueCreated)
             {
                 foreach (var page in All.Values.ToArray())

@@ -94,8 +94,17 @@ namespace Selmelio.Sitepages.CMS
                 Sender();
             });
         }
+        /// <summary>
+        /// A path with no resource and no file answers 404.
+        /// </summary>
         void Sender()
         {
+            if (Data == null)
+            {
+                Request.SetAs404();
+                Request.End();
+                return;
+            }
             Request.BinaryWrite(ContentType, Data, Filename);
         }
 
