@@ -142,7 +142,7 @@ public class PublicSiteTests(PlcServerProgram program)
             var text = JObject.Parse(File.ReadAllText(Local(slug + "data.txt")));
             var index = File.ReadAllText(Local(slug + "index.html"));
             await views.Call("pages-manager-clear-cache");
-            for (var i = 0; i < 50 && File.Exists(Local(slug + "index.html")); i++) await Task.Delay(100);
+            for (var i = 0; i < 100 && Directory.GetFiles(Local(slug)).Length > 0; i++) await Task.Delay(100);
 
             Assert.Equal(await rendered.Content.ReadAsStringAsync(), index);
             Assert.Null(rendered.Headers.ETag);
