@@ -1,6 +1,7 @@
 // A caller of the framework, for the tests: it starts the framework as PlcServer does (its
 // settings from the "ArgyleFox" configuration section) on http://127.0.0.1:8001, and serves
-// GET /caller/account, a route of a controller derived from ArgyleFoxRequestController.
+// GET /caller/account, a route of a controller derived from ArgyleFoxRequestController, and the
+// plugin parts of Plugin.cs.
 // With a command line (e.g. -action create-user) it runs that job and exits, as PlcServer does.
 using Microsoft.AspNetCore.Mvc;
 using Selmelio.Module.SolriVan;

@@ -9,21 +9,24 @@ namespace Tests.PlcServer;
 /// </summary>
 public sealed class BackOfficeViews
 {
-    private readonly PlcServerProgram Program;
+    private readonly HttpClient Http;
     public string Sid { get; }
 
-    private BackOfficeViews(PlcServerProgram program, string sid)
+    /// <summary>
+    /// The user of that session on the program the client calls.
+    /// </summary>
+    public BackOfficeViews(HttpClient http, string sid)
     {
-        Program = program;
+        Http = http;
         Sid = sid;
     }
 
-    public static async Task<BackOfficeViews> SignIn(PlcServerProgram program) => new(program, await program.SignIn());
+    public static async Task<BackOfficeViews> SignIn(PlcServerProgram program) => new(program.Http, await program.SignIn());
 
     public string Url(string action, string query = "") => $"cms/?action={action}&sid={Sid}" + (query == "" ? "" : "&" + query);
 
     public async Task<HttpResponseMessage> Send(string action, string query = "", Dictionary<string, string> post = null) =>
-        post == null ? await Program.Http.GetAsync(Url(action, query)) : await Program.Http.PostAsync(Url(action, query), new FormUrlEncodedContent(post));
+        post == null ? await Http.GetAsync(Url(action, query)) : await Http.PostAsync(Url(action, query), new FormUrlEncodedContent(post));
 
     /// <summary>
     /// The JSON answer of one back-office action.

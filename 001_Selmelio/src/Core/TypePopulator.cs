@@ -11,7 +11,9 @@ namespace Selmelio.Core
     /// </summary>
     public class TypePopulator<T> where T : class
     {
-        private static readonly (string Key, PropertyInfo Property, MethodInfo Converter)[] Properties = typeof(T)
+        private static readonly (string Key, PropertyInfo Property, MethodInfo Converter)[] Properties = PropertiesOf(typeof(T));
+
+        private static (string Key, PropertyInfo Property, MethodInfo Converter)[] PropertiesOf(Type type) => type
             .GetProperties(BindingFlags.Public | BindingFlags.Instance)
             .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType) && !p.IsDefined(typeof(JsonIgnoreAttribute), true))
             .Select(p => (p.GetCustomAttribute<JsonPropertyAttribute>(true)?.PropertyName ?? p.Name.ToLowerInvariant(), p, typeof(Converters).GetMethod(nameof(Converters.To)).MakeGenericMethod(p.PropertyType)))
@@ -23,10 +25,13 @@ namespace Selmelio.Core
             return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(Guid);
         }
 
+        /// <summary>
+        /// The properties of the item's own class, so an item held as a base type keeps its own.
+        /// </summary>
         public Dictionary<string, string> ToDataDictionary(T item)
         {
             var result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (var (key, property, _) in Properties)
+            foreach (var (key, property, _) in item.GetType() == typeof(T) ? Properties : PropertiesOf(item.GetType()))
             {
                 var value = property.GetValue(item);
                 result[key] = value == null ? null : value is Enum e ? Converters.ToInteger(e).ToString() : Converters.ToString(value);

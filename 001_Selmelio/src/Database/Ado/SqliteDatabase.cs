@@ -8,7 +8,7 @@ namespace Selmelio.Database.Ado
     {
         public SqliteDatabase(FileInfo databaseFile)
         {
-            ConnectionString = "Data Source=" + databaseFile.FullName + ";Version=3;Pooling=True;";
+            ConnectionString = "Data Source=" + databaseFile.FullName + ";Version=3;Pooling=True;BusyTimeout=30000;";
         }
 
         private string ConnectionString { get; }

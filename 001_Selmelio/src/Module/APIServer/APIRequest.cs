@@ -91,16 +91,15 @@ namespace Selmelio.Module.APIServer
 		}
 
 		/// <summary>
-		/// A false result from the hook invocation means the hooks ran. In that case the response
-		/// is written only if the handlers did not end it. Any other outcome records an error and
-		/// writes JSON only when the content type is already JSON.
+		/// When the hooks ran, the response is written only if the handlers did not end it. Any
+		/// other outcome records an error and writes JSON only when the content type is JSON.
 		/// </summary>
 		public override async Task Process()
 		{
 			try
 			{
 				AsyncResult invoked = await Hooks.Invoke(this);
-				if (!(bool)invoked)
+				if ((bool)invoked)
 				{
 					if (!IsEnded) { await HttpContext.Response.WriteAsync(ToJson()); }
 					SendLog();
@@ -113,20 +112,22 @@ namespace Selmelio.Module.APIServer
 			{
 				SetErrorMessage(e.Message);
 			}
-			if (!IsEnded && HttpContext.Response.ContentType == "application/json")
+			if (!IsEnded && ContentType == "application/json")
 			{ HttpContext.Response.Write(ToJson()); }
 			SendLog();
 
 		}
 
 		/// <summary>
-		/// Queued so the log write does not hold up the response.
+		/// Queued so the log write does not hold up the response; the row is read from the request
+		/// now, while the request is still open.
 		/// </summary>
 		private void SendLog()
 		{
+			var model = new Log.Model(this);
 			WEBSITE.ActionQueue.Add(() =>
 			{
-				WEBSITE.APIServerAPI().Logs.Create(new Log.Model(this));
+				WEBSITE.APIServerAPI().Logs.Create(model);
 			});
 		}
 
@@ -138,7 +139,8 @@ namespace Selmelio.Module.APIServer
 		{
 			if (text.IsEmpty()) { return; }
 			if (APIKey != null) { APIKey.Logs.Add(this, text); return; }
-			WEBSITE.ActionQueue.Add(() => WEBSITE.APIServerAPI().Logs.Create(new Log.Model(this) { ErrorMessage = text }));
+			var model = new Log.Model(this) { ErrorMessage = text };
+			WEBSITE.ActionQueue.Add(() => WEBSITE.APIServerAPI().Logs.Create(model));
 		}
 
 		public override void SetErrorMessage(string errorMessage)

@@ -37,7 +37,9 @@ namespace Selmelio.Module.APIServer
 					req = new APIRequest(httpContext, WEBSITE, 1);
 					break;
 				case 2:
+					// The action of a version 2 call is the rest of its path, as AddRoute names it.
 					req = new APIRequestv2(httpContext, WEBSITE);
+					req.Action = httpContext.Request.Path.Value.Substring(req.GetBaseUrl().Length).Trim('/');
 					break;
 				default:
 					Logger.Important($"failed to create request - invalid version [{version}].");

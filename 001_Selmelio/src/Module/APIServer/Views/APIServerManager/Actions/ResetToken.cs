@@ -17,7 +17,7 @@ namespace Selmelio.Module.APIServer.Views.APIServerManager.Actions
         {
             Icon = "history";
 
-            ContainsInput = false;
+            ContainsInput = true;
             IsButton = false;
         }
 
