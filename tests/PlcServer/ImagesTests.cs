@@ -1,3 +1,6 @@
+using Selmelio.Module.Images.ComparisonTool;
+using SkiaSharp;
+
 namespace Tests.PlcServer;
 
 [Collection(PlcServerCollection.Name)]
@@ -53,5 +56,41 @@ public class ImagesTests(PlcServerProgram program)
         Assert.Equal("/files/public-files/cms-settings/banner.png", (string)resized["_responses"][0]["ImageUrl"]);
         Assert.Equal((100, 75), BackOfficeFiles.Size(File.ReadAllBytes(cms.Local("/files/public-files/cms-settings/banner.png"))));
         Assert.Equal("Image not found.", (string)noImage["message"]);
+    }
+
+    /// <summary>
+    /// A gray 16 by 16 image (one cell of the comparison a pixel) with its first cells lighter
+    /// by the amount given.
+    /// </summary>
+    private static FileInfo Gray(string folder, string name, int lighterCells, byte by)
+    {
+        using var bitmap = new SKBitmap(16, 16);
+        bitmap.Erase(new SKColor(100, 100, 100));
+        for (var i = 0; i < lighterCells; i++) bitmap.SetPixel(i, 0, new SKColor((byte)(100 + by), (byte)(100 + by), (byte)(100 + by)));
+        var file = new FileInfo(Path.Combine(folder, name));
+        File.WriteAllBytes(file.FullName, bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+        return file;
+    }
+
+    /// <summary>
+    /// GDI+ through libgdiplus: an image differs when more than 2% of its 256 cells (6 cells)
+    /// differ by more than the threshold of 3.
+    /// </summary>
+    [Fact]
+    public void The_image_comparer_finds_an_image_different_when_more_than_2_percent_of_its_cells_changed_past_the_threshold()
+    {
+        var folder = Directory.CreateTempSubdirectory("images-").FullName;
+        var comparer = new ImageComparer(Gray(folder, "source.png", 0, 0));
+        bool? Compare(FileInfo file) => comparer.IsDifferent(file, out var different) ? different : null;
+        var notAnImage = new FileInfo(Path.Combine(folder, "notes.png"));
+        File.WriteAllText(notAnImage.FullName, "not an image");
+
+        Assert.False(Compare(Gray(folder, "copy.png", 0, 0)));
+        Assert.False(Compare(Gray(folder, "five.png", 5, 50)));
+        Assert.True(Compare(Gray(folder, "six.png", 6, 50)));
+        Assert.False(Compare(Gray(folder, "six-by-three.png", 6, 3)));
+        Assert.True(Compare(Gray(folder, "six-by-four.png", 6, 4)));
+        Assert.False(comparer.IsDifferent(notAnImage, out var unknown));
+        Assert.Null(unknown);
     }
 }
