@@ -1,8 +1,12 @@
 // A caller of the framework, for the tests: it starts the framework as PlcServer does (its
 // settings from the "ArgyleFox" configuration section) on http://127.0.0.1:8001, and serves
-// GET /caller/account, a route of a controller derived from ArgyleFoxRequestController.
+// GET /caller/account, a route of a controller derived from ArgyleFoxRequestController, and
+// POST /caller/keywords, which makes a search keyword through the Search module's API. As a plugin
+// it defines the live chart data handler ItemCounts.
 // With a command line (e.g. -action create-user) it runs that job and exits, as PlcServer does.
 using Microsoft.AspNetCore.Mvc;
+using Selmelio.Module.ChartJs;
+using Selmelio.Module.Search;
 using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;
 
@@ -29,4 +33,34 @@ public class CallerController : ArgyleFoxRequestController
     /// </summary>
     [HttpGet("account")]
     public object GetAccount() => new { Account.Email, Session.Sid };
+
+    /// <summary>
+    /// The keyword, made when missing.
+    /// </summary>
+    [HttpPost("keywords")]
+    public object CreateKeyword([FromForm] string keyword) => new { WEBSITE.SearchAPI().Keywords.GetOrCreate(keyword).Id };
+}
+
+/// <summary>
+/// Makes this program a plugin: the site takes the types below from its assembly.
+/// </summary>
+public class Plugin(iWebsite website) : Selmelio.Sitepages.CMS.Plugin(website);
+
+/// <summary>
+/// Live chart data of an item: a point a second whose value is the item's id.
+/// </summary>
+public class ItemCounts(iWebsite website, int itemId) : RealtimeDataHandler(website, itemId)
+{
+    public override bool Get(DateTime from, DateTime to, out RealtimeData[] data, out string errorMessage)
+    {
+        data = new RealtimeData[] { new RealtimeData.Data { DateTime = to, Value = ItemId } };
+        errorMessage = null;
+        return true;
+    }
+
+    public override int MsInterval() => 1000;
+    public override int MsDelay() => 6000;
+    public override int MsDuration() => 60000;
+    public override string Title() => "Item counts";
+    public override string YTitle() => "Count";
 }

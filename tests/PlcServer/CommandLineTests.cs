@@ -29,6 +29,8 @@ public sealed class CommandLineRuns
         Directory.CreateDirectory(Path.Combine(p.Folder, "wwwroot"));
         File.WriteAllText(Path.Combine(p.Folder, "wwwroot", "web.config"), OldWebConfig);
     }, "-action", "check-web-config");
+    public readonly Task<CommandLineRun> WebConfigPublish = Run(p =>
+        p.Table("sitepagescronjobs").Insert(new() { ["script"] = "WebConfig-publish" }, out _, out _), "-action", "cron-job", "-id", "1");
     public readonly Task<CommandLineRun> Restart = Run("-action", "restart");
     public readonly Task<CommandLineRun> UnknownAction = Run("-action", "no-such-action");
     public readonly Task<CommandLineRun> CopyDatabase = Run(p =>
@@ -181,6 +183,20 @@ public class CommandLineTests(CommandLineRuns runs) : IClassFixture<CommandLineR
         var backup = Assert.Single(Directory.GetFiles(Path.Combine(site, "files", "backups"), "web.config.*"));
         Assert.Equal(CommandLineRuns.OldWebConfig, File.ReadAllText(backup));
         Assert.Contains("Inherits=\"Selmelio.Mvc.Application\"", File.ReadAllText(Path.Combine(site, "global.asax")));
+    }
+
+    [Fact]
+    public async Task The_web_config_publish_cron_job_writes_the_web_config_with_the_module_rules_and_reports_its_progress()
+    {
+        var (output, exitCode, program) = await runs.WebConfigPublish;
+
+        Assert.Equal(0, exitCode);
+        // The progress is written before the configuration, the last step after it.
+        Assert.InRange(output.IndexOf("50% Writing Configuration...\n"), 0, output.IndexOf("100% Rebooting Instance...\n"));
+        var written = File.ReadAllText(Path.Combine(program.Folder, "wwwroot", "web.config"));
+        Assert.Contains("<sessionState mode=\"Off\" />", written);
+        Assert.Contains("<rule name=\"TinyMceRewrites\" stopProcessing=\"true\">", written);
+        Assert.Equal("1", Assert.Single(program.Table("sitepagescronjobs").Query()).Get("ended"));
     }
 
     [Fact]
