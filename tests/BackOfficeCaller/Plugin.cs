@@ -1,7 +1,9 @@
 // The plugin parts of the caller, found by the framework's plugin scan as any plugin's are:
 // auto-complete providers over the site's forms for the back office and the public, an input
-// provider of a form, and an API server action of its own that claims an upload.
+// provider of a form, an API server action of its own that claims an upload, and a live chart
+// data handler.
 using Selmelio.Module.APIServer;
+using Selmelio.Module.ChartJs;
 using Selmelio.Module.Do;
 using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;
@@ -63,4 +65,23 @@ public class CallerHooks(iWebsite website) : WebsiteHooks(website)
         { req.SetErrorMessage(errorMessage); return; }
         req["data"] = file.Name;
     }
+}
+
+/// <summary>
+/// Live chart data of an item: a point a second whose value is the item's id.
+/// </summary>
+public class ItemCounts(iWebsite website, int itemId) : RealtimeDataHandler(website, itemId)
+{
+    public override bool Get(DateTime from, DateTime to, out RealtimeData[] data, out string errorMessage)
+    {
+        data = new RealtimeData[] { new RealtimeData.Data { DateTime = to, Value = ItemId } };
+        errorMessage = null;
+        return true;
+    }
+
+    public override int MsInterval() => 1000;
+    public override int MsDelay() => 6000;
+    public override int MsDuration() => 60000;
+    public override string Title() => "Item counts";
+    public override string YTitle() => "Count";
 }

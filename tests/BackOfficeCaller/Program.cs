@@ -1,9 +1,11 @@
 // A caller of the framework, for the tests: it starts the framework as PlcServer does (its
 // settings from the "ArgyleFox" configuration section) on http://127.0.0.1:8001, and serves
-// GET /caller/account, a route of a controller derived from ArgyleFoxRequestController, and the
+// GET /caller/account, a route of a controller derived from ArgyleFoxRequestController,
+// POST /caller/keywords, which makes a search keyword through the Search module's API, and the
 // plugin parts of Plugin.cs.
 // With a command line (e.g. -action create-user) it runs that job and exits, as PlcServer does.
 using Microsoft.AspNetCore.Mvc;
+using Selmelio.Module.Search;
 using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;
 
@@ -30,4 +32,10 @@ public class CallerController : ArgyleFoxRequestController
     /// </summary>
     [HttpGet("account")]
     public object GetAccount() => new { Account.Email, Session.Sid };
+
+    /// <summary>
+    /// The keyword, made when missing.
+    /// </summary>
+    [HttpPost("keywords")]
+    public object CreateKeyword([FromForm] string keyword) => new { WEBSITE.SearchAPI().Keywords.GetOrCreate(keyword).Id };
 }
