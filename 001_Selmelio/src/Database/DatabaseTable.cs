@@ -133,12 +133,13 @@ namespace Selmelio.Database
         }
 
         /// <summary>
-        /// Creates the index on the server. False, with the reason, when it cannot (for example
-        /// when an index of that name is already there).
+        /// Creates the index on the server, adding the columns it names that the table lacks, as
+        /// an insert does. False, with the reason, when it cannot (for example when an index of
+        /// that name is already there).
         /// </summary>
         public bool CreateIndex(SqlStatements.CreateIndex statement, out string errorMessage)
         {
-            return Database.Execute(Database.ToString(statement), out errorMessage);
+            return Columns.Ensure(statement.Columns.ToArray(), out errorMessage) && Database.Execute(Database.ToString(statement), out errorMessage);
         }
 
         public override string ToString()
