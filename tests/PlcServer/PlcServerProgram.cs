@@ -98,6 +98,11 @@ public sealed class PlcServerProgram : IAsyncLifetime
         }
     }
 
+    /// <summary>
+    /// The kind of installation the program is told it is (e.g. PRODUCTION); none when null.
+    /// </summary>
+    public string EnvironmentTypeName { get; init; }
+
     public Process StartProcess(params string[] args)
     {
         var info = new ProcessStartInfo("dotnet") { WorkingDirectory = Folder, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
@@ -106,6 +111,7 @@ public sealed class PlcServerProgram : IAsyncLifetime
         info.Environment["ArgyleFox__Database__Type"] = "Selmelio.Database.SqLiteDatabase";
         info.Environment["ArgyleFox__Database__Server"] = DatabaseFile;
         info.Environment["ArgyleFox__Database__Password"] = "";
+        if (EnvironmentTypeName != null) info.Environment["ArgyleFox__EnvironmentTypeName"] = EnvironmentTypeName;
         return Process.Start(info);
     }
 
@@ -175,10 +181,16 @@ public sealed class PlcServerProgram : IAsyncLifetime
 
     private WebApplication SignInServerApp;
 
+    /// <summary>
+    /// The SMTP server the program's mail goes to once its email settings point at it.
+    /// </summary>
+    public SmtpServer Smtp { get; private set; }
+
     public async Task InitializeAsync()
     {
         await StartPortal();
         SignInServerApp = await SignInServer.Start(Folder);
+        await (Smtp = new SmtpServer(Folder)).Start();
         (CreateUserOutput, _) = await Run($"{AdminEmail}\nAda\nLovelace\n{AdminPassword}\n", "-action", "create-user");
         await Start();
         FirstSignIn = await Authenticate(AdminEmail, AdminPassword);
@@ -210,6 +222,7 @@ public sealed class PlcServerProgram : IAsyncLifetime
         Http.Dispose();
         if (PortalApp != null) await PortalApp.DisposeAsync();
         if (SignInServerApp != null) await SignInServerApp.DisposeAsync();
+        if (Smtp != null) await Smtp.DisposeAsync();
     }
 
     public Selmelio.Database.Ado.DatabaseTable Table(string name) =>

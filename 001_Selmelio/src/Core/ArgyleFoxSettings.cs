@@ -16,6 +16,12 @@ namespace Selmelio.Core
 
         public string LoggingServerUrl { get; set; }
 
+        /// <summary>
+        /// The kind of installation by its upper-case name (e.g. PRODUCTION); unset reads as
+        /// Undefined.
+        /// </summary>
+        public string EnvironmentTypeName { get; set; }
+
         public EnvironmentConfiguration ToEnvironmentConfiguration()
         {
             return new EnvironmentConfiguration()
@@ -25,6 +31,7 @@ namespace Selmelio.Core
                 Database = Database?.Database,
                 DatabaseUsername = Database?.Username,
                 DatabasePassword = Database?.Password,
+                EnvironmentTypeName = EnvironmentTypeName,
             };
         }
 

@@ -112,6 +112,7 @@ public class Email : OfItem {
 		[JsonProperty("fromaddress")] public string FromAddress { get; set; }
 		[JsonProperty("fromname")] public string FromName { get; set; }
 		[JsonProperty("replyto")] public string ReplyToAddress { get; set; }
+		[JsonProperty("dateadded")] public DateTime Date { get; set; } = DateTime.Now;
 		/// <summary>
 		/// A new email is queued until it is sent.
 		/// </summary>

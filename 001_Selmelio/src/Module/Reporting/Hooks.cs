@@ -1,9 +1,11 @@
+using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;
 
 namespace Selmelio.Module.Reporting;
 
 /// <summary>
-/// Runs the cron jobs the reporting module starts.
+/// Puts the reports manager in the control panel and runs the cron jobs the reporting module
+/// starts.
 /// </summary>
 public class Hooks : WebsiteHooks
 {
@@ -12,6 +14,9 @@ public class Hooks : WebsiteHooks
     public Hooks(iWebsite website) : base(website)
     {
     }
+
+    [Hook(Slider.Hook)]
+    public void OnCmsSlider(Slider slider) => Views.ReportsManager.View.AddTo(slider.AdminSettings);
 
     /// <summary>
     /// Generates and emails a report request; other cron actions are left alone.

@@ -105,17 +105,20 @@ public class Datastore
         {
             return Data.Get("databasekey");
         }
-        // A changed key drops both cached database and items so the next read targets the new
-        // database.
+        // A changed key drops the cached database, and the items when the key moves the store to
+        // another database, so the next read targets it; items already handed out stay current
+        // when the database is the same (a new store given the default database's key).
         set
         {
             if (value != Data.Get("databasekey"))
             {
+                var database = Database;
+
                 Data.Update("databasekey", value);
 
                 _Database.Invalidate();
 
-                _Items.Invalidate();
+                if (Database != database) _Items.Invalidate();
             }
         }
     }
