@@ -90,8 +90,9 @@ public class EmailsTests(PlcServerProgram program)
         await program.Smtp.Stop();
         try
         {
-            await views.Call(View + "-test", "email=" + resent);
+            // The mail deleted is not the newest, so no later mail is given its id again.
             await views.Call(View + "-test", "email=" + dropped);
+            await views.Call(View + "-test", "email=" + resent);
         }
         finally
         {

@@ -13,11 +13,15 @@ public class LogsTests(PlcServerProgram program)
     {
         var views = await BackOfficeViews.SignIn(program);
         var office = new SignedInBackOffice(program, views.Sid);
-        var (role, folder) = (BackOfficeViews.Unique("auditors"), BackOfficeViews.Unique("logged"));
+        var (role, kept, folder) = (BackOfficeViews.Unique("auditors"), BackOfficeViews.Unique("inspectors"), BackOfficeViews.Unique("logged"));
         await views.Open("user-groups-manager");
         await views.Call("user-groups-manager-add-role", "name=" + role);
-        var id = BackOfficeViews.Row(await views.Tab("user-groups-manager", "roles"), "Role", role).Id;
+        await views.Call("user-groups-manager-add-role", "name=" + kept);
+        var roles = await views.Tab("user-groups-manager", "roles");
+        var (id, keptId) = (BackOfficeViews.Row(roles, "Role", role).Id, BackOfficeViews.Row(roles, "Role", kept).Id);
 
+        // The role deleted is not the newest, so no later role is given its id again.
+        await office.Call("update", "system-roles", keptId, post: new() { ["field"] = "name", ["value"] = kept + "-renamed" });
         await office.Call("update", "system-roles", id, post: new() { ["field"] = "name", ["value"] = role + "-renamed" });
         await office.Call("delete", "system-roles", id);
         await office.Call("folders-create", new() { ["folder"] = "/files/public-files", ["name"] = folder });
@@ -41,6 +45,7 @@ public class LogsTests(PlcServerProgram program)
         Assert.Equal(latest.Select(l => (int)l["id"]).OrderDescending(), latest.Select(l => (int)l["id"]));
         Assert.Equal(ours.Select(l => (int)l["id"]), fromUpdate.Select(l => (int)l["id"]));
         Assert.InRange(older.Count, 1, 33);
+        Assert.Equal($"Ada Lovelace Updated the {kept}-renamed's name to {kept}-renamed", (string)older[0]["name"]);
         Assert.All(older, l => Assert.True((int)l["id"] < (int)ours[2]["id"]));
         Assert.Equal(latest.Skip(3).Take(older.Count).Select(l => (int)l["id"]), older.Select(l => (int)l["id"]));
         Assert.Equal("Log not found.", (string)view["message"]);
