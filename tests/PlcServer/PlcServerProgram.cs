@@ -188,10 +188,16 @@ public sealed class PlcServerProgram : IAsyncLifetime
 
     private WebApplication SignInServerApp;
 
+    /// <summary>
+    /// The SMTP server the program's mail goes to once its email settings point at it.
+    /// </summary>
+    public SmtpServer Smtp { get; private set; }
+
     public async Task InitializeAsync()
     {
         Portal = await PortalStandIn;
         SignInServerApp = await SignInServer.Start(Folder);
+        await (Smtp = new SmtpServer(Folder)).Start();
         (CreateUserOutput, _) = await Run($"{AdminEmail}\nAda\nLovelace\n{AdminPassword}\n", "-action", "create-user");
         await Start();
         FirstSignIn = await Authenticate(AdminEmail, AdminPassword);
@@ -222,6 +228,7 @@ public sealed class PlcServerProgram : IAsyncLifetime
         await Stop();
         Http.Dispose();
         if (SignInServerApp != null) await SignInServerApp.DisposeAsync();
+        if (Smtp != null) await Smtp.DisposeAsync();
     }
 
     public Selmelio.Database.Ado.DatabaseTable Table(string name) =>

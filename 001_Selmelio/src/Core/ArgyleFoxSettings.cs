@@ -21,6 +21,12 @@ namespace Selmelio.Core
         /// </summary>
         public string DestinationFolder { get; set; }
 
+        /// <summary>
+        /// The kind of installation by its upper-case name (e.g. PRODUCTION); unset reads as
+        /// Undefined.
+        /// </summary>
+        public string EnvironmentTypeName { get; set; }
+
         public EnvironmentConfiguration ToEnvironmentConfiguration()
         {
             return new EnvironmentConfiguration()
@@ -31,6 +37,7 @@ namespace Selmelio.Core
                 DatabaseUsername = Database?.Username,
                 DatabasePassword = Database?.Password,
                 DestinationFolder = DestinationFolder,
+                EnvironmentTypeName = EnvironmentTypeName,
             };
         }
 
