@@ -1,10 +1,11 @@
 // The plugin parts of the caller, found by the framework's plugin scan as any plugin's are:
 // auto-complete providers over the site's forms for the back office and the public, an input
-// provider of a form, an API server action of its own that claims an upload, and a live chart
-// data handler.
+// provider of a form, an API server action of its own that claims an upload, a live chart data
+// handler, and a trigger that e-mail templates may be sent on.
 using Selmelio.Module.APIServer;
 using Selmelio.Module.ChartJs;
 using Selmelio.Module.Do;
+using Selmelio.Module.Emails;
 using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;
 
@@ -84,4 +85,13 @@ public class ItemCounts(iWebsite website, int itemId) : RealtimeDataHandler(webs
     public override int MsDuration() => 60000;
     public override string Title() => "Item counts";
     public override string YTitle() => "Count";
+}
+
+/// <summary>
+/// An event of the plugin's that e-mail templates may be sent on.
+/// </summary>
+public class ShiftStarted : iTrigger
+{
+    public string FullName => GetType().FullName;
+    public string Name => "Shift Started";
 }

@@ -22,8 +22,8 @@ public sealed class StartedCaller : IAsyncLifetime
 }
 
 /// <summary>
-/// What a plugin adds to the forms and the API server: its auto-complete and input providers,
-/// and an API action of its own that claims an upload.
+/// What a plugin adds to the forms, the API server and the e-mail templates: its auto-complete and
+/// input providers, an API action of its own that claims an upload, and a trigger.
 /// </summary>
 [Collection(PlcServerCollection.Name)]
 public class CallerPluginTests(StartedCaller started) : IClassFixture<StartedCaller>
@@ -76,5 +76,26 @@ public class CallerPluginTests(StartedCaller started) : IClassFixture<StartedCal
         Assert.Equal(("OK", "shift-plan.txt"), ((string)byOwner["status"], (string)byOwner["data"]));
         Assert.Equal("plan", File.ReadAllText(Path.Combine(files, "public-files", "claimed", "shift-plan.txt")));
         Assert.False(File.Exists(Path.Combine(files, "temp", "do-uploads", "apiserver", "shift-plan.txt")));
+    }
+
+    [Fact]
+    public async Task A_template_is_given_a_plugins_trigger_by_its_full_name()
+    {
+        var views = await started.SignIn();
+        await views.Open("email-queue");
+        await views.Call("email-queue-create-template", "name=shift-mail&subject=Shift started&body=<p>Started</p>");
+        async Task<BackOfficeViews.TableRow> Template()
+        {
+            await views.Call("email-queue-tab-refresh", "name=templates");
+            return BackOfficeViews.Row(await views.Tab("email-queue", "templates"), "Internal Name", "shift-mail");
+        }
+        var template = await Template();
+
+        var form = await views.Call("email-queue-input", $"appaction=email-queue-assign-hook&linkid={template.Id}");
+        var assigned = await views.Call(template.Action("-assign-hook"), $"linkid={template.Id}&triggertype=BackOfficeCaller.ShiftStarted");
+
+        Assert.Contains(form["data"]["fields"].Single()["options"], o => (string)o["value"] == "BackOfficeCaller.ShiftStarted");
+        Assert.Equal("OK", (string)assigned["status"]);
+        Assert.Equal("Shift Started", (await Template()).Fields["Trigger"]);
     }
 }
