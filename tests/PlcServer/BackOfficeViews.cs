@@ -48,10 +48,31 @@ public sealed class BackOfficeViews
     }
 
     /// <summary>
+    /// The HTML of one tab after its refresh: a view's instance, with the rows of its tables, is
+    /// kept for every session until an action or the user refreshes it.
+    /// </summary>
+    public async Task<string> RefreshedTab(string section, string name, string query = "")
+    {
+        await Call(section + "-tab-refresh", (query == "" ? "" : query + "&") + "name=" + name);
+        return await Tab(section, name, query);
+    }
+
+    /// <summary>
     /// The form an action asks for before it runs.
     /// </summary>
     public async Task<JObject> Input(string section, string action, string query = "") =>
         (JObject)(await Call(section + "-input", $"appaction={section}-{action}" + (query == "" ? "" : "&" + query)))["data"];
+
+    /// <summary>
+    /// The download an action answers: a redirect to the action again, which then sends the file.
+    /// </summary>
+    public async Task<HttpResponseMessage> FollowRedirect(JObject answer)
+    {
+        var url = (string)answer["responses"].Single(r => (string)r["type"] == "redirect")["Url"];
+        Assert.StartsWith("/cms/?", url);
+        Assert.Contains("_redirected=1", url);
+        return await Program.Http.GetAsync(url.TrimStart('/'));
+    }
 
     public static string[] Tabs(JObject container) => container["Tabs"].Select(t => (string)t["Name"]).ToArray();
 

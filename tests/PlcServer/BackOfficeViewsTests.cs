@@ -11,14 +11,6 @@ namespace Tests.PlcServer;
 [Collection(PlcServerCollection.Name)]
 public class BackOfficeViewsTests(PlcServerProgram program)
 {
-    private async Task<HttpResponseMessage> FollowRedirect(JObject answer)
-    {
-        var url = (string)answer["responses"].Single(r => (string)r["type"] == "redirect")["Url"];
-        Assert.StartsWith("/cms/?", url);
-        Assert.Contains("_redirected=1", url);
-        return await program.Http.GetAsync(url.TrimStart('/'));
-    }
-
     [Fact]
     public async Task Datastores_manager_lists_creates_exports_and_dedupes_datastores()
     {
@@ -44,14 +36,14 @@ public class BackOfficeViewsTests(PlcServerProgram program)
         Assert.Contains("data-edit-button data-spid=\"spids\" data-id=\"" + row.Id + "\"", row.Html);
         Assert.StartsWith("Duplicate Datastores Removed:", Toast(dedupe));
 
-        var export = await FollowRedirect(await views.Call(row.Action(ActionName(typeof(Selmelio.Module.SolriVan.Views.DatastoresView.Actions.ExportDatastore))), "linkid=" + row.Id));
+        var export = await views.FollowRedirect(await views.Call(row.Action(ActionName(typeof(Selmelio.Module.SolriVan.Views.DatastoresView.Actions.ExportDatastore))), "linkid=" + row.Id));
         Assert.Equal(name + ".json", export.Content.Headers.ContentDisposition.FileName);
         Assert.Equal(name, (string)JObject.Parse(await export.Content.ReadAsStringAsync())["name"]);
 
         var exportPlugin = Button(view, "Export Plugin Datastores...");
         var pluginForm = await views.Call("datastores-manager-input", "appaction=" + exportPlugin);
         Assert.Contains(pluginForm["data"]["fields"][0]["options"], o => (string)o["value"] == "Selmelio");
-        var zip = await FollowRedirect(await views.Call(exportPlugin, "name=Selmelio"));
+        var zip = await views.FollowRedirect(await views.Call(exportPlugin, "name=Selmelio"));
         Assert.Equal("Selmelio-datastores.zip", zip.Content.Headers.ContentDisposition.FileName);
         using var archive = new ZipArchive(await zip.Content.ReadAsStreamAsync());
         Assert.Contains(archive.Entries, e => e.Name == "system-roles-label.json");
@@ -86,7 +78,7 @@ public class BackOfficeViewsTests(PlcServerProgram program)
         var basePageKept = Rows(await views.Tab("datastore-manager", "BasePageLibrarySections", q));
         await views.Call("datastore-manager-RemoveBasePageLibrarySection", q + "&linkid=" + container);
         var basePageAfterRemove = Rows(await views.Tab("datastore-manager", "BasePageLibrarySections", q));
-        var export = await FollowRedirect(await views.Call(Button(manager, "Export"), q));
+        var export = await views.FollowRedirect(await views.Call(Button(manager, "Export"), q));
 
         Assert.Equal("system-users-label", (string)view["WindowTitle"]);
         Assert.Equal("Datastore Manager", (string)view["WindowSubTitle"]);

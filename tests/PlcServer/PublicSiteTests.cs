@@ -12,60 +12,27 @@ namespace Tests.PlcServer;
 [Collection(PlcServerCollection.Name)]
 public class PublicSiteTests(PlcServerProgram program)
 {
-    /// <summary>
-    /// First run installs the "/404/" page; the tests convert it to a template, whose pages then
-    /// hold its section.
-    /// </summary>
-    private async Task<BackOfficeViews> SignInAfterFirstRun()
-    {
-        var views = await SignIn(program);
-        await views.Call("first-run");
-        await views.Open("pages-manager");
-        return views;
-    }
-
-    private Task<HttpResponseMessage> Get(string path) => program.Http.GetAsync(path.TrimStart('/'));
-
-    private string Local(string publicPath) => Path.Combine(program.Folder, "wwwroot", publicPath.TrimStart('/'));
-
-    private int PageId(string slug) => program.Table("sitepages").Query(new() { ["slug"] = slug }, 0).Single().Get<int>("id");
-
-    /// <summary>
-    /// A page made by "Create Page...", from a template of the "/404/" page when withSection.
-    /// </summary>
-    private async Task<string> CreatePage(BackOfficeViews views, string name, bool withSection)
-    {
-        var slug = "/" + Unique(name) + "/";
-        var template = "";
-        if (withSection)
-        {
-            var templateName = Unique("not-found");
-            await views.Call("pages-manager-CreateTemplate", "linkid=" + PageId("/404/"), new() { ["name"] = templateName });
-            template = "&templateid=" + program.Table("pagestemplates").Query(new() { ["name"] = templateName }, 0).Single().Get("id");
-        }
-        Assert.Equal("OK", (string)(await views.Call("pages-manager-CreatePage", "slug=" + slug + template))["status"]);
-        return slug;
-    }
+    private readonly PublicSite site = new(program);
 
     [Fact]
     public async Task A_page_answers_at_its_slug_in_the_site_template_with_its_sections_and_head_tags()
     {
-        var views = await SignInAfterFirstRun();
-        var slug = await CreatePage(views, "about", true);
-        var empty = await CreatePage(views, "empty", false);
+        var views = await site.SignInAfterFirstRun();
+        var slug = await site.CreatePage(views, "about", 1);
+        var empty = await site.CreatePage(views, "empty", 0);
 
-        var page = await Get(slug);
+        var page = await site.Get(slug);
         var html = await page.Content.ReadAsStringAsync();
-        var home = await Get("/");
+        var home = await site.Get("/");
 
         Assert.Equal((HttpStatusCode.OK, "text/html"), (page.StatusCode, page.Content.Headers.ContentType.MediaType));
         Assert.StartsWith("<!DOCTYPE html>", html);
         Assert.Contains($"<title>{slug.Trim('/').Replace('-', ' ')}</title>", html);
         Assert.Contains("<meta name=\"robots\" content=\"index, follow\" />", html);
         Assert.Contains("href=\"/files/css/style-overrides.css", html);
-        Assert.Contains($"<body class=\"pid{PageId(slug)} isin-FourZeroFourPageSection\">", html);
+        Assert.Contains($"<body class=\"pid{site.PageId(slug)} isin-FourZeroFourPageSection\">", html);
         Assert.Contains("<div class=\"root\"><section class=\"four-zero-four\">", html);
-        Assert.Contains("<div class=\"root\"></div>", await (await Get(empty)).Content.ReadAsStringAsync());
+        Assert.Contains("<div class=\"root\"></div>", await (await site.Get(empty)).Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.OK, home.StatusCode);
         Assert.Contains("<title>Home</title>", await home.Content.ReadAsStringAsync());
     }
@@ -73,31 +40,30 @@ public class PublicSiteTests(PlcServerProgram program)
     [Fact]
     public async Task A_redirect_and_a_page_301_answer_their_status_with_the_location()
     {
-        var views = await SignInAfterFirstRun();
-        var slug = await CreatePage(views, "target", false);
+        var views = await site.SignInAfterFirstRun();
+        var slug = await site.CreatePage(views, "target", 0);
         var old = "/" + Unique("old") + "/";
         var oldSlug = "/" + Unique("old-slug");
         await views.Call("pages-manager-CreateRedirect", "", new() { ["from"] = old, ["to"] = slug, ["statuscode"] = "302" });
-        var page = "appspid=pages3&appid=" + PageId(slug);
+        var page = "appspid=pages3&appid=" + site.PageId(slug);
         await views.Open("page-manager", page);
         await views.Call("page-manager-create-301", page + "&name=" + oldSlug);
-        using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = program.Http.BaseAddress };
 
-        var redirect = await http.GetAsync(old.TrimStart('/'));
-        var moved = await http.GetAsync(oldSlug.TrimStart('/'));
+        var redirect = await site.Redirect(old);
+        var moved = await site.Redirect(oldSlug);
 
-        Assert.Equal((HttpStatusCode.Found, slug), (redirect.StatusCode, redirect.Headers.Location.OriginalString));
-        Assert.Equal((HttpStatusCode.MovedPermanently, slug), (moved.StatusCode, moved.Headers.Location.OriginalString));
+        Assert.Equal((HttpStatusCode.Found, slug), redirect);
+        Assert.Equal((HttpStatusCode.MovedPermanently, slug), moved);
     }
 
     [Fact]
     public async Task An_unknown_path_answers_the_404_page_and_is_counted()
     {
-        await SignInAfterFirstRun();
+        await site.SignInAfterFirstRun();
         var path = "/" + Unique("missing") + "/";
 
-        var first = await Get(path);
-        var second = await Get(path);
+        var first = await site.Get(path);
+        var second = await site.Get(path);
 
         Assert.Equal((HttpStatusCode.NotFound, HttpStatusCode.NotFound), (first.StatusCode, second.StatusCode));
         Assert.Contains("<h1>Page Not Found</h1>", await second.Content.ReadAsStringAsync());
@@ -107,14 +73,14 @@ public class PublicSiteTests(PlcServerProgram program)
     [Fact]
     public async Task The_draft_preview_renders_the_sections_the_live_page_does_not_show()
     {
-        var views = await SignInAfterFirstRun();
-        var slug = await CreatePage(views, "draft", true);
-        var page = "appspid=pages3&appid=" + PageId(slug);
+        var views = await site.SignInAfterFirstRun();
+        var slug = await site.CreatePage(views, "draft", 1);
+        var page = "appspid=pages3&appid=" + site.PageId(slug);
         await views.Open("page-manager", page);
         var section = Rows(await views.Tab("page-manager", "containers", page)).Single().Id;
         await views.Call("update", "spid=pages-section&linkid=" + section, new() { ["field"] = "active", ["value"] = "0" });
 
-        var live = await (await Get(slug)).Content.ReadAsStringAsync();
+        var live = await (await site.Get(slug)).Content.ReadAsStringAsync();
         var preview = await views.Send("pages-datastore-item-draft-preview", "url=" + slug);
         var missing = await views.Call("pages-datastore-item-draft-preview", "url=/no-such-page/");
 
@@ -130,19 +96,19 @@ public class PublicSiteTests(PlcServerProgram program)
     [Fact]
     public async Task The_live_site_keeps_a_page_as_files_that_clearing_the_page_cache_removes()
     {
-        var views = await SignInAfterFirstRun();
-        var slug = await CreatePage(views, "live", false);
+        var views = await site.SignInAfterFirstRun();
+        var slug = await site.CreatePage(views, "live", 0);
         await views.Open("webconfig-manager");
         await views.Call("webconfig-manager-ChangeMode", "", new() { ["mode"] = "3" });
         try
         {
-            var rendered = await Get(slug);
-            var again = await Get(slug);
-            var data = File.ReadAllText(Local(slug + "data.js"));
-            var text = JObject.Parse(File.ReadAllText(Local(slug + "data.txt")));
-            var index = File.ReadAllText(Local(slug + "index.html"));
+            var rendered = await site.Get(slug);
+            var again = await site.Get(slug);
+            var data = File.ReadAllText(site.Local(slug + "data.js"));
+            var text = JObject.Parse(File.ReadAllText(site.Local(slug + "data.txt")));
+            var index = File.ReadAllText(site.Local(slug + "index.html"));
             await views.Call("pages-manager-clear-cache");
-            for (var i = 0; i < 100 && Directory.GetFiles(Local(slug)).Length > 0; i++) await Task.Delay(100);
+            for (var i = 0; i < 100 && Directory.GetFiles(site.Local(slug)).Length > 0; i++) await Task.Delay(100);
 
             Assert.Equal(await rendered.Content.ReadAsStringAsync(), index);
             Assert.Null(rendered.Headers.ETag);
@@ -150,7 +116,7 @@ public class PublicSiteTests(PlcServerProgram program)
             Assert.Equal(index, await again.Content.ReadAsStringAsync());
             Assert.StartsWith("(function() {'use strict';window.page={", data);
             Assert.Equal((slug, "<div class=\"root\"></div>"), ((string)text["slug"], (string)text["data"]));
-            Assert.Empty(Directory.GetFiles(Local(slug)));
+            Assert.Empty(Directory.GetFiles(site.Local(slug)));
         }
         finally
         {
@@ -159,8 +125,7 @@ public class PublicSiteTests(PlcServerProgram program)
     }
 
     /// <summary>
-    /// A stylesheet written less than 5 s ago is not invalidated, so a rebuild is asked again
-    /// until it runs. The backup of the day is the last good file kept.
+    /// The backup of the day is the last good file kept.
     /// </summary>
     [Fact]
     public async Task The_site_stylesheet_holds_the_css_entries_and_an_entry_that_does_not_compile_leaves_the_last_good_file()
@@ -168,21 +133,18 @@ public class PublicSiteTests(PlcServerProgram program)
         var views = await SignIn(program);
         await views.Open("pages3-css-manager");
         var name = Unique("entry");
-        async Task Rebuild()
-        {
-            for (var i = 0; i < 20 && (string)(await views.Call("pages3-css-manager-RebuildCSS"))["status"] != "OK"; i++) await Task.Delay(500);
-        }
-        var stylesheet = Local("/files/css/style-overrides.css");
+        async Task<string> Rebuild() => (string)(await PublicSite.RebuildStylesheet(views))["message"];
+        var stylesheet = site.Local("/files/css/style-overrides.css");
 
         await views.Call("pages3-css-manager-create-css", "", new() { ["name"] = name, ["common"] = ".headline{color:$primary-colour;}", ["small"] = ".headline{font-size:12px;}" });
         await Rebuild();
         var written = File.ReadAllText(stylesheet);
         await views.Call("pages3-css-manager-create-css", "", new() { ["name"] = name + "-broken", ["large"] = ".broken{color:$no-such-colour;}" });
         var broken = program.Table("customcss").Query(new() { ["name"] = name + "-broken" }, 0).Single().Get<int>("id");
-        await Rebuild();
+        var failed = await Rebuild();
         var kept = File.ReadAllText(stylesheet);
-        var errors = File.ReadAllText(Local("/files/css/style-overrides-errors.scss"));
-        var backup = File.ReadAllText(Local($"/files/backups/style-overrides/{DateTime.Now:yyyy-MM-dd}.css"));
+        var errors = File.ReadAllText(site.Local("/files/css/style-overrides-errors.scss"));
+        var backup = File.ReadAllText(site.Local($"/files/backups/style-overrides/{DateTime.Now:yyyy-MM-dd}.css"));
         await views.Call("delete", $"spid=custom-css&linkid={broken}");
         await Rebuild();
 
@@ -192,6 +154,7 @@ public class PublicSiteTests(PlcServerProgram program)
         Assert.Contains("--primary-colour:#565656", written);
         Assert.Equal(backup, kept);
         Assert.DoesNotContain(".broken", kept);
+        Assert.Equal("Error compiling minified css because the sass did not compile; the error is in /files/css/style-overrides-errors.scss", failed);
         Assert.StartsWith("/* Error writing sass because Undefined variable: \"$no-such-colour\".*/", errors);
         Assert.DoesNotContain(".broken", File.ReadAllText(stylesheet));
     }
@@ -202,39 +165,39 @@ public class PublicSiteTests(PlcServerProgram program)
     [Fact]
     public async Task The_script_bundle_minifies_the_module_scripts_with_a_map_that_reads_them_through_resource_js()
     {
-        var views = await SignInAfterFirstRun();
+        var views = await site.SignInAfterFirstRun();
         const string script = "/functions/modules/pages3/js/utils.js";
-        Directory.CreateDirectory(Path.GetDirectoryName(Local(script)));
-        File.WriteAllText(Local(script), "function addOne(number) {\n    var result = number + 1;\n    return result;\n}\n");
-        if (File.Exists(Local("/js/merged.min.js"))) File.Delete(Local("/js/merged.min.js"));
+        Directory.CreateDirectory(Path.GetDirectoryName(site.Local(script)));
+        File.WriteAllText(site.Local(script), "function addOne(number) {\n    var result = number + 1;\n    return result;\n}\n");
+        if (File.Exists(site.Local("/js/merged.min.js"))) File.Delete(site.Local("/js/merged.min.js"));
         await views.Call("pages-manager-clear-cache");
 
-        await Get("/");
-        var bundle = File.ReadAllText(Local("/js/merged.min.js"));
-        var map = JObject.Parse(File.ReadAllText(Local("/js/merged.min.js.map")));
+        await site.Get("/");
+        var bundle = File.ReadAllText(site.Local("/js/merged.min.js"));
+        var map = JObject.Parse(File.ReadAllText(site.Local("/js/merged.min.js.map")));
         var source = map["sources"].Select(s => (string)s).Single(s => s.EndsWith(script));
-        var original = await Get(source);
+        var original = await site.Get(source);
 
         Assert.Contains("function addOne(n){return n+1}", bundle);
         Assert.Contains("window._installedJavascriptResources=[", bundle);
         Assert.Contains("\"/remote/?action=resource-js&url=/functions/modules/do/sections/js/jquery.do3.js\"", bundle);
         Assert.Equal("/remote/?action=resource-js&url=" + script, source);
         Assert.Equal("application/javascript", original.Content.Headers.ContentType.MediaType);
-        Assert.Equal(File.ReadAllText(Local(script)), await original.Content.ReadAsStringAsync());
+        Assert.Equal(File.ReadAllText(site.Local(script)), await original.Content.ReadAsStringAsync());
     }
 
     [Fact]
     public async Task First_run_installs_the_404_page_with_its_container_and_compiles_the_bundle()
     {
         var views = await SignIn(program);
-        if (File.Exists(Local("/js/merged.min.js"))) File.Delete(Local("/js/merged.min.js"));
+        if (File.Exists(site.Local("/js/merged.min.js"))) File.Delete(site.Local("/js/merged.min.js"));
 
         await views.Call("first-run");
-        var page = await Get("/404/");
+        var page = await site.Get("/404/");
 
-        Assert.True(File.Exists(Local("/js/merged.min.js")));
+        Assert.True(File.Exists(site.Local("/js/merged.min.js")));
         Assert.Equal(HttpStatusCode.OK, page.StatusCode);
-        Assert.Contains("<body class=\"pid" + PageId("/404/") + " isin-FourZeroFourPageSection\">", await page.Content.ReadAsStringAsync());
+        Assert.Contains("<body class=\"pid" + site.PageId("/404/") + " isin-FourZeroFourPageSection\">", await page.Content.ReadAsStringAsync());
         Assert.Contains(program.Table("containerlibrary").Query(new() { ["name"] = "FourZeroFourPageSection" }, 0), s => s.Get("module") == "pages3");
     }
 
@@ -242,19 +205,19 @@ public class PublicSiteTests(PlcServerProgram program)
     public async Task The_resource_actions_answer_a_shipped_resource_or_a_site_file_with_its_type_and_404_for_a_missing_one()
     {
         var png = BackOfficeFiles.Png(2, 2);
-        Directory.CreateDirectory(Local("/files/public-files"));
-        File.WriteAllBytes(Local("/files/public-files/resource.png"), png);
-        File.WriteAllText(Local("/files/public-files/settings.jsonx"), "{}");
+        Directory.CreateDirectory(site.Local("/files/public-files"));
+        File.WriteAllBytes(site.Local("/files/public-files/resource.png"), png);
+        File.WriteAllText(site.Local("/files/public-files/settings.jsonx"), "{}");
 
-        var shipped = await Get("/remote/?action=tinymce-resource&url=/templates/window.index.html");
-        var container = await Get("/remote/?action=resource-css&url=/functions/modules/pages3/sections/four-zero-four/container.html");
-        var image = await Get("/remote/?action=resource-image&url=/files/public-files/resource.png");
+        var shipped = await site.Get("/remote/?action=tinymce-resource&url=/templates/window.index.html");
+        var container = await site.Get("/remote/?action=resource-css&url=/functions/modules/pages3/sections/four-zero-four/container.html");
+        var image = await site.Get("/remote/?action=resource-image&url=/files/public-files/resource.png");
         var missing = new[]
         {
-            await Get("/remote/?action=tinymce-resource&url=/no-such.css"),
-            await Get("/remote/?action=resource-js&url=/functions/modules/pages3/no-such.js"),
+            await site.Get("/remote/?action=tinymce-resource&url=/no-such.css"),
+            await site.Get("/remote/?action=resource-js&url=/functions/modules/pages3/no-such.js"),
             // A settings file exists, but is not of a type a resource may be.
-            await Get("/remote/?action=resource-js&url=/files/public-files/settings.jsonx"),
+            await site.Get("/remote/?action=resource-js&url=/files/public-files/settings.jsonx"),
         };
 
         Assert.Equal(("text/html", HttpStatusCode.OK), (shipped.Content.Headers.ContentType.MediaType, shipped.StatusCode));

@@ -176,6 +176,24 @@ namespace Selmelio.Database.Ado
             }
         }
 
+        /// <summary>
+        /// Adds the columns the table lacks, making the table when it is missing.
+        /// </summary>
+        public void AddColumns(IEnumerable<string> keys)
+        {
+            try
+            {
+                using (var connection = Database.Open())
+                {
+                    EnsureColumns(connection, keys);
+                }
+            }
+            catch (Exception ex)
+            {
+                Hooks.Logger?.Invoke($"[{Name}] adding columns failed because {ex.Message}");
+            }
+        }
+
         public bool Insert(Dictionary<string, string> values, out Record record, out string errorMessage)
         {
             try

@@ -44,6 +44,9 @@ namespace Selmelio.Database.Collections
         protected DbItems(Ado.Database database, string table) : base(database, table)
         {
             Lookups = new DbItemsLookups(this);
+            // The table has the columns of its items from the start, so a query of a table no item
+            // was written to yet names no missing column.
+            Table.AddColumns(DbItemData<T>.Columns(typeof(TModel)));
         }
 
         public abstract T CreateInstance(Record record);
@@ -166,14 +169,27 @@ namespace Selmelio.Database.Collections
         public virtual Dictionary<string, string> ToCreate()
         {
             var values = new Dictionary<string, string>();
-            foreach (var property in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            foreach (var (property, column) in ColumnProperties(GetType()))
+            {
+                var value = property.GetDatabaseValue(this);
+                if (value != null) values[column] = value;
+            }
+            return values;
+        }
+
+        /// <summary>
+        /// The columns of the items a model of that type creates.
+        /// </summary>
+        internal static IEnumerable<string> Columns(Type model) => ColumnProperties(model).Select(p => p.Column);
+
+        private static IEnumerable<(PropertyInfo Property, string Column)> ColumnProperties(Type model)
+        {
+            foreach (var property in model.GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 var attribute = property.GetCustomAttribute<JsonPropertyAttribute>();
                 if (attribute == null || !property.CanRead || property.GetIndexParameters().Length > 0) continue;
-                var value = property.GetDatabaseValue(this);
-                if (value != null) values[attribute.PropertyName ?? property.Name.ToLowerInvariant()] = value;
+                yield return (property, attribute.PropertyName ?? property.Name.ToLowerInvariant());
             }
-            return values;
         }
     } // DbItemData
 

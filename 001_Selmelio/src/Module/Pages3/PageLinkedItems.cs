@@ -32,7 +32,7 @@ namespace Selmelio.Module.Pages3
 		{
 			if (!IsUpgraded) return Upgrade();
 
-			var json = Page.CustomData.Get(Key);
+			var json = Page.Data.Get(Key);
 			// An empty value, "{}" or JSON that fails to parse all yield an empty set.
 			if (json.IsEmpty() || json == "{}") return new ConcurrentDictionary<string, PageLinkedItem>();
 			try { return JsonConvert.DeserializeObject<ConcurrentDictionary<string, PageLinkedItem>>(json); }

@@ -74,26 +74,28 @@ namespace Selmelio.Module.Pages3
             {
                 IsWriting = true;
                 Logger.Important("Writing CSS...");
+                string failure = null;
                 foreach (var writer in FileWriters)
                 {
                     try
                     {
-                        // One writer failing is logged and recorded but does not stop the others,
-                        // and Write still returns true.
+                        // One writer failing is logged and recorded but does not stop the others;
+                        // Write then answers the failure.
                         writer.Write(API.WEBSITE);
                     }
                     catch (Exception ex)
                     {
                         Logger.Important("Error writing CSS: " + ex.ToString());
                         API.WEBSITE.Exceptions.Add(ex, null);
+                        failure = ex.Message;
                     }
                 }
                 Logger.Important("Writing CSS Complete...");
                 // Recorded so Invalidate can refuse for 5 seconds after a write.
                 LastWriteTime = DateTime.Now;
                 IsWriting = false;
-                errorMessage = null;
-                return true;
+                errorMessage = failure;
+                return failure == null;
             }
         }
 
@@ -105,6 +107,7 @@ namespace Selmelio.Module.Pages3
                 // On a failed compile the last good stylesheet is copied back, so the site keeps a
                 // working file.
                 Restore();
+                throw new InvalidOperationException("the sass did not compile; the error is in " + CssStyleOverrideWriter.ErrorsPath);
             }
         }
 

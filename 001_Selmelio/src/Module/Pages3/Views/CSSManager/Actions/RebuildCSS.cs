@@ -38,11 +38,10 @@ namespace Selmelio.Module.Pages3.Views.CSSManager.Actions
             // writes it, even when nothing seems to have changed.
             WEBSITE.PagesAPI().StyleOverrides.Invalidate();
 
-            // The error text is appended straight after the prefix; on failure no success toast is
-            // sent.
+            // The error text follows the prefix; on failure no success toast is sent.
             if (!WEBSITE.PagesAPI().StyleOverrides.WriteIfNecessary(out var errorMessage))
             {
-                req.SetErrorMessage("Error compiling minified css because" + errorMessage);
+                req.SetErrorMessage("Error compiling minified css because " + errorMessage);
                 return false;
             }
 
