@@ -74,7 +74,7 @@ public sealed class BackOfficeViews
         var url = (string)answer["responses"].Single(r => (string)r["type"] == "redirect")["Url"];
         Assert.StartsWith("/cms/?", url);
         Assert.Contains("_redirected=1", url);
-        return await Program.Http.GetAsync(url.TrimStart('/'));
+        return await Http.GetAsync(url.TrimStart('/'));
     }
 
     public static string[] Tabs(JObject container) => container["Tabs"].Select(t => (string)t["Name"]).ToArray();

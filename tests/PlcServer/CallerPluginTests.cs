@@ -84,11 +84,8 @@ public class CallerPluginTests(StartedCaller started) : IClassFixture<StartedCal
         var views = await started.SignIn();
         await views.Open("email-queue");
         await views.Call("email-queue-create-template", "name=shift-mail&subject=Shift started&body=<p>Started</p>");
-        async Task<BackOfficeViews.TableRow> Template()
-        {
-            await views.Call("email-queue-tab-refresh", "name=templates");
-            return BackOfficeViews.Row(await views.Tab("email-queue", "templates"), "Internal Name", "shift-mail");
-        }
+        async Task<BackOfficeViews.TableRow> Template() =>
+            BackOfficeViews.Row(await views.RefreshedTab("email-queue", "templates"), "Internal Name", "shift-mail");
         var template = await Template();
 
         var form = await views.Call("email-queue-input", $"appaction=email-queue-assign-hook&linkid={template.Id}");

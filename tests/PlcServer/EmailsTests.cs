@@ -30,12 +30,6 @@ public class EmailsTests(PlcServerProgram program)
 
     private static string Text(MimeMessage message) => message.HtmlBody ?? message.TextBody;
 
-    private async Task<string> Refreshed(BackOfficeViews views, string tab)
-    {
-        await views.Call(View + "-tab-refresh", "name=" + tab);
-        return await views.Tab(View, tab);
-    }
-
     [Fact]
     public async Task Settings_save_the_smtp_server_then_test_mails_reach_it_or_stay_queued_with_their_error_while_it_is_stopped()
     {
@@ -54,7 +48,7 @@ public class EmailsTests(PlcServerProgram program)
         try
         {
             failed = await views.Call(View + "-test", "email=" + unsent);
-            failedTab = await Refreshed(views, "FailedToSend");
+            failedTab = await views.RefreshedTab(View, "FailedToSend");
             failedNotification = (JObject)(await views.Call("notifications-get"))["data"].Single(n => ((string)n["typename"]).EndsWith("FailedToSendNotification"));
         }
         finally
@@ -99,16 +93,16 @@ public class EmailsTests(PlcServerProgram program)
             await program.Smtp.Start();
         }
 
-        var failed = Rows(await Refreshed(views, "FailedToSend"));
+        var failed = Rows(await views.RefreshedTab(View, "FailedToSend"));
         var (toSend, toDelete) = (failed.Single(r => r.Html.Contains(resent)), failed.Single(r => r.Html.Contains(dropped)));
         var send = await views.Call(toSend.Action("-send"), "linkid=" + toSend.Id);
         var delete = await views.Call(toDelete.Action("-delete"), "linkid=" + toDelete.Id);
-        var failedAfter = Rows(await Refreshed(views, "FailedToSend"));
-        var sentTab = Rows(await Refreshed(views, "sent-emails"));
+        var failedAfter = Rows(await views.RefreshedTab(View, "FailedToSend"));
+        var sentTab = Rows(await views.RefreshedTab(View, "sent-emails"));
         var oldForm = await views.Input(View, "DeleteOld");
         var none = await views.Call(View + "-DeleteOld", "", new() { ["days"] = "0" });
         var old = await views.Call(View + "-DeleteOld", "", new() { ["days"] = "1" });
-        var kept = Rows(await Refreshed(views, "sent-emails"));
+        var kept = Rows(await views.RefreshedTab(View, "sent-emails"));
 
         var q = "appid=" + toSend.Id;
         var email = await views.Open("email-view", q);
@@ -143,14 +137,14 @@ public class EmailsTests(PlcServerProgram program)
 
         var form = await views.Input(View, "create-template");
         await views.Call(View + "-create-template", $"name={name}&subject=Welcome aboard&body=<p>Hello</p>");
-        var template = Row(await Refreshed(views, "templates"), "Internal Name", name);
+        var template = Row(await views.RefreshedTab(View, "templates"), "Internal Name", name);
         var triggerForm = await views.Call(View + "-input", $"appaction={View}-assign-hook&linkid={template.Id}");
         var unknown = await views.Call(template.Action("-assign-hook"), $"linkid={template.Id}&triggertype=Selmelio.Module.SolriVan.NoSuchTrigger");
         var removed = await views.Call(template.Action("-remove-hook"), $"linkid={template.Id}");
         var missing = await views.Call(View + "-remove-hook", "linkid=999999");
         var opened = await office.Edit("email-templates", template.Id);
         var deleted = await views.Call(template.Action("-delete-button"), $"sure=1&spid=email-templates&linkid={template.Id}");
-        var templates = Rows(await Refreshed(views, "templates"));
+        var templates = Rows(await views.RefreshedTab(View, "templates"));
         await BackOffice.Post(program.Http, "argylefox-forgot-password", ("username", PlcServerProgram.AdminEmail));
 
         Assert.Equal(new[] { "name", "subject", "body" }, form["fields"].Select(f => (string)f["variable"]));

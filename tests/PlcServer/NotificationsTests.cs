@@ -39,8 +39,7 @@ public class NotificationsTests(PlcServerProgram program)
         var listed = (JArray)(await views.Call("notifications-get"))["data"];
         var count = (int)(await views.Call("housekeeping-count"))["data"];
         var view = await views.Open(View);
-        await views.Call(View + "-tab-refresh", "name=notifications");
-        var rows = Rows(await views.Tab(View, "notifications")).Where(r => ids.Contains(r.Id)).ToList();
+        var rows = Rows(await views.RefreshedTab(View, "notifications")).Where(r => ids.Contains(r.Id)).ToList();
         var editor = await office.Edit("solrivan-notifications", ids[1]);
         var approve = await views.Call(rows[0].Action(ActionName(typeof(Approve))), "linkid=" + ids[0]);
         var reject = await views.Call(rows[1].Action(ActionName(typeof(Reject))), "linkid=" + ids[1]);
