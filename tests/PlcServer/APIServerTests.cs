@@ -125,7 +125,8 @@ public class APIServerTests(PlcServerProgram program)
             await views.Open(KeyManager, "appid=" + elsewhere);
             refusedLogs = Rows(await views.Tab(KeyManager, "Logs", "appid=" + elsewhere));
             allLogs = Rows(await views.Tab(Manager, "Logs"));
-            if (keyLogs.Count == 2 && refusedLogs.Count > 0 && allLogs.Any(r => r.Fields["Message"] == (string)wrongToken["message"] && r.Fields["Action"] == "do-upload")) break;
+            if (keyLogs.Count == 2 && refusedLogs.Count > 0 && allLogs.Any(r => r.Fields["Message"] == (string)noToken["message"])
+                && allLogs.Any(r => r.Fields["Message"] == (string)wrongToken["message"] && r.Fields["Action"] == "do-upload")) break;
         }
         Assert.Equal(new[] { ("do-upload", "127.0.0.1", "") }, keyLogs.Select(r => (r.Fields["Action"], r.Fields["IP Address"], r.Fields["Message"])).Distinct());
         Assert.Equal(2, keyLogs.Count);
