@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 namespace Tests.PlcServer;
 
 [Collection(PlcServerCollection.Name)]
-public class BackOfficePageTests(PlcServerProgram program)
+public class BackOfficePageTests(PlcServerProgram program, StartedCaller started)
 {
     [Fact]
     public async Task The_slider_holds_the_buttons_of_the_code_and_of_the_plugins()
@@ -54,9 +54,8 @@ public class BackOfficePageTests(PlcServerProgram program)
     [Fact]
     public async Task A_route_of_a_controller_derived_from_ArgyleFoxRequestController_takes_the_bearer_session()
     {
-        await using var caller = new BackOfficeCallerProgram();
-        await caller.Start("caller@plc.example", "caller-secret");
-        var sid = (string)(await BackOffice.Authenticate(caller.Http, "caller@plc.example", "caller-secret"))["sid"];
+        var caller = started.Caller;
+        var sid = (await started.SignIn()).Sid;
 
         async Task<(HttpStatusCode, JObject)> Account(string authorization)
         {
@@ -76,6 +75,6 @@ public class BackOfficePageTests(PlcServerProgram program)
         Assert.Equal(HttpStatusCode.BadRequest, emptyToken);
         Assert.Equal((HttpStatusCode.Unauthorized, "not authorized"), (unknown, (string)unknownBody["errorMessage"]));
         Assert.Equal(HttpStatusCode.OK, signedIn);
-        Assert.Equal(("caller@plc.example", sid), ((string)account["email"], (string)account["sid"]));
+        Assert.Equal((StartedCaller.Email, sid), ((string)account["email"], (string)account["sid"]));
     }
 }

@@ -4,11 +4,11 @@ using static Tests.PlcServer.APIServerKeys;
 namespace Tests.PlcServer;
 
 /// <summary>
-/// tests/BackOfficeCaller started once for the tests of its plugin parts, with a user of its own.
+/// tests/BackOfficeCaller started once for the tests that call it, with a user of its own.
 /// </summary>
 public sealed class StartedCaller : IAsyncLifetime
 {
-    private const string Email = "plugins@plc.example";
+    public const string Email = "plugins@plc.example";
     private const string Password = "plugin-secret";
 
     public BackOfficeCallerProgram Caller { get; } = new();
@@ -26,7 +26,7 @@ public sealed class StartedCaller : IAsyncLifetime
 /// input providers, an API action of its own that claims an upload, and a trigger.
 /// </summary>
 [Collection(PlcServerCollection.Name)]
-public class CallerPluginTests(StartedCaller started) : IClassFixture<StartedCaller>
+public class CallerPluginTests(StartedCaller started)
 {
     private HttpClient Http => started.Caller.Http;
 

@@ -6,7 +6,7 @@ namespace Tests.PlcServer;
 /// The chart scripts and the live chart data streams of the ChartJs module.
 /// </summary>
 [Collection(PlcServerCollection.Name)]
-public class ChartJsTests(PlcServerProgram program)
+public class ChartJsTests(PlcServerProgram program, StartedCaller started)
 {
     [Fact]
     public async Task The_chart_dependencies_are_the_five_chart_scripts_in_their_order()
@@ -24,10 +24,8 @@ public class ChartJsTests(PlcServerProgram program)
     [Fact]
     public async Task A_live_chart_stream_sends_the_data_of_the_plugin_handler_named_and_an_unknown_handler_answers_its_error()
     {
-        await using var caller = new BackOfficeCallerProgram();
-        await caller.Start("charts@plc.example", "charts-secret");
-        var sid = (string)(await BackOffice.Authenticate(caller.Http, "charts@plc.example", "charts-secret"))["sid"];
-        var url = $"cms/?action=chart-js-realtime-data&sid={sid}&hookitemid=7&hookname=";
+        var caller = started.Caller;
+        var url = $"cms/?action=chart-js-realtime-data&sid={(await started.SignIn()).Sid}&hookitemid=7&hookname=";
 
         using var stream = await caller.Http.GetAsync(url + "BackOfficeCaller.ItemCounts", HttpCompletionOption.ResponseHeadersRead);
         using var reader = new StreamReader(await stream.Content.ReadAsStreamAsync());

@@ -306,7 +306,7 @@ public sealed class EventStream : IDisposable
 }
 
 [CollectionDefinition(Name)]
-public class PlcServerCollection : ICollectionFixture<PlcServerProgram>
+public class PlcServerCollection : ICollectionFixture<PlcServerProgram>, ICollectionFixture<StartedCaller>
 {
     public const string Name = "PlcServer";
 }

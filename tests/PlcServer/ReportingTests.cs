@@ -27,12 +27,10 @@ public class ReportingTests(PlcServerProgram program)
     /// <summary>
     /// A page of the site at a new slug, made through the pages manager; the slug.
     /// </summary>
-    private static async Task<string> CreatePage(BackOfficeViews views)
+    private async Task<string> CreatePage(BackOfficeViews views)
     {
-        var slug = "/" + Unique("press") + "/";
         await views.Open("pages-manager");
-        Assert.Equal("OK", (string)(await views.Call("pages-manager-CreatePage", "slug=" + slug))["status"]);
-        return slug;
+        return await new PublicSite(program).CreatePage(views, "press", 0);
     }
 
     /// <summary>

@@ -11,14 +11,14 @@ namespace Tests.PlcServer;
 /// "Create Page...", whose page name is the slug's words.
 /// </summary>
 [Collection(PlcServerCollection.Name)]
-public class SearchTests(PlcServerProgram program)
+public class SearchTests(PlcServerProgram program, StartedCaller started)
 {
     private static async Task CreatePages(HttpClient http, string sid, params string[] slugs)
     {
-        var views = new Uri(http.BaseAddress, $"cms/?sid={sid}&action=");
-        await http.GetAsync(views + "pages-manager-container");
+        var views = new BackOfficeViews(http, sid);
+        await views.Open("pages-manager");
         foreach (var slug in slugs)
-            Assert.Equal("OK", (string)JObject.Parse(await http.GetStringAsync(views + "pages-manager-CreatePage&slug=" + slug))["status"]);
+            Assert.Equal("OK", (string)(await views.Call("pages-manager-CreatePage", "slug=" + slug))["status"]);
     }
 
     private async Task<JObject> Search(string term, int page = 0, int perPage = 0)
@@ -85,25 +85,24 @@ public class SearchTests(PlcServerProgram program)
     [Fact]
     public async Task A_keyword_page_answers_at_its_slug_once_the_keyword_pages_are_published()
     {
-        await using var caller = new BackOfficeCallerProgram();
-        await caller.Start("keywords@plc.example", "keywords-secret");
-        var sid = (string)(await BackOffice.Authenticate(caller.Http, "keywords@plc.example", "keywords-secret"))["sid"];
+        var caller = started.Caller;
+        var sid = (await started.SignIn()).Sid;
         await CreatePages(caller.Http, sid, "/hydraulic-press-lines/");
         var keyword = new HttpRequestMessage(HttpMethod.Post, "caller/keywords") { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["keyword"] = "Hydraulic Press" }) };
         keyword.Headers.Authorization = new("Bearer", sid);
         var id = (int)JObject.Parse(await (await caller.Http.SendAsync(keyword)).Content.ReadAsStringAsync())["id"];
-        var views = $"cms/?sid={sid}&action=searches-manager";
+        var views = new BackOfficeViews(caller.Http, sid);
 
         var unpublished = await caller.Http.GetAsync("keywords/hydraulic-press");
-        var manager = JObject.Parse(await caller.Http.GetStringAsync(views + "-container"));
-        var confirm = JObject.Parse(await caller.Http.GetStringAsync(views + "-input&appaction=searches-manager-PublishKeywordPages"));
-        var published = JObject.Parse(await caller.Http.GetStringAsync(views + "-PublishKeywordPages&sure=1"));
+        var manager = await views.Open("searches-manager");
+        var confirm = await views.Input("searches-manager", "PublishKeywordPages");
+        var published = await views.Call("searches-manager-PublishKeywordPages", "sure=1");
         var page = await caller.Http.GetAsync("keywords/hydraulic-press");
         var unknown = await caller.Http.GetAsync("keywords/no-such-keyword");
 
         Assert.Equal(HttpStatusCode.NotFound, unpublished.StatusCode);
-        Assert.Equal("searches-manager-PublishKeywordPages", Button((JObject)manager["data"], "Publish Keyword Pages"));
-        Assert.Equal("sure", (string)confirm["data"]["fields"].Single()["variable"]);
+        Assert.Equal("searches-manager-PublishKeywordPages", Button(manager, "Publish Keyword Pages"));
+        Assert.Equal("sure", (string)confirm["fields"].Single()["variable"]);
         Assert.Equal("The keyword publishing is complete.", Toast(published));
         Assert.Equal((HttpStatusCode.OK, "text/html"), (page.StatusCode, page.Content.Headers.ContentType.MediaType));
         var html = await page.Content.ReadAsStringAsync();
