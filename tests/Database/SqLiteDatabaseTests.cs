@@ -30,6 +30,19 @@ public class SqLiteDatabaseTests : IDisposable
         Assert.Contains("colour", new SqLiteDatabase(File).Tables.Get("items").Columns.All.Keys);
     }
 
+    /// <summary>
+    /// As when a command-line action makes a table while the program runs.
+    /// </summary>
+    [Fact]
+    public void A_table_that_another_program_made_after_the_list_was_read_is_taken()
+    {
+        var running = new SqLiteDatabase(File);
+        Assert.Null(running.Tables.Get("items"));
+        new SqLiteDatabase(File).Tables.GetOrCreate("items").Insert(new() { ["name"] = "made" }, false, out _, out _);
+
+        Assert.Equal(1, running.Tables.GetOrCreate("items")?.Records.Count());
+    }
+
     [Fact]
     public void A_deletion_reaches_subscribers_only_when_asked()
     {

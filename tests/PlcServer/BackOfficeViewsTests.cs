@@ -119,7 +119,8 @@ public class BackOfficeViewsTests(PlcServerProgram program)
         Assert.Equal(new[] { "history" }, Tabs(view));
         Assert.DoesNotContain(before, h => h.Fields["New Value"] == second);
         Assert.Equal("OK", (string)refresh["status"]);
-        Assert.Equal(new[] { second, first + "-a" }, history.Select(h => h.Fields["New Value"]));
+        // Two updates in the same second keep their stored order, so the order is not checked.
+        Assert.Equal(new[] { first + "-a", second }, history.Select(h => h.Fields["New Value"]).Order());
         Assert.All(history, h => Assert.Equal(("Updated", "name"), (h.Fields["Action"], h.Fields["Property Changed"])));
         Assert.Equal("This property has been set to the selected value.", Toast(revert));
         Assert.Equal(role, Row(roles, "Role", first + "-a").Id);

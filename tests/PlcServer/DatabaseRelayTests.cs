@@ -49,6 +49,8 @@ public class DatabaseRelayTests(PlcServerProgram program)
         var firstPage = Tables.Get.Request.Get(Url, token, database, "relaypresses", "id", ids[0].Value, 2, out var page1, out _);
         var secondPage = Tables.Get.Request.Get(Url, token, database, "relaypresses", "id", ids[1].Value + 1, 2, out var page2, out _);
         Tables.Get.Request.Get(Url, token, database, "relaypresses", "id", ids[0].Value, 0, "line = 'A'", out var lineA, out _);
+        var version2 = await APIServerKeys.Post(program.Http, "api/v2/databaserelay-table-get/", token,
+            PlcServerProgram.Json(new Tables.Get.Request { DatabaseId = database, Table = "relaypresses", IdField = "id", StartingId = ids[2] }));
         var unknown = Tables.Get.Request.Get(Url, token, "999999", "relaypresses", "id", out _, out var unknownError);
         var wrongKey = GetDatabaseList.Request.Get(Url, "no-such-token", out _, out var wrongKeyError);
         var office = await SignedInBackOffice.SignIn(program);
@@ -65,6 +67,7 @@ public class DatabaseRelayTests(PlcServerProgram program)
         Assert.Equal(new[] { ("Press 41", "C"), ("Press 42", "B") }, page1.Select(r => (r["name"], r["line"])));
         Assert.Equal(new[] { ids[2].ToString() }, page2.Select(r => r["id"]));
         Assert.Equal(new[] { "Press 43" }, lineA.Select(r => r["name"]));
+        Assert.Equal(new[] { "Press 43" }, version2["Records"].Select(r => (string)r["name"]));
         Assert.Equal((false, "The database [999999] is not offered"), (unknown, unknownError));
         Assert.Equal((false, "Not Authorized. The token supplied is not valid"), (wrongKey, wrongKeyError));
         Assert.Equal((database, "plc-lines"), ((string)found["data"].Single()["Id"], (string)found["data"][0]["Name"]));

@@ -35,6 +35,7 @@ public class LogsTests(PlcServerProgram program)
         var fromUpdate = (JArray)(await office.Call("logs-fetch", new() { ["linkid"] = (string)ours[2]["id"] }))["data"];
         var older = (JArray)(await office.Call("logs-fetch-more", new() { ["linkid"] = (string)ours[2]["id"] }))["data"];
         var view = await office.Call("logs-view", new() { ["linkid"] = (string)ours[0]["id"] });
+        var missing = await office.Call("logs-view", new() { ["linkid"] = "999999999" });
 
         Assert.DoesNotContain(program.Output, l => l.Contains("failed to create byaction index") || l.Contains("failed to create bydate index"));
         Assert.Equal("1", program.Table("logssettings").Query().Single().Get("isindexcreated"));
@@ -48,6 +49,7 @@ public class LogsTests(PlcServerProgram program)
         Assert.Equal($"Ada Lovelace Updated the {kept}-renamed's name to {kept}-renamed", (string)older[0]["name"]);
         Assert.All(older, l => Assert.True((int)l["id"] < (int)ours[2]["id"]));
         Assert.Equal(latest.Skip(3).Take(older.Count).Select(l => (int)l["id"]), older.Select(l => (int)l["id"]));
-        Assert.Equal("Log not found.", (string)view["message"]);
+        Assert.Equal(((int)ours[0]["id"], "Created Folder: " + folder), ((int)view["data"]["id"], (string)view["data"]["action"]));
+        Assert.Equal("Log not found.", (string)missing["message"]);
     }
 }

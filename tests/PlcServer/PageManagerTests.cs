@@ -26,13 +26,16 @@ public class PageManagerTests(PlcServerProgram program)
         var page = Of(site.PageId(slug));
         await views.Open("page-manager", page);
         var sections = Rows(await views.Tab("page-manager", "containers", page)).Select(r => r.Id).ToArray();
+        var shown = await site.Sections(slug);
 
         await views.Call("page-manager-toggle", $"{page}&tab=containers&column=1&linkid={sections[0]}&active=0");
+        var shownAfterToggle = await site.Sections(slug);
         await views.Call("page-manager-table-sort", $"{page}&tab=containers&linkid={sections[2]}&beforeid=0");
         await views.Call("page-manager-delete-button", $"{page}&spid=pages-section&linkid={sections[1]}&fromtab=containers&sure=1");
         var rows = Rows(await views.Tab("page-manager", "containers", page));
 
         Assert.Equal(3, sections.Length);
+        Assert.Equal((3, 2), (shown, shownAfterToggle));
         Assert.Equal(new[] { (sections[2], (bool?)true), (sections[0], false) }, rows.Select(r => (r.Id, r.Checked)));
         Assert.Equal(1, await site.Sections(slug));
     }

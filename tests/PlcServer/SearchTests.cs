@@ -29,19 +29,20 @@ public class SearchTests(PlcServerProgram program, StartedCaller started)
 
     /// <summary>
     /// Every word of the term must be a word of a page's name; a search's matches are kept by
-    /// term, so each term is searched after its pages exist.
+    /// term, so each term is searched after its pages exist. The pages are made after a first
+    /// search, which read the page list.
     /// </summary>
     [Fact]
     public async Task A_search_answers_the_pages_holding_every_word_with_their_relevance_a_page_at_a_time()
     {
         var word = Unique("press").Replace("-", "");
         var slugs = new[] { "alpha", "beta", "gamma" }.Select(s => $"/{word}-{s}/").ToArray();
+        var none = await Search(word + " omega");
         await CreatePages(program.Http, await program.SignIn(), slugs);
 
         var first = await Search(word, 0, 2);
         var second = await Search(word, 1, 2);
         var alpha = await Search(word + " alpha");
-        var none = await Search(word + " omega");
         var tooLong = await Search(new string('a', 129));
         var empty = await Search("");
 

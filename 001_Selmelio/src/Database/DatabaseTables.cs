@@ -22,12 +22,14 @@ namespace Selmelio.Database
         private ConcurrentDictionary<string, DatabaseTable> AllGetter()
         {
             var result = new ConcurrentDictionary<string, DatabaseTable>(StringComparer.OrdinalIgnoreCase);
-            foreach (var name in Database.Select(Database.ToString(Database.SelectTablesStatement), row => Converters.ToString(row[0])).ToArray())
+            foreach (var name in TableNames())
             {
                 result[name] = new DatabaseTable(Database, name);
             }
             return result;
         }
+
+        private string[] TableNames() => Database.Select(Database.ToString(Database.SelectTablesStatement), row => Converters.ToString(row[0])).ToArray();
 
         /// <summary>
         /// Null when the database has no table of that name.
@@ -38,8 +40,8 @@ namespace Selmelio.Database
         }
 
         /// <summary>
-        /// Creates the table, with only its id column, when it is missing. Null when it cannot be
-        /// created.
+        /// Creates the table, with only its id column, when it is missing; a table that another
+        /// program made since the list was read is taken. Null when it cannot be created.
         /// </summary>
         public DatabaseTable GetOrCreate(string name)
         {
@@ -49,6 +51,7 @@ namespace Selmelio.Database
             {
                 table = Get(name);
                 if (table != null) return table;
+                if (TableNames().Contains(name, StringComparer.OrdinalIgnoreCase)) return _All.Value[name] = new DatabaseTable(Database, name);
                 if (!Database.Execute(Database.CreateTableStatement(name, null), out var errorMessage))
                 {
                     Database.Log($"[{name}] could not create table because {errorMessage}");

@@ -138,12 +138,12 @@ namespace Selmelio.Module.Logs
         }
 
         /// <summary>
-        /// Always reports failure with a null result.
+        /// The entry of that id, as the fetch requests give it; false when there is none.
         /// </summary>
-        public bool View(int id, out string result)
+        public bool View(int id, out Log.Serializable result)
         {
-            result = null;
-            return false;
+            result = Get(id, out var log) ? log.ToSerializable() : null;
+            return result != null;
         }
     }
 

@@ -54,6 +54,8 @@ namespace Selmelio.Module.Pages3
             // Remembers the most recent instance so the static AddSlugToIgnore can invalidate its
             // cache. A later constructor replaces the reference.
             _Current = this;
+            // A page that is created, updated or deleted drops the page list.
+            API.Pages.Subscribe(new OfItemOnCrud<Page>(p => Invalidate(), p => Invalidate(), ids => Invalidate(), p => { }, Invalidate));
         }
 
         private API API => WEBSITE.PagesAPI();

@@ -25,6 +25,8 @@ namespace Selmelio.Module.Pages3
                     section.OnUpdate(req);
                 }
             });
+            // A section updated through the collection (as the toggle column does) drops it too.
+            Subscribe(new OfItemOnCrud<PageSection>(s => { }, s => s.OnUpdate(null), ids => { }, s => { }, () => { }));
         }
 
         public API API { get; }

@@ -9,8 +9,9 @@ namespace Selmelio.Module.DatabaseRelay.Server
 {
     /// <summary>
     /// The relay's actions, served by the API server from the databases this website offers. The
-    /// JSON of a request comes in the form field "data"; the answer is the request class's
-    /// response, its properties beside the status, as the relay's clients read a reply.
+    /// JSON of a request is read as the API request of its version gives it (version 1 in the form
+    /// field "data", version 2 in the body); the answer is the request class's response, its
+    /// properties beside the status, as the relay's clients read a reply.
     /// </summary>
     public class Hooks : WebsiteHooks
     {
@@ -21,7 +22,7 @@ namespace Selmelio.Module.DatabaseRelay.Server
         [APIRequest(Requests.GetDatabaseList.Response.Action, typeof(Capabilities.GetDatabaseList))]
         public void OnGetDatabaseList(APIRequest req)
         {
-            if (!Requests.GetDatabaseList.Request.Deserialize(req.P("data"), out var data, out var errorMessage))
+            if (!req.GetData<Requests.GetDatabaseList.Request>(out var data, out var errorMessage))
             { req.SetErrorMessage(errorMessage); return; }
 
             Answer(req, data.ToResponse(API.Databases.All.Values.OrderBy(i => i.Id)
@@ -35,7 +36,7 @@ namespace Selmelio.Module.DatabaseRelay.Server
         [APIRequest(Requests.Tables.Get.Response.Action, typeof(Capabilities.ReadTables))]
         public void OnTableGet(APIRequest req)
         {
-            if (!Requests.Tables.Get.Request.Deserialize(req.P("data"), out var data, out var errorMessage)
+            if (!req.GetData<Requests.Tables.Get.Request>(out var data, out var errorMessage)
                 || !GetTable(data.DatabaseId, data.Table, false, out var table, out errorMessage))
             { req.SetErrorMessage(errorMessage); return; }
             if (!table.Columns.All.ContainsKey(data.IdField))
@@ -59,7 +60,7 @@ namespace Selmelio.Module.DatabaseRelay.Server
         [APIRequest(Requests.Upsert.Response.Action, typeof(Capabilities.UpsertRecords))]
         public void OnUpsert(APIRequest req)
         {
-            if (!Requests.Upsert.Request.Deserialize(req.P("data"), out var data, out var errorMessage)
+            if (!req.GetData<Requests.Upsert.Request>(out var data, out var errorMessage)
                 || !GetTable(data.DatabaseId, data.Table, true, out var table, out errorMessage))
             { req.SetErrorMessage(errorMessage); return; }
 
