@@ -52,6 +52,18 @@ public class BackOfficePageTests(PlcServerProgram program)
     }
 
     [Fact]
+    public async Task The_page_script_is_served()
+    {
+        var response = await program.Http.GetAsync("remote/?action=argylefox-js");
+        var script = await response.Content.ReadAsStringAsync();
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal("application/javascript", response.Content.Headers.ContentType.MediaType);
+        Assert.Contains("window.ArgyleFoxData.slider.groups", script);
+        Assert.DoesNotContain("\"action\":\"argylefox-js\"", script);
+    }
+
+    [Fact]
     public async Task A_route_of_a_controller_derived_from_ArgyleFoxRequestController_takes_the_bearer_session()
     {
         await using var caller = new BackOfficeCallerProgram();
