@@ -1,5 +1,4 @@
 using Selmelio.Core;
-using Selmelio.Module.SolriVan;
 using Selmelio.Sitepages.CMS;
 using System.Linq;
 
@@ -17,15 +16,8 @@ namespace Selmelio.Module.Pages3
             API = api;
             ByPageId = Lookups.CreateGroup(s => s.PageId);
 
-            // An edited section drops the cached output of its page.
-            DatastoreItemUpdateRequest.Hooks.OnUpdate(PageSection.Spid, req =>
-            {
-                if (Get(req.Id, out var section))
-                {
-                    section.OnUpdate(req);
-                }
-            });
-            // A section updated through the collection (as the toggle column does) drops it too.
+            // A section updated in its editor or by the toggle column (each reaches the
+            // collection's update) drops the cached output of its page.
             Subscribe(new OfItemOnCrud<PageSection>(s => { }, s => s.OnUpdate(null), ids => { }, s => { }, () => { }));
         }
 
