@@ -64,6 +64,16 @@ public class BackOfficePageTests(PlcServerProgram program, StartedCaller started
     }
 
     [Fact]
+    public async Task The_chart_script_and_the_Chart_js_build_are_served()
+    {
+        var appChart = await program.Http.GetStringAsync("remote/?action=resource-js&url=/functions/modules/chartjs/js/appchart.js");
+        var chartJs = await program.Http.GetStringAsync("remote/?action=resource-js&url=/functions/modules/chartjs/js/v371/chart.js");
+
+        Assert.Contains("chart-js-dependencies", appChart);
+        Assert.Contains("Chart.js v3.7.1", chartJs);
+    }
+
+    [Fact]
     public async Task A_route_of_a_controller_derived_from_ArgyleFoxRequestController_takes_the_bearer_session()
     {
         var caller = started.Caller;
