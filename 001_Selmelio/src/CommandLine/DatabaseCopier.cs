@@ -35,11 +35,11 @@ namespace Selmelio.CommandLine
         {
             if (!GetSourceDatabase(out var sourceDatabase, out errorMessage)) { errorMessage = "could not get source database because " + errorMessage; return false; }
 
-            // Ordered by name so tables are always copied in the same order; the per-table result
-            // is not checked.
+            // Ordered by name so tables are always copied in the same order; a table that cannot
+            // be copied stops the copy.
             foreach (var sourceTable in sourceDatabase.Tables.All.Values.OrderBy( i => i.Name ).ToArray())
             {
-                Copy(sourceTable);
+                if (!Copy(sourceTable)) { errorMessage = "could not copy table " + sourceTable.Name; return false; }
             }
 
             errorMessage = null;
