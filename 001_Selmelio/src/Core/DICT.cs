@@ -643,10 +643,12 @@ namespace Selmelio.Core
         /// <param name="fValue"></param>
         public void Push(object fValue)
         {
-            // The new key is the current count, so Push appends correctly only while keys are
-            // exactly "0".."n-1"; after a Remove it can overwrite an existing entry. A null value
+            // The new key starts at the current count and advances past any key already in use,
+            // so an existing entry is never overwritten. A null value
             // is stored as is, bypassing the indexer's empty-string rule.
-            string fCount = Count().ToString();
+            int fNext = Count();
+            while (_Dictionary.Value.ContainsKey(fNext.ToString())) fNext++;
+            string fCount = fNext.ToString();
             _Dictionary.Value[fCount] = fValue;
         }
 
@@ -828,9 +830,14 @@ namespace Selmelio.Core
                 case "System.ULong":
                 case "System.Int64":
                 case "System.Long":
-                    // JSON integers arrive as Int64 and are narrowed through ToInteger, so values
-                    // outside the Int32 range depend on that conversion.
-                    return Converters.ToInteger(value);
+                    // JSON integers arrive as Int64 and are narrowed through ToInteger only when
+                    // they fit the Int32 range; wider values are kept as they are.
+                    decimal fNumber = Convert.ToDecimal((object)value);
+                    if (fNumber >= int.MinValue && fNumber <= int.MaxValue)
+                    {
+                        return Converters.ToInteger(value);
+                    }
+                    return value;
                 case "System.Float":
                 case "System.Double":
                 case "System.Decimal":
@@ -918,7 +925,8 @@ namespace Selmelio.Core
                     case "System.Int32":
                     case "System.Long":
                     case "System.Integer":
-                        // After line 752 the elements are Int32, so this case yields int[].
+                        // In-range elements are Int32, so this case yields int[]; wider values
+                        // fail the typed copy and fall back to object[].
                         return ToArray<int>(dict);
                     case "Selmelio.Core.DICT":
                         return ToArray<DICT>(dict);
