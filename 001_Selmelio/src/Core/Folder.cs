@@ -324,7 +324,7 @@ namespace Selmelio.Core
                 return false;
             }
 
-            if (this.Options.InvalidFolders.Contains(this.PublicPath))
+            if (this.Options.InvalidFolders.Contains(this.PublicPath.ToLower()))
             {
                 return false;
             }
