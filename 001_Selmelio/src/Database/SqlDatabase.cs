@@ -2,6 +2,7 @@ using Selmelio.Core;
 using Selmelio.Database.SqlStatements;
 using Microsoft.Data.SqlClient;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -80,7 +81,7 @@ namespace Selmelio.Database
 			}
 
 			var columns = statement.Columns.Trim().OrDefault("*");
-			if(columns!="*") columns = columns.Split(',').Select(i => Bracketify(i)).Join(",");
+			if(columns!="*") columns = columns.Split(',').Select(i => Bracketify(i.Trim())).Join(",");
 
 			sb.Append($"{columns} from {statement.Table}");
 
@@ -329,7 +330,7 @@ namespace Selmelio.Database
 		{
 			return _SafeInsert(statement, out id, false, out errorMessage);
 		}
-		private bool IsBulkInsertColumsnChecked { get; set; }
+		private readonly ConcurrentDictionary<string, bool> BulkInsertColumnsChecked = new ConcurrentDictionary<string, bool>();
 		public override bool InsertMany(DatabaseTable table, string[] columns, List<string[]> datas, out string errorMessage)
 		{
 			if (IsReadOnly)
@@ -338,7 +339,8 @@ namespace Selmelio.Database
 				return false;
 			}
 
-			if (!IsBulkInsertColumsnChecked)
+			var bulkKey = table.Name + "|" + columns.Join(",");
+			if (!BulkInsertColumnsChecked.ContainsKey(bulkKey))
 			{
 				if (!table.Columns.Ensure(columns, out errorMessage))
 				{
@@ -346,7 +348,7 @@ namespace Selmelio.Database
 					return false;
 				}
 
-				IsBulkInsertColumsnChecked = true;
+				BulkInsertColumnsChecked.TryAdd(bulkKey, true);
 			}
 
 			DataTable dt = new DataTable();
