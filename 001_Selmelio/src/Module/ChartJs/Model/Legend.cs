@@ -21,11 +21,11 @@ namespace Selmelio.Module.ChartJs.Model
         public Positions? Position { get; set; }
 
         /// <summary>
-        /// Lowercases the enum name to match the option values the browser side expects. Null when
+        /// Lowercases the enum name (ChartArea becomes chartArea) to match the option values the browser side expects. Null when
         /// Position is unset, so the key is dropped.
         /// </summary>
         [JsonProperty("position", NullValueHandling = NullValueHandling.Ignore)]
-        public string _Position => Position?.ToName().ToLower();
+        public string _Position => Position == Positions.ChartArea ? "chartArea" : Position?.ToName().ToLower();
 
         /// <summary>
         /// Serialized only through _Alignment, in lowercase.
