@@ -16,6 +16,7 @@ namespace Selmelio.Module.ChartJs
   {
 
     public ConcurrentBag<Client> All { get; } = new ConcurrentBag<Client>();
+    private readonly object Sync = new object();
     private RealtimeDataHandler Handler { get; }
     public RealtimeDataHandlerClients(RealtimeDataHandler handler)
     {
@@ -30,7 +31,7 @@ namespace Selmelio.Module.ChartJs
 
       req.HttpContext.Response.ContentType = "text/event-stream";
       var client = new Client(req.WEBSITE, req.HttpContext);
-      All.Add(client);
+      lock (Sync) All.Add(client);
 
       // Starts the timer after the client is added, so the first tick does not find an empty list
       // and stop again.
@@ -43,7 +44,7 @@ namespace Selmelio.Module.ChartJs
 
       req.HttpContext.Response.ContentType = "text/event-stream";
       var client = new Client(req.WEBSITE, req.HttpContext);
-      All.Add(client);
+      lock (Sync) All.Add(client);
 
       Handler.StartIfNecessary();
       client.Wait();
@@ -52,7 +53,7 @@ namespace Selmelio.Module.ChartJs
 
     public bool Any()
     {
-      return All.Any(c => !c.IsStopped);
+      lock (Sync) return All.Any(c => !c.IsStopped);
     }
     /// <summary>
     /// An empty batch writes nothing, so clients never get an empty event.
@@ -81,7 +82,16 @@ namespace Selmelio.Module.ChartJs
     /// </summary>
     internal bool Get(out Client[] clients)
     {
-      clients = All.Where(c => !c.IsStopped).ToArray();
+      lock (Sync)
+      {
+        clients = All.Where(c => !c.IsStopped).ToArray();
+        if (clients.Length != All.Count)
+        {
+          All.Clear();
+          foreach (var c in clients)
+            All.Add(c);
+        }
+      }
       return clients.Length != 0;
     }
   }
