@@ -29,12 +29,11 @@ public class Button : FormField
     /// <returns></returns>
     public override InputField AddTo(Input input)
     {
-        // The button is tagged with the Number field type, and the action goes into the
-        // constructor.
+        // ButtonField's constructor tags the field with the custom type "button", and the action
+        // goes into the constructor.
         ButtonField field = new ButtonField(this.Action)
         {
             Question = this.Question,
-            Type = InputFieldTypes.Number,
             IsRequired = this.IsRequired,
             Variable = this.Variable
         };
