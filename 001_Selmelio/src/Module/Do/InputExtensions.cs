@@ -16,13 +16,13 @@ namespace Selmelio.Module.Do {
     /// </summary>
     public static class InputExtensions {
         /// <summary>
-        /// Only the first 1000 items of the master list are taken, and only then sorted by name, so
-        /// larger lists offer an arbitrary subset. Options show the name and post the id as text.
+        /// The master list is sorted by name before the first 1000 items are taken, so larger lists
+        /// are cut off alphabetically. Options show the name and post the id as text.
         /// </summary>
         public static SelectField AddField<T>(this Input input, string question, string variable, int currentValue, Func<OfItems<T>> masterGetter) where T : OfItem {
             // All.Values is used because OfItems exposes its items as a keyed collection here. The
             // current int value is passed on and converted by the int overload.
-            return input.AddField(question, variable, currentValue, masterGetter().All.Values.Take(1000).OrderBy(i => i.Name), i => i.Name, i => i.Id.ToString());
+            return input.AddField(question, variable, currentValue, masterGetter().All.Values.OrderBy(i => i.Name).Take(1000), i => i.Name, i => i.Id.ToString());
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace Selmelio.Module.Do {
         /// directly.
         /// </summary>
         public static SelectField AddField<TParent, T, TModel>(this Input input, string question, string variable, int currentValue, Func<OfItemsCategory<TParent, T, TModel>> masterGetter) where TParent : OfItem where T : OfItem where TModel : OfItemModel<T> {
-            return input.AddField(question, variable, currentValue, masterGetter().All.Take(1000).OrderBy(i => i.Name), i => i.Name, i => i.Id.ToString());
+            return input.AddField(question, variable, currentValue, masterGetter().All.OrderBy(i => i.Name).Take(1000), i => i.Name, i => i.Id.ToString());
         }
 
         /// <summary>
