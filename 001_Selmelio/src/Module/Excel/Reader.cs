@@ -35,7 +35,7 @@ namespace Selmelio.Module.Excel
       bool range = true;
       int col = 1;
       int blanks = 0;
-      // When HEADINGSROW is false, range is never cleared, so this loop has no exit.
+      // The scan ends at the second empty cell in row 1, with or without headings.
       while (range)
       {
         if (HEADINGSROW)
@@ -57,6 +57,12 @@ namespace Selmelio.Module.Excel
         }
         else
         {
+          if (fWorkSheet.Cells[1, col].Value == null)
+          {
+            blanks++;
+            if (blanks == 2)
+              range = false;
+          }
           KEYS[col] = col - 1;
         }
 
