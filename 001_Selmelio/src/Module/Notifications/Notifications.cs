@@ -66,7 +66,7 @@ namespace Selmelio.Module.Notifications
         public Notification GetOrCreate(LegacyNotification.LegacyModel options)
         {
             // Only legacy models are de-duplicated; any other type always creates a new record.
-            if(!options.TypeName.IsEmpty() && options.TypeName == LegacyNotification.TYPENAME && GetLegacy(options.Name, options.ItemSpid, options.ItemId, out LegacyNotification name))
+            if((options.TypeName.IsEmpty() || options.TypeName == LegacyNotification.TYPENAME) && GetLegacy(options.Name, options.ItemSpid, options.ItemId, out LegacyNotification name))
                 return name;
 
             return Create(options);
