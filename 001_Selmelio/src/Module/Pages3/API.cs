@@ -528,9 +528,8 @@ namespace Selmelio.Module.Pages3
             }
 
             // Generated style overrides are written first, because the SCSS being compiled may
-            // depend on them. This uses the static API, so it will fail if PagesAPI has not yet
-            // been called.
-            API.StyleOverrides.WriteIfNecessary();
+            // depend on them. The website's API is obtained through PagesAPI.
+            website.PagesAPI().StyleOverrides.WriteIfNecessary();
 
             var compiler = new SassCompiler(website, sassContent)
             {
