@@ -454,6 +454,8 @@ public class Button : iSerializable
          str.Append($"<span>{Label}</span>");
       }
 
+      str.Append("</a>");
+
       return str.ToString();
    }
 }
