@@ -44,24 +44,26 @@ namespace Selmelio.Module.Pages3
 
         public void AddVariable(string name, string value)
         {
-            // Name is stripped of leading "--" or "$" and spaces, but CssName and SassName use the
-            // raw name, so passing "$gap" yields "$$gap"; the dictionary key is the raw name too.
+            // Name is stripped of leading "--" or "$" and spaces, and CssName and SassName use the
+            // same stripped name; the dictionary key is the raw name.
+            var cleanName = name.StripStarting("--").StripStarting("$").Strip(" ");
             Variables[name] = new Variable()
                                   {
-                                      Name = name.StripStarting("--").StripStarting("$").Strip(" "),
-                                      CssName = "--" + name,
-                                      SassName = "$" + name,
+                                      Name = cleanName,
+                                      CssName = "--" + cleanName,
+                                      SassName = "$" + cleanName,
                                       Value = value
                                   };
         }
 
         public void AddVariable(string name, string value, int listorder)
         {
+            var cleanName = name.StripStarting("--").StripStarting("$").Strip(" ");
             Variables[name] = new Variable()
                                   {
-                                      Name = name.StripStarting("--").StripStarting("$").Strip(" "),
-                                      CssName = "--" + name,
-                                      SassName = "$" + name,
+                                      Name = cleanName,
+                                      CssName = "--" + cleanName,
+                                      SassName = "$" + cleanName,
                                       Value = value,
                                       Listorder = listorder
                                   };
