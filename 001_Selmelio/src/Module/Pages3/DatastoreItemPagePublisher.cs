@@ -362,7 +362,7 @@ namespace Selmelio.Module.Pages3
 				.Where(s => s.LibrarySection != null)
 				.Where(s => s.LibrarySection.UsesPageSpidId)
 				.Where(s => s.ItemSpid == DatastoreItem.Datastore.Spid)
-				.Where(s => s.SpidId != DatastoreItem.Id)
+				.Where(s => s.SpidId == DatastoreItem.Id)
 				.ToArray();
 
 			foreach (var section in sections)
