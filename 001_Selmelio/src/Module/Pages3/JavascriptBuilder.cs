@@ -431,9 +431,14 @@ namespace Selmelio.Module.Pages3
             lock (CompileLocker)
             {
                 IsCompiling = true;
-                bool output = WEBSITE.PagesAPI().JavascriptCompilers.Compile(this, url, out errorMessage);
-                IsCompiling = false;
-                return output;
+                try
+                {
+                    return WEBSITE.PagesAPI().JavascriptCompilers.Compile(this, url, out errorMessage);
+                }
+                finally
+                {
+                    IsCompiling = false;
+                }
             }
         }
 
