@@ -205,11 +205,11 @@ namespace Selmelio.Module.Pages3
 			// the class and the inline style always come from the same setting.
 			if (AllowStyleOverride && NoBackground == 1)
 			{
-				// The image path and colour are inserted as stored, without CSS escaping.
+				// The image path and colour are HTML-encoded, as ToAttribute encodes its values.
 				if (!BackgroundImage.IsEmpty())
-					sb.Append("background-image: url(" + BackgroundImage + ");");
+					sb.Append("background-image: url(" + WebUtility.HtmlEncode(BackgroundImage) + ");");
 				if (!BackgroundColor.IsEmpty())
-					sb.Append("background-color: " + BackgroundColor + ";");
+					sb.Append("background-color: " + WebUtility.HtmlEncode(BackgroundColor) + ";");
 			}
 			return sb.ToString();
 		}
