@@ -89,6 +89,11 @@ namespace Selmelio.Module.Pages3
                 slug = "/" + parts.Take(max - 1).Join("/") + "/";
             }
 
+            if (slug == page.Slug)
+            {
+                return;
+            }
+
             if (!API.Pages.LookUp.TryGetValue(slug, out var parent))
             {
                 parent = API.Pages.GetOrCreate(slug);
