@@ -44,15 +44,20 @@ public class PublicSiteTests(PlcServerProgram program)
         var slug = await site.CreatePage(views, "target", 0);
         var old = "/" + Unique("old") + "/";
         var oldSlug = "/" + Unique("old-slug");
+        // A redirect saved without the trailing slash answers too.
+        var bare = "/" + Unique("bare");
         await views.Call("pages-manager-CreateRedirect", "", new() { ["from"] = old, ["to"] = slug, ["statuscode"] = "302" });
+        await views.Call("pages-manager-CreateRedirect", "", new() { ["from"] = bare, ["to"] = slug, ["statuscode"] = "302" });
         var page = "appspid=pages3&appid=" + site.PageId(slug);
         await views.Open("page-manager", page);
         await views.Call("page-manager-create-301", page + "&name=" + oldSlug);
 
         var redirect = await site.Redirect(old);
         var moved = await site.Redirect(oldSlug);
+        var bareRedirect = await site.Redirect(bare);
 
         Assert.Equal((HttpStatusCode.Found, slug), redirect);
+        Assert.Equal((HttpStatusCode.Found, slug), bareRedirect);
         Assert.Equal((HttpStatusCode.MovedPermanently, slug), moved);
     }
 

@@ -24,12 +24,17 @@ namespace Selmelio.Module.Pages3
 		}
 
 		/// <summary>
-		/// Adds a trailing slash before lookup to match how imported URLs are stored.
+		/// Looks up the path as given, then with a trailing slash added or removed, to match how imported URLs are stored.
 		/// </summary>
 		public bool GetByFrom(string fromPath, out Redirect redirect)
 		{
+			if (ByFromUrl.TryGetValue(fromPath, out redirect)) {
+				return true;
+			}
 			if(!fromPath.EndsWith("/")){
 				fromPath += "/";
+			} else if (fromPath.Length > 1) {
+				fromPath = fromPath.Substring(0, fromPath.Length - 1);
 			}
 			return ByFromUrl.TryGetValue(fromPath, out redirect);
 		}
@@ -37,8 +42,8 @@ namespace Selmelio.Module.Pages3
 		public void CreateOrUpdate(Redirect.Model model)
 		{
 			Redirect redirect;
-			// Matching uses the From value exactly as given, with no slash added.
-			if (ByFromUrl.TryGetValue(model.From, out redirect)) {
+			// Matching accepts the From value with or without a trailing slash.
+			if (GetByFrom(model.From, out redirect)) {
 				Update(redirect, model);
 			} else {
 				Create(model);
