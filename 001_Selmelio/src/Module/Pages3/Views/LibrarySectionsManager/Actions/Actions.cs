@@ -31,9 +31,9 @@ namespace Selmelio.Module.Pages3.Views.LibrarySectionsManager.Actions
 			var itemsToDelete = new List<LibrarySection>();
 			foreach (var libSec in WEBSITE.PagesAPI().LibrarySections.All.Values)
 			{
-				// A container is added for deletion when the views lookup for its module and
-				// section returns true.
-				if (WEBSITE.ViewsControllers().Get(libSec.Module, libSec.Section, out var view))
+				// A legacy container is added for deletion when the views lookup for its module and
+				// section returns false; typed containers need no view.
+				if (libSec.TypeName == typeof(LegacyPageSection).FullName && !WEBSITE.ViewsControllers().Get(libSec.Module, libSec.Section, out var view))
 					itemsToDelete.Add(libSec);
 			}
 			WEBSITE.PagesAPI().LibrarySections.Delete(itemsToDelete.ToArray(), out var m);
