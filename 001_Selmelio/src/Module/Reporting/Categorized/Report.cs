@@ -155,7 +155,7 @@ public abstract class Report<TPrimary, TSecondary, T> :
             // items and blank spacer rows, at level 1.
             if( row > startRow ) {
                 for( int rowToGroup = startRow; rowToGroup < row; rowToGroup++ ) {
-                    sheet.Row( rowToGroup ).OutlineLevel = 1;
+                    if( sheet.Row( rowToGroup ).OutlineLevel < 1 ) sheet.Row( rowToGroup ).OutlineLevel = 1;
                     sheet.Row( rowToGroup ).Collapsed = true;
                 }
             }
