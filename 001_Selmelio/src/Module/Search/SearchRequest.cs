@@ -68,7 +68,7 @@ namespace Selmelio.Module.Search
         /// </summary>
         public bool ContainsFilters()
         {
-            return this.Filters.Any() || this.Vars.Any();
+            return (this.Filters?.Any() ?? false) || (this.Vars?.Any() ?? false);
         }
     }
 }
