@@ -91,6 +91,7 @@ namespace Selmelio.Module.SolriVan
                 new System.Collections.Generic.Dictionary<string, string>()
                 {
                     { "linkid", this.DatastoreItem.Id.ToString() },
+                    { "spid", this.Spid },
                     { "body", BackupData() },
                     { "name", $"{this.DatastoreItem.Name} [ID: {this.DatastoreItem.Id}]" },
                     { "datedeleted", DateTime.Now.ToString() }, // NO FORMAT
