@@ -195,13 +195,15 @@ namespace Selmelio.Module.SolriVan
 
         Cached<DatastoreItemFieldCombo> _Combo { get; }
         public DatastoreItemFieldCombo Combo => _Combo.Value;
+        string _SetValueError = null;
         public virtual bool Update(DatastoreItemUpdateRequest request, out string errorMessage)
         {
             if (this.Field.ReloadTabOnChange)
             { request.Request.AddEditorToRefresh(this.Item.Datastore.Spid, this.Item.Id); }
+            this._SetValueError = null;
             this.SetValue(request);
-            errorMessage = null;
-            return true;
+            errorMessage = string.IsNullOrEmpty(this._SetValueError) ? null : this._SetValueError;
+            return errorMessage == null;
         }
 
 
@@ -230,6 +232,7 @@ namespace Selmelio.Module.SolriVan
                     { this.Name, req.FinalValue },
                     { "lastupdated", DateTime.Now.ToString() }
                 }, out var errorMessage);
+                this._SetValueError = errorMessage;
             }
         }
         public virtual string HtmlEditorCss()
