@@ -537,8 +537,9 @@ public abstract class OfItemsEditorProvider<TParent, T> : OfItemsEditorProviderB
 
         if (IsManagerEnabled)
         {
-            // Unlike the top-level provider, Start is not called on this view here.
+            // The view is marked for manual start, so it is started here.
             _Manager = new View(this);
+            _Manager.Start();
         }
     }
     public override void AddTo(Editor editor)
