@@ -70,12 +70,17 @@ public class EditorsTests(PlcServerProgram program)
 
         var taken = await admin.Update("system-users", id, "email", PlcServerProgram.AdminEmail);
         var password = await admin.Update("system-users", id, "password", "plain");
+        // The image field is pointed at a file of the site that is no image: the file stays.
+        var notes = Path.Combine(program.Folder, "wwwroot", "files", "notes.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(notes)!);
+        File.WriteAllText(notes, "press notes");
         var image = await admin.Update("system-users", id, "image", "/files/notes.txt");
         var renamed = await admin.Update("system-users", id, "email", "renamed-" + email);
 
         Assert.Equal("Another user already owns that email address.", (string)taken["message"]);
         Assert.Equal("You cannot set the user's password from here.", (string)password["message"]);
         Assert.StartsWith("<h1>You tried to upload a TXT file...</h1>", (string)image["message"]);
+        Assert.True(File.Exists(notes));
         Assert.Equal(("OK", "renamed-" + email), ((string)renamed["status"], (string)renamed["data"]["value"]));
         var row = program.Table("users").Query(new() { ["id"] = id.ToString() }, 0).Single();
         Assert.Equal(("renamed-" + email, ""), (row.Get("email"), row.Get("image")));

@@ -1396,7 +1396,10 @@ namespace Selmelio.Module.SolriVan
               "<li>.gif</li>" +
               "</div>");
 
-            WEBSITE.FILESYSTEM.deleteFile(req.RequestedValue);
+            if (IsFolderAvailableForBrowsing(req.RequestedValue, out _))
+            {
+              WEBSITE.FILESYSTEM.deleteFile(req.RequestedValue);
+            }
 
             req.FinalValue = string.Empty;
           }
