@@ -98,13 +98,12 @@ namespace Selmelio.Module.SolriVan
         }
         public static Column<ArgyleFoxRequest, T> AddEditLink<T>(this Columns<ArgyleFoxRequest, T> columns, string label, Func<T, string>? textGetter = default) where T : class
         {
+            // The default text getter is stored before the column is built, so the TextFilter below
+            // receives the same getter that rows render with.
+            if (textGetter == null)
+                textGetter = i => columns.Table.ItemConfiguration.GetId(i);
             Column<ArgyleFoxRequest, T> col = new Column<ArgyleFoxRequest, T>(columns.Table.ItemConfiguration, label, (item) =>
             {
-                // The default text getter is stored in the captured variable the first time a row
-                // renders, and the TextFilter below receives textGetter before any row has
-                // rendered.
-                if (textGetter == null)
-                    textGetter = i => columns.Table.ItemConfiguration.GetId(i);
                 return WebsiteStringExtensions.ReplacePlaceholders("<a class=\"text-button\" data-edit-button data-spid=\"{SPID}\" data-id=\"{ID}\">{text}</a>", new Dictionary<string, string>() {
                     { "id" , columns.Table.ItemConfiguration.GetId(item) },
                     { "spid", columns.Table.ItemConfiguration.GetSpid(item) },
