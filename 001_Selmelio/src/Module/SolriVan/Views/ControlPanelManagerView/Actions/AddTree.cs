@@ -48,8 +48,8 @@ namespace Selmelio.Module.SolriVan.Views.ControlPanelManagerView.Actions {
 
 
 
-			// Compares each entry's Name with the spid that was chosen.
-			var item = panel.Datastores.All.FirstOrDefault(g => g.Name.IsSameAs(spid));
+			// Compares each entry's Spid with the spid that was chosen.
+			var item = panel.Datastores.All.FirstOrDefault(g => g.Spid.IsSameAs(spid));
 			if(item != null) { 
 				req.SetErrorMessage("A tree with that datastore already exists.");
 				return false;
