@@ -74,6 +74,7 @@ namespace Selmelio.Module.WebConfig
             // for a key both declare. Module rewrite rules are prepended after the default rules
             // were placed, so they end up at the top.
             CheckModuleConfigs();
+            CheckRunTime();
             CheckCompiler();
 
             foreach (var method in OnCheck)
@@ -710,7 +711,10 @@ namespace Selmelio.Module.WebConfig
                 // never lowered.
                 if (AssemblyVersions.TryGetValue(item.AssemblyIdentity.Name, out dep))
                 {
-                    dep.UpdateIfHigher(item);
+                    if (dep.UpdateIfHigher(item))
+                    {
+                        LogChange("Dependency raised: " + item.AssemblyIdentity.Name);
+                    }
                 }
                 else
                 {
@@ -807,6 +811,10 @@ namespace Selmelio.Module.WebConfig
             foreach (var item in rules)
             {
                 var rule = File.Configuration.SystemWebServer.Rewrite.Rules.All.FirstOrDefault(r => r.Name == item.Name);
+                if (rule == null || !rule.Equals(item))
+                {
+                    LogChange("Module Rule Added/Updated: " + item.Name);
+                }
                 if (rule != null)
                 {
                     File.Configuration.SystemWebServer.Rewrite.Rules.All.Remove(rule);
