@@ -257,7 +257,7 @@ namespace Selmelio.Sitepages.CMS
                     {
                         if (req[0] is iWebsiteRequest webRequest)
                         {
-                            webRequest.SetErrorMessage($"<pre>{ex}</pre>");
+                            webRequest.SetErrorMessage("<pre>An error occurred while processing the request.</pre>");
                         }
                     }
                 }
