@@ -111,7 +111,8 @@ namespace Selmelio.Sitepages.CMS
 		{
 			try
 			{
-				return JsonConvert.DeserializeObject<ConcurrentDictionary<string, string>>(this.Data.Get("settings"));
+				return JsonConvert.DeserializeObject<ConcurrentDictionary<string, string>>(this.Data.Get("settings"))
+					?? new ConcurrentDictionary<string, string>();
 			}
 			catch
 			{
@@ -433,8 +434,8 @@ namespace Selmelio.Sitepages.CMS
 
 		/// <summary>
 		/// Removes jobs started over 24 hours ago. For example, at 10:00 on a Tuesday, anything
-		/// started before 10:00 Monday goes. The date is inlined as text, so the comparison depends
-		/// on the culture's date format.
+		/// started before 10:00 Monday goes. The date is inlined in the database's text form
+		/// (yyyy-MM-dd HH:mm:ss), the form datestarted is stored in.
 		/// </summary>
 		private void Clean()
 		{
@@ -442,7 +443,7 @@ namespace Selmelio.Sitepages.CMS
 
 			this.WEBSITE.DATABASE.Execute(
 				"DELETE FROM " + this.Datastore.Table +
-				" WHERE datestarted < '" + date + "'"
+				" WHERE datestarted < '" + date.ToDatabaseDateTime() + "'"
 			, out string error);
 		}
 	}
