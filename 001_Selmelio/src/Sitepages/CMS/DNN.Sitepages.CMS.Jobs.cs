@@ -110,6 +110,7 @@ namespace Selmelio.Sitepages.CMS
 
 		internal void Start()
 		{
+			this.PingTimer?.Dispose();
 			this.PingTimer = this.PingTimerGetter();
 			this.PingTimer.Start();
 		}
@@ -156,10 +157,12 @@ namespace Selmelio.Sitepages.CMS
 			// changes to Completed.
 			Thread.Sleep(3000);
 
+			this.PingTimer?.Dispose();
 			this.Status = WebsiteCronJobberJob.Statuses.Completed;
 		}
 		public void SetAsFailed()
 		{
+			this.PingTimer?.Dispose();
 			this.Status = WebsiteCronJobberJob.Statuses.Failed;
 		}
 
