@@ -57,7 +57,7 @@ namespace Selmelio.Sitepages.CMS {
 			Input input = new Input();
 			input.AddField("First Name", InputFieldTypes.TextBox, "firstname", FirstName);
 			input.AddField("Last Name", InputFieldTypes.TextBox, "lastname", LastName);
-			input.AddField("Cell Phone", InputFieldTypes.PhoneNumber, "phonenumber", Phone);
+			input.AddField("Cell Phone", InputFieldTypes.PhoneNumber, "phone", Phone);
 			input.AddField("Address", InputFieldTypes.TextBox, "address1", Address1).IsRequired = false;
 			input.AddField("Address (line 2)", InputFieldTypes.TextBox, "address2", Address2).IsRequired = false;
 			input.AddField("City", InputFieldTypes.TextBox, "city", City).IsRequired = false;
