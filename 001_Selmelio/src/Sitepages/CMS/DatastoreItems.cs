@@ -183,14 +183,19 @@ namespace Selmelio.Sitepages.CMS
 		public override bool Delete(int[] ids, out string errorMessage)
 		{
 			errorMessage = null;
-			// Errors from each delete are discarded except the last message; the method still
-			// returns true.
+			bool allDeleted = true;
+			// Every id is attempted; the last failure's message is kept and false is
+			// returned if any delete fails.
 			foreach (int id in ids)
 			{
-				Delete(id, out errorMessage);
+				if (!Delete(id, out string deleteError))
+				{
+					allDeleted = false;
+					errorMessage = deleteError;
+				}
 			}
 
-			return true;
+			return allDeleted;
 		}
 
 		public override DatastoreItem FirstOrCreate()
