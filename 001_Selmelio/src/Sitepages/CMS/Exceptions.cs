@@ -46,7 +46,7 @@ namespace Selmelio.Sitepages.CMS {
             // The hash covers the full ToString output, message and stack trace, so the same
             // failure from the same place maps to one record.
             var hashedStackTrace = ex.ToString ().ToMD5 ();
-            // Only the first thread to add a given hash goes on; any later report with that hash
+            // While one thread is recording a given hash, any other report with that hash
             // returns here, before it is counted or stored.
             if (!CurrentContext.TryAdd (hashedStackTrace, ex)) {
                 return;
@@ -62,6 +62,8 @@ namespace Selmelio.Sitepages.CMS {
 
             } catch (Exception ee) {
                 Logger.Important (ee.ToString());
+            } finally {
+                CurrentContext.TryRemove (hashedStackTrace, out _);
             }
 
         }
