@@ -18,7 +18,7 @@ public class FileSender : iProgressable {
 	}
 	iWebsite WEBSITE { get { return Request.WEBSITE; } }
 	WebsiteRequest Request { get; }
-	public bool IsCompleted { get; private set; } = true;
+	public bool IsCompleted { get; private set; } = false;
 	private string _ContentType;
 	double lastPct = 0;
 	/// <summary>
