@@ -254,7 +254,7 @@ namespace Selmelio.Sitepages.CMS.HtmlElements
 
             foreach (var style in styles)
             {
-                var pair = style.Trim().Split(':');
+                var pair = style.Trim().Split(new[] { ':' }, 2);
 
                 if (pair.Length > 1)
                 {
