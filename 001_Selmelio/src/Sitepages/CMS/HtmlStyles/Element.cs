@@ -139,7 +139,7 @@ public class Element : Selmelio.Core.iSerializable
         {
             return string.Empty;
         }
-        return " style=\"" + css + "\"";
+        return " style=\"" + System.Net.WebUtility.HtmlEncode(css) + "\"";
     }
 
     internal string GetAttributes()
