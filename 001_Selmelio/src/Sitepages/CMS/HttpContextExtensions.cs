@@ -17,8 +17,8 @@ namespace Selmelio.Sitepages.CMS
         }
 
         /// <summary>
-        /// Does nothing for a null response or null text. The write is started but not awaited, so
-        /// calling it again before it completes may interleave output.
+        /// Does nothing for a null response or null text. Blocks the calling thread until the write
+        /// completes.
         /// </summary>
         public static void Write(this HttpResponse response, string text)
         {
@@ -31,7 +31,7 @@ namespace Selmelio.Sitepages.CMS
                 return;
             }
             var body = Encoding.UTF8.GetBytes(text);
-            response.Body.WriteAsync(body, 0, body.Length);
+            response.Body.WriteAsync(body, 0, body.Length).Wait();
         }
 
         public static void AddHeader(this HttpResponse response, string key, string value)
@@ -41,8 +41,8 @@ namespace Selmelio.Sitepages.CMS
 
         public static void BinaryWrite(this HttpResponse response, byte[] bytes)
         {
-            // Not awaited either; the caller cannot tell when or whether the bytes were written.
-            response.Body.WriteAsync(bytes, CancellationToken.None);
+            // Blocks the calling thread until the bytes are written.
+            response.Body.WriteAsync(bytes, CancellationToken.None).AsTask().Wait();
         }
 
         public static void Flush(this HttpResponse response)
