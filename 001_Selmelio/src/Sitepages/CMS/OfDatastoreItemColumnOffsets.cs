@@ -97,8 +97,8 @@ namespace Selmelio.Sitepages.CMS {
 
             var result = new StringBuilder();
 
-            // Small also sets a col-sm width of the same number alongside the xs offset.
-            if (Small > 0) result.Append(" col-xs-offset-" + Small + " col-sm-" + Small);
+            // Small also sets a col-sm offset of the same number alongside the xs offset.
+            if (Small > 0) result.Append(" col-xs-offset-" + Small + " col-sm-offset-" + Small);
             // Bootstrap output has no medium-small, medium-medium or medium-large classes.
             if (Medium > 0) result.Append(" col-md-offset-" + Medium);
             if (Large > 0) result.Append(" col-lg-offset-" + Large);
