@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 using Selmelio.Core;
@@ -130,9 +131,9 @@ namespace Selmelio.Sitepages.CMS {
             var result = new StringBuilder();
 
             // Width is a share of twelve columns: 4 gives 33.33333%, rounded to five places.
-            if (Small > 0) result.Append (Item.WEBSITE.PagesAPI().MediaQueries.Small.ToCss (selector + "{width:" + Math.Round(Small.ToDouble() / 12 * 100, 5) + "%;}"));
-            if (Medium > 0) result.Append (Item.WEBSITE.PagesAPI().MediaQueries.Medium.ToCss (selector + "{width:" + Math.Round(Medium.ToDouble() / 12 * 100, 5) + "%;}"));
-            if (Large > 0) result.Append (Item.WEBSITE.PagesAPI().MediaQueries.Large.ToCss (selector + "{width:" + Math.Round(Large.ToDouble() / 12 * 100, 5) + "%;}"));
+            if (Small > 0) result.Append (Item.WEBSITE.PagesAPI().MediaQueries.Small.ToCss (selector + "{width:" + Math.Round(Small.ToDouble() / 12 * 100, 5).ToString(CultureInfo.InvariantCulture) + "%;}"));
+            if (Medium > 0) result.Append (Item.WEBSITE.PagesAPI().MediaQueries.Medium.ToCss (selector + "{width:" + Math.Round(Medium.ToDouble() / 12 * 100, 5).ToString(CultureInfo.InvariantCulture) + "%;}"));
+            if (Large > 0) result.Append (Item.WEBSITE.PagesAPI().MediaQueries.Large.ToCss (selector + "{width:" + Math.Round(Large.ToDouble() / 12 * 100, 5).ToString(CultureInfo.InvariantCulture) + "%;}"));
 
             return result.ToString();
 

@@ -5,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -179,7 +180,7 @@ namespace Selmelio.Sitepages.CMS
 				// "1.5em".
 				if (dubValue == 0) { return string.Empty; }
 
-				return dubValue.ToString() + Unit;
+				return dubValue.ToString(CultureInfo.InvariantCulture) + Unit;
 			}
 
 			public override string HelperText
@@ -212,9 +213,13 @@ namespace Selmelio.Sitepages.CMS
 
 			public override StringBuilder ToCss(iOfItem item, string selector)
 			{
-				// background-position is appended even when the base result is empty, so a rule
-				// with only a position can be emitted when no image is set.
-				return base.ToCss(item, selector).Append("background-position:").Append(GetAnchorValue(item)).Append(";");
+				// background-position is only appended when an image is set, so an empty result
+				// lets the caller try the fallback.
+				StringBuilder result = base.ToCss(item, selector);
+
+				if (result.IsEmpty()) { return result; }
+
+				return result.Append("background-position:").Append(GetAnchorValue(item)).Append(";");
 			}
 
 			public override string GetCssValue(iOfItem item)
@@ -328,7 +333,7 @@ namespace Selmelio.Sitepages.CMS
                 
                 // Width and Height start disabled. They are only output or added to the editor
                 // after EnableAll or a direct IsEnabled change.
-                Width               = new Double()  { DatabaseColumn = prefix + "width",   CssProperty = "width", Label = "Container Width (in px)",  IsBackground = true, IsEnabled = false, FieldType = "number" };
+                Width               = new Double()  { DatabaseColumn = prefix + "width",   CssProperty = "width", Label = "Container Width (in px)",  IsBackground = true, IsEnabled = false, FieldType = "number", Unit = "px" };
                 Height              = new Double()  { DatabaseColumn = prefix + "height",   CssProperty = "height", Label = "Container Height", IsBackground = true, IsEnabled = false, FieldType = "container-dimensions-large", Unit = "vw"  };
             }
 			
@@ -434,13 +439,11 @@ namespace Selmelio.Sitepages.CMS
 					{
 						StringBuilder value = P.ToCss(item, selector);
 
-						// Fallback lookup goes by the first CSS property. Padding properties such
-						// as padding-top occur twice, so GetByCssProperty returns the container
-						// one even for content padding, and for margins only margin-top and
-						// margin-left are matched.
+						// Fallback lookup goes by the property's position in All(), so each
+						// property is matched with its own counterpart in the fallback.
 						if (value.IsEmpty() && Fallback != null)
 						{
-							iProperty P2 = Fallback.P.GetByCssProperty(P.CssProperty);
+							iProperty P2 = Fallback.P.All()[All().IndexOf(P)];
 
 							// The fallback property is read with this item's data but uses its own
 							// column prefix. The fallback's IsEnabled is not checked.
