@@ -152,7 +152,7 @@ public abstract class OfDatastoreItemsParentTertiaryView<TParent, TSecondary, TT
 
         // Child HTML is inserted into the template first, and the item's own fields are filled
         // afterwards.
-        return item.ToHtml(templates.Primary.ReplacePlaceholder("items", s));
+        return (templates.IsDraft ? item.ToDraftClone() : item).ToHtml(templates.Primary.ReplacePlaceholder("items", s));
     }
 
     public virtual string SecondaryItem(HtmlTemplates templates, TParent parent, TSecondary item)
