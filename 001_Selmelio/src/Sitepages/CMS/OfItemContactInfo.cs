@@ -460,6 +460,7 @@ namespace Selmelio.Sitepages.CMS
                 { "firstname", FirstName },
                 { "lastname", LastName },
                 { "phone", Phone },
+                { "phone2", Phone2 },
                 { "pcode", PostalCode },
                 { "address1", Address1 },
                 { "address2", Address2 },
