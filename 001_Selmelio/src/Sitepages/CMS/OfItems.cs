@@ -54,6 +54,7 @@ namespace Selmelio.Sitepages.CMS
       // Custom data and the model's OnCreate hook run only after the record exists, so the item
       // has its Id by then.
       var item = base.Create(dict, allowIdInsert);
+      if (item == null) return null;
       if (model.CustomData != null) item.CustomData.Update(model.CustomData);
       model.OnCreate(item);
 
