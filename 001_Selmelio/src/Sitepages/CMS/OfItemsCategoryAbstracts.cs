@@ -95,9 +95,14 @@ namespace Selmelio.Sitepages.CMS
                 this.Lookups.OnUpdate(item);
                 return;
             }
-            // The item no longer matches this parent, so it is dropped from Lookup. Lookups and
-            // the arrays are left as they are here.
-            this.Lookup.TryRemove(item.Id, out _);
+            // The item no longer matches this parent, so it is dropped from Lookup, Lookups, the
+            // arrays and the derived caches.
+            if (this.Lookup.TryRemove(item.Id, out _))
+            {
+                this.Lookups.OnDelete(item);
+                this.InvalidateArrays();
+                this.ClearLegacyLookups();
+            }
         }
         public virtual void OnMasterDelete(Int32[] ids)
         {
@@ -562,11 +567,9 @@ namespace Selmelio.Sitepages.CMS
             private void OnCreateOrUpdate(T item)
             {
                 if (!this._All.IsValueCreated) return;
-                // Only adds to groups that already exist. An item with a key no group has yet is
-                // not indexed until the next rebuild.
+                // Adds to the group for the item's key, creating that group if it does not exist.
                 if (GetKey(item, out var key))
-                    if (this.All.TryGetValue(key, out var d))
-                        d.TryAdd(item.Id, item);
+                    this.All.GetOrAdd(key, _ => new ConcurrentDictionary<Int32, T>()).TryAdd(item.Id, item);
             }
             public void OnRefresh()
             {

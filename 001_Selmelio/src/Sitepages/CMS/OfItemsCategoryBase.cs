@@ -162,12 +162,17 @@ public abstract class OfItemsCategoryBase<TKey, TParent, T> : iOfItemsCategory<T
             return;
         }
 
-        // An item that no longer matches this parent is dropped from the id lookup only; keyed
-        // lookups are not told.
+        // An item that no longer matches this parent is dropped from the id lookup, the keyed
+        // lookups, the arrays and the derived caches.
         T outItem;
 
         // dont match so remove
-        Lookup.TryRemove(item.Id, out outItem);
+        if (Lookup.TryRemove(item.Id, out outItem))
+        {
+            Lookups.OnDelete(item);
+            InvalidateArrays();
+            ClearLegacyLookups();
+        }
     }
 
     /// <summary>
