@@ -108,7 +108,7 @@ namespace Selmelio.Sitepages.CMS {
 
             {"PE", new Province("PE", "Prince Edward Island", CanadaCountryCode, 0.15, "HST")},
 
-            {"QC", new Province("QC", "Québec", CanadaCountryCode, 0.05, "GST").WithTax(0.14975, "QST")},
+            {"QC", new Province("QC", "Québec", CanadaCountryCode, 0.05, "GST").WithTax(0.09975, "QST")},
 
             {"SK", new Province("SK", "Saskatchewan", CanadaCountryCode, 0.05, "GST").WithTax(0.06, "PST")},
 
