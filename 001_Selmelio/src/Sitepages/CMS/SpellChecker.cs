@@ -58,7 +58,7 @@ namespace Selmelio.Sitepages.CMS
 
         private void _spellcheck()
         {
-            Spelling.SpellCheck();
+            while (!Spelling.SpellCheck()) { }
         }
 
 
@@ -81,9 +81,8 @@ namespace Selmelio.Sitepages.CMS
                 ((dynamic)_DATA["words"])[lineSpell][position] = lineSuggestion;
             }
             // Ignoring the word before resuming stops the checker from raising the same word
-            // again; SpellCheck is then called again from inside this handler.
+            // again; the loop in _spellcheck then resumes the check.
             Spelling.IgnoreWord();
-            _spellcheck();
         }
 
         private void spellcheck_ReplacedWord(object sender, NetSpell.SpellChecker.ReplaceWordEventArgs args)
@@ -94,7 +93,6 @@ namespace Selmelio.Sitepages.CMS
             string position = ((dynamic)_DATA["words"])[lineSpell].Count().ToString();
             ((dynamic)_DATA["words"])[lineSpell][position] = args.ReplacementWord;
             Spelling.IgnoreWord();
-            _spellcheck();
         }
 
         private void spellcheck_EndOfText(object sender, EventArgs args)
