@@ -51,7 +51,7 @@ public abstract class GlobalAction
   protected bool IsSuccessfulToastEnabled { get; set; } = true;
   /// <summary>
   /// While the request is still collecting input, this returns success and shows no toast. A failed
-  /// invoke records its message, and the toast is still added unless it was turned off.
+  /// invoke records its message and shows no toast.
   /// </summary>
   public async Task<AsyncResult> Execute(SolriVanRequest req)
   {
@@ -59,6 +59,7 @@ public abstract class GlobalAction
     if (req.Request.Status == WebsiteRequestStatuses.INPUT) return AsyncResult.Success;
     if (!invokeResult) req.SetErrorMessage(invokeResult.ErrorMessage);
     if (req.Request.Status == WebsiteRequestStatuses.INPUT) return invokeResult;
+    if (!invokeResult) return invokeResult;
     if(IsSuccessfulToastEnabled) req.AddToastResponse(GetSuccessfulToast());
     return invokeResult;
   }

@@ -44,7 +44,10 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews {
 			if (req.Request.Status == WebsiteRequestStatuses.INPUT) {
 				return result;
 			}
-			// Refresh and the success toast also run when the result is a failure.
+			// Refresh and the success toast run only when the result is a success.
+			if (!result) {
+				return result;
+			}
 			if (RefreshAfter) {
 				await req.Instance.Refresh();
 			}
