@@ -22,9 +22,9 @@ public class TextInput<TRequest> : InternalAction<TRequest>
     /// </summary>
     public static string GetTextInput(string spid, int id, string value, string placeHolder, Dictionary<string, string>? vars)
     {
-        // The value and placeholder are put in as given, with no escaping, inside the HTML
+        // The value and placeholder are HTML-encoded before being put inside the HTML
         // attributes.
-        string t = Template.ReplacePlaceholder("spid", spid).ReplacePlaceholder("id", id.ToString()).ReplacePlaceholder("value", value).ReplacePlaceholder("placeholder",placeHolder);
+        string t = Template.ReplacePlaceholder("spid", spid).ReplacePlaceholder("id", id.ToString()).ReplacePlaceholder("value", System.Net.WebUtility.HtmlEncode(value)).ReplacePlaceholder("placeholder", System.Net.WebUtility.HtmlEncode(placeHolder));
         if (vars == null)
         {
             t = t.ReplacePlaceholder("vars", string.Empty);
