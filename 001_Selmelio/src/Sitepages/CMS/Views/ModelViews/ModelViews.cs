@@ -181,10 +181,12 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews
                try { tab.HardRefresh(); }
                catch { }
             }
-            // Unlike Refresh, this leaves Notes and UpdateNotes cached and does not reconfigure;
-            // configuration runs on the next ConfigureIfNecessary.
+            // Unlike Refresh, this does not reconfigure; configuration runs on the next
+            // ConfigureIfNecessary.
             _TitleBox.Invalidate();
             _TitleBoxes.Invalidate();
+            _Notes.Invalidate();
+            _UpdateNotes.Invalidate();
             FooterBar.Clear();
             _Tabs.Invalidate();
             _Buttons.Invalidate();
