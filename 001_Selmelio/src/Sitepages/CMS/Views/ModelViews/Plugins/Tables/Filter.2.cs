@@ -117,13 +117,12 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
             var to= post.Get<DateTime>(Key + "_to");
             if (from.IsNever() && to.IsNever()) return true;
             var v = GetValue(item);
-            // The bounds are truncated to midnight but the item value is not. With a "to" date of
-            // 5 March, an item stamped 5 March 10:00 is greater than 5 March 00:00 and is
-            // excluded.
-            if (from.IsNever()) return v <= to.Date;
+            // The bounds are truncated to midnight and the "to" end covers its whole day. With a
+            // "to" date of 5 March, an item stamped 5 March 10:00 is kept.
+            if (from.IsNever()) return v.Date <= to.Date;
             if (to.IsNever()) return v >= from.Date;
 
-            return v >= from.Date && v <= to.Date;
+            return v >= from.Date && v.Date <= to.Date;
         }
 
         public override IEnumerable<InputField> ToInputField(Dictionary<string, string> post)
@@ -166,8 +165,9 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
             var to = post.Get<int>(Key + "_to");
             if (f== 0 && to == 0) return true;
             var v = GetValue(item);
-            // Both bounds always apply, so an empty "to" stays 0. For example, from=5 with to
-            // empty gives 5 <= v <= 0, which matches nothing.
+            // An empty "to" stays 0; above a positive "from" it leaves the range open. For example,
+            // from=5 with to empty gives v >= 5.
+            if (to == 0 && f > 0) return v >= f;
             return v >= f && v <= to;
         }
 
@@ -210,6 +210,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
             // tiny one, turns the range check on.
             if (f == 0 && to == 0) return true;
             var v = GetValue(item);
+            if (to == 0 && f > 0) return v >= f;
             return v >= f && v <= to;
         }
 
