@@ -60,10 +60,10 @@ namespace Selmelio.Sitepages.CMS
         /// </summary>
         public void Clean()
         {
-            // Uses local time. The cutoff is formatted into the SQL with the current culture's
+            // Uses local time. The cutoff is formatted into the SQL in the database's
             // date format and compared against dateadded.
             var date = DateTime.Now.AddDays(-1);
-            WEBSITE.DATABASE.Execute($"DELETE FROM {Datastore.Table} WHERE dateadded < '{date}'", out string _);
+            WEBSITE.DATABASE.Execute($"DELETE FROM {Datastore.Table} WHERE dateadded < '{date.ToDatabaseDateTime()}'", out string _);
         }
     }
 }
