@@ -22,7 +22,9 @@ namespace PlcServer.Controllers
         }
         public static async Task SendToStream(ResponseObject data)
         {
-            foreach (var writer in Streams.ToArray())
+            IResponseWriter[] writers;
+            lock (Streams) writers = Streams.ToArray();
+            foreach (var writer in writers)
             {
                 try
                 {
@@ -30,7 +32,7 @@ namespace PlcServer.Controllers
                 }
                 catch
                 {
-                    Streams.Remove(writer);
+                    lock (Streams) Streams.Remove(writer);
                 }
             }
         }
@@ -125,12 +127,12 @@ namespace PlcServer.Controllers
         }
         public async Task Listen()
         {
-            MessagesController.Streams.Add(this);
+            lock (MessagesController.Streams) MessagesController.Streams.Add(this);
             while (!this.Response.HttpContext.RequestAborted.IsCancellationRequested)
             {
                 await Task.Delay(1000);
             }
-            MessagesController.Streams.Remove(this);
+            lock (MessagesController.Streams) MessagesController.Streams.Remove(this);
         }
     }
 }
