@@ -50,7 +50,7 @@ namespace PlcServer
 		{
 			if (IsUtc)
 			{
-				return Data.Get<DateTime>("created_at");
+				return DateTime.SpecifyKind(Data.Get<DateTime>("created_at"), DateTimeKind.Utc);
 			}
 			else
 			{
@@ -372,6 +372,7 @@ namespace PlcServer
 					{ "numberofitems", this.NumberOfItems.ToString() },
 					{ "created_at", this.Date.ToString("yyyy-MM-dd HH:mm:ss") },
 					{ "ispushed", "0" },
+					{ "isutc", this.IsUtc ? "1" : "0" },
 					{ "items",this.ItemsJson }
 				};
 			}
