@@ -57,27 +57,36 @@ public class MessageSendQueue : BackgroundService
             return;
         }
         this.IsExecuting = true;
-        var list = this.API.Messages.GetUnpushed().ToArray();
-        if (list.Length == 0)
+        try
+        {
+            var list = this.API.Messages.GetUnpushed().ToArray();
+            if (list.Length == 0)
+            {
+                return;
+            }
+            foreach (var messageGroup in list.GroupBy(i => i.PressId))
+            {
+                var result = await this.SendToServer(messageGroup.Key, messageGroup);
+                if (result)
+                {
+                    this.SetAsPushed(messageGroup);
+                    Console.WriteLine($"{messageGroup.Count()} messages pushed to server successfully.");
+                }
+                else
+                {
+                    await MessagesController.SendToStream($"{messageGroup.Count()} messages failed to push to server because {result.ErrorMessage}.");
+                    Console.WriteLine($"{messageGroup.Count()} messages failed to push to server because {result.ErrorMessage}.");
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Pushing messages failed because {ex.Message}.");
+        }
+        finally
         {
             this.IsExecuting = false;
-            return;
         }
-        foreach (var messageGroup in list.GroupBy(i => i.PressId))
-        {
-            var result = await this.SendToServer(messageGroup.Key, messageGroup);
-            if (result)
-            {
-                this.SetAsPushed(messageGroup);
-                Console.WriteLine($"{messageGroup.Count()} messages pushed to server successfully.");
-            }
-            else
-            {
-                await MessagesController.SendToStream($"{messageGroup.Count()} messages failed to push to server because {result.ErrorMessage}.");
-                Console.WriteLine($"{messageGroup.Count()} messages failed to push to server because {result.ErrorMessage}.");
-            }
-        }
-        this.IsExecuting = false;
     }
     private async Task<AsyncResult> SendToServer(int pressId, IEnumerable<Message> list)
     {
