@@ -32,7 +32,15 @@ namespace PlcServer
             };
             r.Elapsed += async (o, e) =>
             {
-                await this.SendConnectionStatus();
+                try
+                {
+                    await this.SendConnectionStatus();
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError("Failed to send VPN connection status: " + ex.Message);
+                    this.IsSendingConnectionStatus = false;
+                }
             };
             return r;
         }
@@ -75,6 +83,7 @@ namespace PlcServer
         {
             try { Adapter?.SetStateDown(); } catch { }
             try { Adapter?.Dispose(); } catch { }
+            Adapter = null;
             _logger.LogInformation("WireGuardNetworkService stopped");
         }
 
