@@ -648,8 +648,7 @@ namespace Selmelio.Core
             // is stored as is, bypassing the indexer's empty-string rule.
             int fNext = Count();
             while (_Dictionary.Value.ContainsKey(fNext.ToString())) fNext++;
-            string fCount = fNext.ToString();
-            _Dictionary.Value[fCount] = fValue;
+            _Dictionary.Value[fNext.ToString()] = fValue;
         }
 
         /// <summary>
@@ -868,8 +867,7 @@ namespace Selmelio.Core
             var dict = new DICT();
             foreach (var jsonObject in jobject)
             {
-                string key = ((System.Collections.Generic.KeyValuePair<string, Newtonsoft.Json.Linq.JToken>)jsonObject).Key.ToString();
-                dict[key] = FromJSON_ItemHandler(((System.Collections.Generic.KeyValuePair<string, Newtonsoft.Json.Linq.JToken>)jsonObject).Value);
+                dict[jsonObject.Key] = FromJSON_ItemHandler(jsonObject.Value);
             }
             // The values were already converted while they were added, so this second pass only
             // affects values that the first conversion left as JSON tokens.
@@ -881,18 +879,18 @@ namespace Selmelio.Core
         private static object FromJSON_Processor_JArray(Newtonsoft.Json.Linq.JArray fSource)
         {
             var dict = new DICT();
-            int fValue = -1;
+            int index = -1;
             foreach (var jsonObject in fSource)
             {
-                fValue += 1;
-                string key = fValue.ToString();
+                index += 1;
+                string key = index.ToString();
                 dict[key] = FromJSON_ItemHandler(jsonObject);
             }
             FromJSON_Processor_DICT(dict);
 
-            // fValue stays -1 only when the source array had no elements, which yields an empty
+            // index stays -1 only when the source array had no elements, which yields an empty
             // string array.
-            if (fValue > -1)
+            if (index > -1)
             {
                 // Nested JSON arrays become typed CLR arrays, not DICTs, so they reach
                 // ToJSONObject through the array branches.

@@ -75,9 +75,9 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 		InstallDefaultDatabaseIfNecessary();
 		_Connection = new Cached<SQLiteConnection>(delegate
 		{
-			SQLiteConnection sQLiteConnection = new SQLiteConnection(ConnectionString);
-			sQLiteConnection.Open();
-			return sQLiteConnection;
+			SQLiteConnection connection = new SQLiteConnection(ConnectionString);
+			connection.Open();
+			return connection;
 		});
 	}
 
@@ -99,8 +99,8 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 			SQLiteConnection.CreateFile(LocalFilePath);
 			return;
 		}
-		byte[] array = DefaultDatabaseGetter();
-		if (array == null)
+		byte[] contents = DefaultDatabaseGetter();
+		if (contents == null)
 		{
 			Logger("Error getting default database contents");
 			return;
@@ -111,9 +111,9 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 			// is only logged.
 			using (FileStream fileStream = new FileStream(LocalFilePath, System.IO.FileMode.CreateNew))
 			{
-				fileStream.Write(array, 0, array.Length);
+				fileStream.Write(contents, 0, contents.Length);
 			}
-			Logger("Wrote default database successfully. Size=" + array.Length);
+			Logger("Wrote default database successfully. Size=" + contents.Length);
 		}
 		catch (Exception ex)
 		{
@@ -282,25 +282,25 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 	public override string CreateTableStatement(string table, DatabaseTableColumnData[]? columns)
 	{
 		StringBuilder stringBuilder = new StringBuilder("create table " + table + " ");
-		StringBuilder stringBuilder2 = new StringBuilder();
+		StringBuilder columnDefinitions = new StringBuilder();
 		if (AutoIdIncrement)
 		{
 			// In SQLite an integer primary key aliases the rowid, which makes ids assign
 			// automatically.
-			stringBuilder2.Append("id integer PRIMARY KEY");
+			columnDefinitions.Append("id integer PRIMARY KEY");
 		}
 		else
 		{
-			stringBuilder2.Append("id integer");
+			columnDefinitions.Append("id integer");
 		}
 		if (columns != null)
 		{
 			foreach (DatabaseTableColumnData databaseTableColumnData in columns)
 			{
-				stringBuilder2.Append($", {databaseTableColumnData.Name} {databaseTableColumnData.GetType(this)}");
+				columnDefinitions.Append($", {databaseTableColumnData.Name} {databaseTableColumnData.GetType(this)}");
 			}
 		}
-		return stringBuilder.Append($"({stringBuilder2})").ToString();
+		return stringBuilder.Append($"({columnDefinitions})").ToString();
 	}
 
 	public override string DeleteFromStatement(string table, string clause)
@@ -367,7 +367,7 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 		string err = null;
 		if (!WithCommand(stringBuilder.ToString(), delegate(SQLiteCommand command)
 		{
-			foreach (ColumnValue value in (List<ColumnValue>)values)
+			foreach (ColumnValue value in values)
 			{
 				command.Parameters.AddWithValue("@" + value.Key, value.Value.OrDefault(""));
 			}
@@ -417,16 +417,16 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 	private bool BasicInsert(DatabaseTable table, ColumnValues values, out int id, bool isRetry, out string errorMessage)
 	{
 		table.Columns.Ensure(values.Keys.ToArray(), out errorMessage);
-		List<string> list = new List<string>();
-		List<string> list2 = new List<string>();
-		foreach (ColumnValue item in (List<ColumnValue>)values)
+		List<string> columnNames = new List<string>();
+		List<string> columnValues = new List<string>();
+		foreach (ColumnValue item in values)
 		{
-			list.Add(item.Key);
-			list2.Add(item.Value);
+			columnNames.Add(item.Key);
+			columnValues.Add(item.Value);
 		}
 		// Column names and values are both quoted into the SQL text here, so correctness depends
 		// on Quote escaping every value.
-		StringBuilder sb = new StringBuilder($"INSERT INTO {table.Name} ({list.Select((string v) => v.Quote()).Join(",")}) VALUES ({list2.Select((string v) => v.Quote()).Join(",")}){InsertIntoSuffix}");
+		StringBuilder sb = new StringBuilder($"INSERT INTO {table.Name} ({columnNames.Select((string v) => v.Quote()).Join(",")}) VALUES ({columnValues.Select((string v) => v.Quote()).Join(",")}){InsertIntoSuffix}");
 		int result = 0;
 		bool isSuccess = true;
 		string err = null;
@@ -496,13 +496,13 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 		bool tryBasicUpdater = false;
 		if (!WithCommand(stringBuilder.ToString(), delegate(SQLiteCommand command)
 		{
-			foreach (ColumnValue value in (List<ColumnValue>)values)
+			foreach (ColumnValue value in values)
 			{
 				command.Parameters.AddWithValue("@" + value.Key, value.Value);
 			}
 			try
 			{
-				Convert.ToInt32(command.ExecuteNonQuery());
+				command.ExecuteNonQuery();
 				result = true;
 			}
 			catch (DBConcurrencyException)
@@ -596,7 +596,7 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 					{
 						foreach (DataRow row in dataSet.Tables[table.Name].Rows)
 						{
-							foreach (ColumnValue value in (List<ColumnValue>)values)
+							foreach (ColumnValue value in values)
 							{
 								try
 								{
@@ -702,8 +702,7 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 		table.Columns.Ensure(columns, out var _);
 		errorMessage = null;
 		DataTable dataTable = new DataTable();
-		string[] array = columns;
-		foreach (string columnName in array)
+		foreach (string columnName in columns)
 		{
 			dataTable.Columns.Add(columnName, typeof(string));
 		}
@@ -774,12 +773,12 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 	private bool _Insert(Selmelio.Database.SqlStatements.Insert statement, bool isRetry, out int id, out string errorMessage)
 	{
 		statement.Table.Columns.Ensure(statement.Values, out errorMessage);
-		string sb = ToString(statement);
+		string sql = ToString(statement);
 		int result = 0;
 		bool isSuccessful = true;
 		string err = null;
 		bool isConcurrentError = false;
-		if (!WithCommand(sb, delegate(SQLiteCommand command)
+		if (!WithCommand(sql, delegate(SQLiteCommand command)
 		{
 			try
 			{
@@ -792,7 +791,7 @@ public class SqLiteDatabase : Database<SQLiteConnection, SQLiteCommand, SQLiteDa
 			}
 			catch (Exception ex)
 			{
-				err = "Error in Insert because ExecuteScalar() failed because " + ex.Message + ". statement=" + sb;
+				err = "Error in Insert because ExecuteScalar() failed because " + ex.Message + ". statement=" + sql;
 				isSuccessful = false;
 			}
 		}, out errorMessage))

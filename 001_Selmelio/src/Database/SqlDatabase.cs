@@ -360,11 +360,11 @@ namespace Selmelio.Database
 			{
 				var row = dt.NewRow();
 
-				int inde = 0;
+				int index = 0;
 				foreach (var column in columns)
 				{
-					row[column] = data[inde];
-					inde++;
+					row[column] = data[index];
+					index++;
 				}
 
 				dt.Rows.Add(row);
@@ -673,7 +673,7 @@ namespace Selmelio.Database
 				}
 				try
 				{
-					Convert.ToInt32(command.ExecuteNonQuery());
+					command.ExecuteNonQuery();
 					result = true;
 				}
 				catch (DBConcurrencyException)//concurrency exception
