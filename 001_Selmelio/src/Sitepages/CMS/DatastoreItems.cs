@@ -137,8 +137,7 @@ namespace Selmelio.Sitepages.CMS
 
 		private DatabaseTable TableGetter()
 		{
-			DatabaseTable databaseTable = Datastore.Database.AdoDatabase.Tables.GetOrCreate(Datastore.Table);
-			return databaseTable;
+			return Datastore.Database.AdoDatabase.Tables.GetOrCreate(Datastore.Table);
 		}
 
 		public override IEnumerable<DatastoreItem> All()

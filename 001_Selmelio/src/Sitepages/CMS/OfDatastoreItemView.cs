@@ -75,12 +75,12 @@ namespace Selmelio.Sitepages.CMS
             return section.GetContainerTemplate();
         }
 
-        public virtual void ToHtmlBefore(ref string fData, PageSection fSection, Page fDict, T item)
+        public virtual void ToHtmlBefore(ref string fData, PageSection fSection, Page page, T item)
         {
             //blank
         }
 
-        public virtual void ToHtmlAfter(ref string fData, PageSection fSection, Page fDict, T item)
+        public virtual void ToHtmlAfter(ref string fData, PageSection fSection, Page page, T item)
         {
             //blank
         }

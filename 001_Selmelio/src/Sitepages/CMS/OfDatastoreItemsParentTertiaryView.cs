@@ -192,7 +192,6 @@ public abstract class OfDatastoreItemsParentTertiaryView<TParent, TSecondary, TT
 
     public string ToHtml(PageSection section, Page page, HtmlTemplates templates)
     {
-        StringBuilder s = new StringBuilder();
         // The result of ParentItem goes straight to PrimaryItem with no null check, so an override
         // is expected to return a record.
         TParent item= ParentItem(section, page);

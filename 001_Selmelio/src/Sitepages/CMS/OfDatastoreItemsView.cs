@@ -78,12 +78,12 @@ namespace Selmelio.Sitepages.CMS
             return data;
         }
 
-        public virtual void ToHtmlBefore(ref string fData, PageSection fSection, Page fDict, IEnumerable<TItemType> fRecords)
+        public virtual void ToHtmlBefore(ref string fData, PageSection fSection, Page page, IEnumerable<TItemType> fRecords)
         {
             //blank
         }
 
-        public virtual void ToHtmlAfter(ref string fData, PageSection fSection, Page fDict, IEnumerable<TItemType> fRecords)
+        public virtual void ToHtmlAfter(ref string fData, PageSection fSection, Page page, IEnumerable<TItemType> fRecords)
         {
             //blank
         }

@@ -203,15 +203,15 @@ namespace Selmelio.Sitepages.CMS
         /// </summary>
         public TType Get<TType>() where TType : class
         {
-            var guid = typeof(TType).FullName;
-            if (ByType.TryGetValue(guid, out var item)) return item as TType;
+            var typeName = typeof(TType).FullName;
+            if (ByType.TryGetValue(typeName, out var item)) return item as TType;
 
             return default;
         }
         public bool Get<TType>(out TType item) where TType : T
         {
-            var guid = typeof(TType).FullName;
-            if (ByType.TryGetValue(guid, out var rt))
+            var typeName = typeof(TType).FullName;
+            if (ByType.TryGetValue(typeName, out var rt))
             {
                 item = (TType)(object)rt;
                 return true;

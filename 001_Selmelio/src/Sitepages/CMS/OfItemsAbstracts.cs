@@ -256,7 +256,7 @@ namespace Selmelio.Sitepages.CMS {
 			if(items.Length < 2) { return; }
 			// Keeps the lowest Id. For example, Ids 3, 7 and 9 keep 3 and delete 7 and 9.
 			var toDelete = items.OrderBy(i => i.Id).Skip(1).ToArray();
-			Delete(toDelete.ToArray(), out string _);
+			Delete(toDelete, out string _);
 		}
 
 	}

@@ -131,7 +131,7 @@ namespace Selmelio.Sitepages.CMS
 		{
 			if (IsLocalCronJobReady)
 			{
-				string text = LocalCronJobExe;
+				string exePath = LocalCronJobExe;
 				string args = "-action hook -hook " + action;
 				// site-restart is a distinct runner action, not a hook, so it gets its own
 				// arguments.
@@ -145,12 +145,12 @@ namespace Selmelio.Sitepages.CMS
 				// the base implementation never does.
 				if (isolateBinaries && IsolateBinaries(action, args, out var isolatedExe))
 				{
-					text = isolatedExe.FullName;
+					exePath = isolatedExe.FullName;
 					workingDirectory = isolatedExe.Directory.FullName;
 					args += " -binaries-local true";
 				}
 
-				Shell shell = new Shell(text, args)
+				Shell shell = new Shell(exePath, args)
 				{
 					UseShellExecute = true,
 					WaitForExit = false,
@@ -174,8 +174,8 @@ namespace Selmelio.Sitepages.CMS
 		{
 			// Path-unsafe characters in the prefix are replaced so it can serve as a file name,
 			// e.g. "[a/b:1]: " becomes "[a_b_1]_ ".
-			string text = Prefix.DoReplace("/", "_").DoReplace("\\", "_").DoReplace(":", "_");
-			FileLogger fileLogger = new FileLogger(text);
+			string fileName = Prefix.DoReplace("/", "_").DoReplace("\\", "_").DoReplace(":", "_");
+			FileLogger fileLogger = new FileLogger(fileName);
 			// Logs go to a folder beside the site root, not inside it.
 			fileLogger.SetDirectory(new DirectoryInfo(Path.Combine(WEBSITE.CONTEXT.ROOT, "..", "Logs")));
 			return fileLogger;
@@ -223,9 +223,9 @@ namespace Selmelio.Sitepages.CMS
 				}
 			}
 
-			foreach (Folder item2 in folders)
+			foreach (Folder folder in folders)
 			{
-				CleanFolder(item2);
+				CleanFolder(folder);
 			}
 
 			// Cron job cleanup errors are ignored so a bad folder does not fail the queued action.
@@ -244,11 +244,11 @@ namespace Selmelio.Sitepages.CMS
 		{
 			// Files older than two hours are deleted; newer ones may still be in use.
 			DateTime date = DateTime.Now.AddHours(-2.0);
-			FileInfo[] array = (from f in folder.Files.Values
+			FileInfo[] oldFiles = (from f in folder.Files.Values
 				where f.LastWriteTime < date
 				select f).ToArray();
 			DirectoryInfo directoryInfo;
-			foreach (FileInfo fileInfo in array)
+			foreach (FileInfo fileInfo in oldFiles)
 			{
 				try
 				{
@@ -259,9 +259,9 @@ namespace Selmelio.Sitepages.CMS
 				}
 			}
 
-			foreach (Folder folder2 in folder.Folders)
+			foreach (Folder subfolder in folder.Folders)
 			{
-				CleanFolder(folder2);
+				CleanFolder(subfolder);
 			}
 
 			// Recursion runs first so subfolders emptied below can leave this folder empty and
@@ -293,8 +293,7 @@ namespace Selmelio.Sitepages.CMS
 				return;
 			}
 
-			DirectoryInfo[] array = directoryInfo.EnumerateDirectories().ToArray();
-			foreach (DirectoryInfo dir in array)
+			foreach (DirectoryInfo dir in directoryInfo.EnumerateDirectories().ToArray())
 			{
 				CleanUpCronJob(dir);
 			}

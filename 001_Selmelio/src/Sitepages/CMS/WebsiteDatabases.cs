@@ -46,9 +46,9 @@ namespace Selmelio.Sitepages.CMS
 		private ConcurrentDictionary<string, Type> TypesGetter()
 		{
 			ConcurrentDictionary<string, Type> concurrentDictionary = new ConcurrentDictionary<string, Type>();
-			foreach (Type item2 in WEBSITE.Plugins.TypesFor<WebsiteDatabase>())
+			foreach (Type type in WEBSITE.Plugins.TypesFor<WebsiteDatabase>())
 			{
-				concurrentDictionary[item2.FullName] = item2;
+				concurrentDictionary[type.FullName] = type;
 			}
 
 			return concurrentDictionary;
@@ -65,18 +65,18 @@ namespace Selmelio.Sitepages.CMS
 				Primary
 			} };
 			concurrentDictionary = new ConcurrentDictionary<string, WebsiteDatabase>(dictionary);
-			foreach (Type item3 in Types.Values)
+			foreach (Type type in Types.Values)
 			{
-				string text = item3.FullName.ToMD5();
-				if (!concurrentDictionary.ContainsKey(text))
+				string key = type.FullName.ToMD5();
+				if (!concurrentDictionary.ContainsKey(key))
 				{
-					WebsiteDatabase item2;
+					WebsiteDatabase database;
 					string errorMessage;
 					// Plugin types that fail to construct are logged and skipped; the rest still
 					// load.
-					if (CreateDatabase(item3, out item2, out errorMessage))
+					if (CreateDatabase(type, out database, out errorMessage))
 					{
-						concurrentDictionary[text] = item2;
+						concurrentDictionary[key] = database;
 					}
 					else
 					{
@@ -94,8 +94,8 @@ namespace Selmelio.Sitepages.CMS
 			{
 				// Requires a public constructor taking the website; a type that is not a
 				// WebsiteDatabase gives null.
-				WebsiteDatabase websiteDatabase = (item = Activator.CreateInstance(type, WEBSITE) as WebsiteDatabase);
-				if (websiteDatabase != null)
+				item = Activator.CreateInstance(type, WEBSITE) as WebsiteDatabase;
+				if (item != null)
 				{
 					errorMessage = null;
 					return true;

@@ -24,16 +24,14 @@ namespace Selmelio.Sitepages.CMS
             {
                 return GetType().StringablePublicProperties().Where(p =>
                 {
-                    Boolean val = p.Value.IsDefined(typeof(JsonPropertyAttribute));
-                    return val;
+                    return p.Value.IsDefined(typeof(JsonPropertyAttribute));
                 });
             }
             else
             {
                 return GetType().StringablePublicProperties().Where(p =>
                 {
-                    Boolean val = !p.Value.IsDefined(typeof(JsonIgnoreAttribute));
-                    return val;
+                    return !p.Value.IsDefined(typeof(JsonIgnoreAttribute));
                 });
             }
         }
@@ -64,13 +62,12 @@ namespace Selmelio.Sitepages.CMS
                 {
                     propertyName = pi.Key.ToLower();
                 }
-                string jpn = propertyName;
                 string s = pi.Value.GetDatabaseValue(this);
                 if (!s.IsEmpty())
-                    ret[jpn] = s;
+                    ret[propertyName] = s;
             }
 
-            foreach (var val in (IEnumerable<KeyValuePair<string, string>>)this.GetMergedProperties())
+            foreach (var val in this.GetMergedProperties())
                 ret[val.Key] = val.Value;
 
             return ret;
@@ -87,12 +84,12 @@ namespace Selmelio.Sitepages.CMS
                 if (!s.IsEmpty())
                     ret[jpn] = s;
             }
-            foreach (var val in (IEnumerable<KeyValuePair<string, string>>)this.GetMergedProperties())
+            foreach (var val in this.GetMergedProperties())
                 ret[val.Key] = val.Value;
 
             if (base.CustomFields != null)
             {
-                foreach (var val in (IEnumerable<KeyValuePair<string, string>>)base.CustomFields)
+                foreach (var val in base.CustomFields)
                 {
                     if (!ret.ContainsKey(val.Key))
                     {
@@ -172,7 +169,7 @@ namespace Selmelio.Sitepages.CMS
 
             if (base.CustomFields != null)
             {
-                foreach (var val in (IEnumerable<KeyValuePair<string, string>>)base.CustomFields)
+                foreach (var val in base.CustomFields)
                 {
                     // If a field was not added above then we overwrite it otherwise the above take precedence.
                     if (isEmptyOnly)
@@ -249,7 +246,7 @@ namespace Selmelio.Sitepages.CMS
 
             if (base.CustomFields != null)
             {
-                foreach (var val in (IEnumerable<KeyValuePair<string, string>>)base.CustomFields)
+                foreach (var val in base.CustomFields)
                 {
                     // If a field was not added above then we overwrite it otherwise the above take precedence.
                     if (isEmptyOnly)

@@ -42,9 +42,7 @@ namespace Selmelio.Sitepages.CMS.HtmlElements
 
         public override Dictionary<string, string> AttributesGetter()
         {
-            var result = new Dictionary<string, string>();
-
-            return result;
+            return new Dictionary<string, string>();
         }
 
         #endregion

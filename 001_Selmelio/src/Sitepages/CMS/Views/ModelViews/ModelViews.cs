@@ -50,9 +50,9 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews
       /// </summary>
       private TitleBox TitleBoxGetter()
       {
-         var witem = new TitleBox();
-         TitleBoxes.Add(witem);
-         return witem;
+         var box = new TitleBox();
+         TitleBoxes.Add(box);
+         return box;
       }
 
       private Cached<List<TitleBox>> _TitleBoxes { get; }

@@ -34,9 +34,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews
 
         public override string ToHtml()
         {
-            var html = "<ul class=\"tab-buttons\">" + base.ToHtml() + "</ul>";
-
-            return html;
+            return "<ul class=\"tab-buttons\">" + base.ToHtml() + "</ul>";
         }
     }
 }

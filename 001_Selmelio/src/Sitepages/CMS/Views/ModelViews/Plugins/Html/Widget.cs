@@ -57,7 +57,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Html {
         /// </summary>
         internal StringBuilder _ToHtml()
         {
-            return new StringBuilder($"<div data-widget=\"{CssType}\" {GetSizeAttributes()} {GetJavasciptAttribute()}><div class=\"widget-inner\">")
+            return new StringBuilder($"<div data-widget=\"{CssType}\" {GetSizeAttributes()} {GetJavascriptAttribute()}><div class=\"widget-inner\">")
                 .Append(ToHtml())
                 .Append("</div></div>");
             ;
@@ -65,7 +65,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Html {
 
         public abstract string ToHtml();
 
-        private string GetJavasciptAttribute()
+        private string GetJavascriptAttribute()
         {
             // The attribute is left out when there are no paths, whether the array is null or
             // empty.
