@@ -71,10 +71,10 @@ namespace Selmelio.Module.ChartJs
 
     public void SendErrorMessage(string errorMessage)
     {
-      if (!Get(out var rooms))
+      if (!Get(out var clients))
         return;
 
-      Send(rooms, new RealtimeData[] { new RealtimeData.ErrorMessage { Message = errorMessage } });
+      Send(clients, new RealtimeData[] { new RealtimeData.ErrorMessage { Message = errorMessage } });
     }
 
     /// <summary>
@@ -298,10 +298,10 @@ namespace Selmelio.Module.ChartJs
 
     public Chart GetChart()
     {
-      var data = Chart.Get(ChartType(), Title(), XTitle(), YTitle(), GetData());
-      AddTo(data);
+      var chart = Chart.Get(ChartType(), Title(), XTitle(), YTitle(), GetData());
+      AddTo(chart);
 
-      return data;
+      return chart;
     }
 
     public virtual Model.Data GetData()

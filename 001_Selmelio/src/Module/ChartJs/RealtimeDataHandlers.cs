@@ -46,7 +46,7 @@ namespace Selmelio.Module.ChartJs
       if (All.TryGetValue(key, out handler))
         return true;
 
-      if (!Types.TryGetValue(typeName, out var argyleType))
+      if (!Types.TryGetValue(typeName, out var handlerType))
       {
         ConsoleLogger.Important(WEBSITE, GetType(), "Could not find type: " + typeName);
         handler = null;
@@ -55,7 +55,7 @@ namespace Selmelio.Module.ChartJs
 
       // The handler type must have a (website, int) constructor. Its constructor already registers
       // it, so this TryAdd finds the entry present.
-      handler = Activator.CreateInstance(argyleType, WEBSITE, itemId) as RealtimeDataHandler;
+      handler = Activator.CreateInstance(handlerType, WEBSITE, itemId) as RealtimeDataHandler;
       if (handler is null)
       {
         ConsoleLogger.Important(WEBSITE, GetType(), "Could not create instance of " + typeName);

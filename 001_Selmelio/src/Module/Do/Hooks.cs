@@ -74,14 +74,14 @@ public class Hooks : WebsiteHooks
         { builder.AddJavascriptResource(javascript); } 
     }
 
-    private static readonly string[] JavsacriptsV1 = new string[]
+    private static readonly string[] JavascriptsV1 = new string[]
     {
         "/functions/modules/do/sections/js/jquery.do.js",
         "/functions/modules/do/sections/js/jquery.doinputbutton.js",
         "/functions/modules/do/sections/js/jquery.doinputfield.js"
     };
 
-    private static readonly string[] JavsacriptsV2 = new string[] { "/functions/modules/do/sections/js/jquery.do2.js" };
+    private static readonly string[] JavascriptsV2 = new string[] { "/functions/modules/do/sections/js/jquery.do2.js" };
     public static readonly string[] JavsacriptsV3 = new string[] { "/functions/modules/do/sections/js/jquery.do3.js" };
 
     /// <summary>
@@ -97,11 +97,11 @@ public class Hooks : WebsiteHooks
 
         if (Do.Hooks.Version == Versions.v2)
         { 
-            return JavsacriptsV2;
+            return JavascriptsV2;
         }
         else
         {
-            return JavsacriptsV1;
+            return JavascriptsV1;
         }
     }
 

@@ -193,8 +193,7 @@ namespace Selmelio.Module.Do {
             };
         }
         public virtual string GetImageUrl(T item) {
-            var url = string.Empty;
-            return url;
+            return string.Empty;
         }
         /// <summary>
         /// Null here means no fields to insert. It is passed through to the client unchanged.

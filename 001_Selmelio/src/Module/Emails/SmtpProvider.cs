@@ -139,24 +139,24 @@ public class SmtpProvider(DatastoreItem item) : EmailSendingProvider(item) {
 
 
 	public override Input ToInput() {
-		var ininput = new Input {
+		var input = new Input {
 			Title = "SMTP Settings",
 			LoadingText = "Updating SMTP Settings...",
 			Width = 1000
 		};
-		ininput.AddField("Host", InputFieldTypes.Text, "smtpserver", SmtpServer);
-		ininput.AddField("Port", InputFieldTypes.Number, "smtpport", SmtpPort.ToString());
-		ininput.AddField("Username", InputFieldTypes.Text, "smtpusername", SmtpUserName).IsRequired = false;
-		ininput.AddField("Change Password (Leave blank if you don't want to change it)", InputFieldTypes.Password, "smtpserverpassword").IsRequired = false;
-		var authType = ininput.AddField("Authentication Mechanism", InputFieldTypes.Select, "smtpauthtype", SmtpAuthType);
+		input.AddField("Host", InputFieldTypes.Text, "smtpserver", SmtpServer);
+		input.AddField("Port", InputFieldTypes.Number, "smtpport", SmtpPort.ToString());
+		input.AddField("Username", InputFieldTypes.Text, "smtpusername", SmtpUserName).IsRequired = false;
+		input.AddField("Change Password (Leave blank if you don't want to change it)", InputFieldTypes.Password, "smtpserverpassword").IsRequired = false;
+		var authType = input.AddField("Authentication Mechanism", InputFieldTypes.Select, "smtpauthtype", SmtpAuthType);
 		authType.AddOption("None", "NONE");
 		authType.AddOption("Login (if unsure, use this one)", "LOGIN");
-		var useSSL = ininput.AddField("Use SSL?", InputFieldTypes.Select, "smtpssl", IsSmtpSslEnabled.ToInteger().ToString());
+		var useSSL = input.AddField("Use SSL?", InputFieldTypes.Select, "smtpssl", IsSmtpSslEnabled.ToInteger().ToString());
 		useSSL.AddOption("No", "0");
 		useSSL.AddOption("Yes", "1");
-		ininput.AddField("From Name", InputFieldTypes.Text, "emailfromname", FromName);
-		ininput.AddField("From Email Address", InputFieldTypes.Text, "replyemail", FromEmail);
-		return ininput;
+		input.AddField("From Name", InputFieldTypes.Text, "emailfromname", FromName);
+		input.AddField("From Email Address", InputFieldTypes.Text, "replyemail", FromEmail);
+		return input;
 	}
 	/// <summary>
 	/// Sends an email.

@@ -81,13 +81,13 @@ public class Writer
     {
         var package = GetPackage();
         var worksheet = GetWorksheet(package);
-        GridToWorkseet(worksheet);
+        GridToWorksheet(worksheet);
 
         string path = API.CONTEXT.FileSystem.EnsureLocalPath(fURL);
         FileInfo f = new FileInfo(path);
         package.SaveAs(f);
     }
-    void GridToWorkseet(ExcelWorksheet fWorksheet)
+    void GridToWorksheet(ExcelWorksheet fWorksheet)
     {
         foreach (string i in GRID.K())
         {

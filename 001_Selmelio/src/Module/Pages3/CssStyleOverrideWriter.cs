@@ -28,15 +28,14 @@ namespace Selmelio.Module.Pages3
 
         public static bool Write(API api, string url)
         {
-            var overriding = new CssWriterProfile();
-            var writer = new CssStyleOverrideWriter(api, overriding, url);
+            var profile = new CssWriterProfile();
+            var writer = new CssStyleOverrideWriter(api, profile, url);
             return writer.Write();
         }
 
         public static bool Write(API api, CssWriterProfile profile, string url)
         {
-            var overriding = profile;
-            var writer = new CssStyleOverrideWriter(api, overriding, url);
+            var writer = new CssStyleOverrideWriter(api, profile, url);
             return writer.Write();
         }
 

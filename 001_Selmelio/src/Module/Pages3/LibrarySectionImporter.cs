@@ -223,11 +223,11 @@ namespace Selmelio.Module.Pages3
         /// </summary>
         string DetectIcon()
         {
-            var spotiUrl = Config.ModuleFolder(Module) + "/sections/" + this.Name + "/icon.png";
-            if (API.WEBSITE.RESOURCES.ResourceExists(spotiUrl) == false) {
+            var iconUrl = Config.ModuleFolder(Module) + "/sections/" + this.Name + "/icon.png";
+            if (API.WEBSITE.RESOURCES.ResourceExists(iconUrl) == false) {
                 return string.Empty;
             }
-            return spotiUrl;
+            return iconUrl;
         }
 
         private void AutoCreateDatastoreIfNecessary()

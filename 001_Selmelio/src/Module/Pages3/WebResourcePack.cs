@@ -86,7 +86,7 @@ namespace Selmelio.Module.Pages3
             
             rts.AddRange(JavascriptBuilder.DefaultResources.All());
             rts.AddRange(JavascriptBuilder.DefaultResources.Ajax());
-            rts.AddRange(GetDepenciesJavascriptResourcePaths());
+            rts.AddRange(GetDependenciesJavascriptResourcePaths());
             rts.AddRange(Javascript());
             return rts.ToArray();
         }
@@ -97,7 +97,7 @@ namespace Selmelio.Module.Pages3
         /// Dedupes across direct and nested dependencies, keeping first occurrence. It lists a
         /// dependency's own scripts before that dependency's dependencies.
         /// </summary>
-        private string[] GetDepenciesJavascriptResourcePaths()
+        private string[] GetDependenciesJavascriptResourcePaths()
         {
             var rts = new List<string>();
             var lookup = WEBSITE.PagesAPI().WebResourcePacks.ByTypeFullName;
@@ -115,7 +115,7 @@ namespace Selmelio.Module.Pages3
                         rts.Add(r);
                     }
 
-                    foreach (var r in rp.GetDepenciesJavascriptResourcePaths())
+                    foreach (var r in rp.GetDependenciesJavascriptResourcePaths())
                     {
                         if (rts.Contains(r))
                         {
@@ -263,12 +263,12 @@ namespace Selmelio.Module.Pages3
             var rts = new List<string>();
             rts.AddRange(JavascriptBuilder.DefaultResources.All());
             rts.AddRange(JavascriptBuilder.DefaultResources.Ajax());
-            rts.AddRange(GetDepenciesCssResourcePaths());
+            rts.AddRange(GetDependenciesCssResourcePaths());
             rts.AddRange(Css());
             return rts.ToArray();
         }
 
-        private string[] GetDepenciesCssResourcePaths()
+        private string[] GetDependenciesCssResourcePaths()
         {
             var lookup = WEBSITE.PagesAPI().WebResourcePacks.ByTypeFullName;
             var rts = new List<string>();
@@ -285,7 +285,7 @@ namespace Selmelio.Module.Pages3
                         rts.Add(r);
                     }
 
-                    foreach (var r in rp.GetDepenciesCssResourcePaths())
+                    foreach (var r in rp.GetDependenciesCssResourcePaths())
                     {
                         if (rts.Contains(r))
                         {

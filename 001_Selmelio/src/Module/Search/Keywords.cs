@@ -7,7 +7,7 @@ namespace Selmelio.Module.Search
 {
     public class Keywords : OfItems<Keyword, Keyword.Model>
     {
-        private object GetOrCeeateLocker = new object();
+        private object GetOrCreateLocker = new object();
 
         internal KeywordsPageController PageController { get { return WEBSITE.PagesAPI().Pages.Controllers.Get<KeywordsPageController>(); } }
 
@@ -46,7 +46,7 @@ namespace Selmelio.Module.Search
             {
                 return Create(new Keyword.Model(keyword));
             }
-            lock (GetOrCeeateLocker)
+            lock (GetOrCreateLocker)
             {
                 if (ByValue.TryGetValue(keyword, out existing))
                 {

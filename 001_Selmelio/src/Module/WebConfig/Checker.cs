@@ -728,20 +728,20 @@ namespace Selmelio.Module.WebConfig
 
         private ConcurrentDictionary<string, DependentAssembly> AssemblyVersionsGetter()
         {
-            var concurrentdictionary = new ConcurrentDictionary<string, DependentAssembly>();
+            var versions = new ConcurrentDictionary<string, DependentAssembly>();
             var deps = File.Configuration?.Runtime?.AssemblyBinding?.DependentAssemblies;
             if (deps == null)
             {
-                return concurrentdictionary;
+                return versions;
             }
 
             foreach (var dep in File.Configuration.Runtime.AssemblyBinding.DependentAssemblies)
             {
                 // TryAdd keeps the first entry when the file lists the same assembly name twice.
-                concurrentdictionary.TryAdd(dep.AssemblyIdentity.Name, dep);
+                versions.TryAdd(dep.AssemblyIdentity.Name, dep);
             }
 
-            return concurrentdictionary;
+            return versions;
         }
 
         private bool CheckDependencies()

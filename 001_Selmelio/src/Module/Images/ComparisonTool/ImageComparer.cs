@@ -134,7 +134,7 @@ namespace Selmelio.Module.Images.ComparisonTool
 
         private byte[,] GetDifferences(Image img2)
         {
-            var resizedSource = new byte[16, 16];
+            var differences = new byte[16, 16];
             using (var image = (Bitmap)img2.Resize(16, 16).GetGrayScaleVersion())
             {
                 var grayScaleValues = image.GetGrayScaleValues();
@@ -144,11 +144,11 @@ namespace Selmelio.Module.Images.ComparisonTool
                     {
                         // The bytes are subtracted as ints, so there is no wraparound, and the
                         // absolute value always fits a byte again: 10 - 250 = -240, stored as 240.
-                        resizedSource[x, y] = (byte)Math.Abs(this.SourceValues[x, y] - grayScaleValues[x, y]);
+                        differences[x, y] = (byte)Math.Abs(this.SourceValues[x, y] - grayScaleValues[x, y]);
                     }
                 }
             }
-            return resizedSource;
+            return differences;
         }
         
         /// <summary>

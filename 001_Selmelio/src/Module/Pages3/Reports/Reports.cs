@@ -287,10 +287,9 @@ namespace Selmelio.Module.Pages3.Reports
 
          foreach (var page in WEBSITE.PagesAPI().Pages.All.Values.Where(p => p.IsEnabled).OrderBy(p => p.Slug))
          {
-            // Despite its name, this variable holds a date, not a count of days.
-            var daysAgo = DateFor(page);
+            var lastUpdated = DateFor(page);
 
-            Items.Add(new Item(page.Slug, daysAgo));
+            Items.Add(new Item(page.Slug, lastUpdated));
          }
       }
 

@@ -43,10 +43,9 @@ namespace Selmelio.Module.SolriVan.FieldTypes
                     return;
                 }
 
-                const float DEFAULT_PPI = 96f;
                 const int MAXIMUM_WIDTH = 1920;
 
-                if (image.Resolution > DEFAULT_PPI)
+                if (image.Resolution > Images.Image.DefaultResolution)
                 {
                     image.Resize(image.Width, image.Height, Selmelio.Module.Images.Image.ImageContraints.Default, out _);
                 }

@@ -65,19 +65,19 @@ namespace Selmelio.Module.SolriVan.FieldTypes
 
         private void SetValue(string plainTextPassword)
         {
-            var encrypedText = plainTextPassword;
+            var encryptedText = plainTextPassword;
             if (IsEncryptionEnabled())
             {
-                encrypedText = this.Item.Encrypt(encrypedText);
+                encryptedText = this.Item.Encrypt(encryptedText);
             }
 
             if (this.Field.IsCustomData)
             {
-                this.Item.CustomData.Update(this.Name, encrypedText);
+                this.Item.CustomData.Update(this.Name, encryptedText);
             }
             else
             {
-                this.Item.Update(this.Name, encrypedText);
+                this.Item.Update(this.Name, encryptedText);
             }
         }
 

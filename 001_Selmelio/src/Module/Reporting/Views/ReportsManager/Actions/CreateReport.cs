@@ -36,9 +36,9 @@ public class CreateReport : PluginViewAction
             req.SetErrorMessage( errorMessage );
             return false;
         }
-        var licensee = API.Reports.Create( data );
+        var report = API.Reports.Create( data );
         // Opens the edit view of the new report straight after creating it.
-        req.AddEditResponse( "reporting-reports", licensee.Id );
+        req.AddEditResponse( "reporting-reports", report.Id );
         return true;
     }
 

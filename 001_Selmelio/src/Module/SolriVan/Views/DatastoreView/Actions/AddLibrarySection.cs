@@ -25,8 +25,8 @@ namespace Selmelio.Module.SolriVan.Views.DatastoreView.Actions {
 			// The typeid values 1 and 0 come from the input options below and are cast to
 			// DatastoreLibrarySections.Types.
 			var type = req.Request.QInt("typeid");
-			var containterId = req.Request.QInt("containerid");
-			var container = WEBSITE.PagesAPI().LibrarySections.Get(containterId);
+			var containerId = req.Request.QInt("containerid");
+			var container = WEBSITE.PagesAPI().LibrarySections.Get(containerId);
 			if(container == null) { req.SetErrorMessage("Container not found."); return false; }
 
 			// A typeid matching neither case adds nothing yet still returns true.
