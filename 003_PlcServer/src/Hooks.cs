@@ -31,7 +31,7 @@ namespace PlcServer
 		[Hook("cms-slider")]
 		public void onCmsSlider(Selmelio.Module.SolriVan.Slider slider)
 		{
-			slider.DataManagement.Buttons.AddManagementButton("PLC Server Manager", "plcserverManager", API.Module, "server");
+			slider.DataManagement.Buttons.AddManagementButton("PLC Server Manager", Manager.View.Name, API.Module, "server");
 		}
 
 		[Hook("edit-settings")]

@@ -66,7 +66,7 @@ namespace PlcServer
 			// Connects to the target database itself, not master, so the table is created there.
 			var connection = new Selmelio.Database.SqlDatabase(TargetDatabaseSettings.Server, TargetDatabaseSettings.Database, TargetDatabaseSettings.Username, TargetDatabaseSettings.Password, false).AdoDatabase;
 
-			var messagesTableResult = await connection.ExecuteAsync(@"
+			return await connection.ExecuteAsync(@"
                 CREATE TABLE messages
                 (
                     id int identity primary key,
@@ -80,7 +80,6 @@ namespace PlcServer
                     pushedat datetime,
                     items ntext
                 );");
-			return messagesTableResult;
 		}
 	}
 }

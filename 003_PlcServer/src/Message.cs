@@ -266,8 +266,7 @@ namespace PlcServer
 			/// </summary>
 			private static string ToNumericHexCode(byte b)
 			{
-				var hex = b.ToString("x2").ToInteger().FormatDigits(2);
-				return hex;
+				return b.ToString("x2").ToInteger().FormatDigits(2);
 			}
 
 			public static readonly string[] DatabaseColumns = new[] { "press_id", "counter", "message_type_id", "ip", "numberofitems", "created_at", "items" };
@@ -348,7 +347,7 @@ namespace PlcServer
 						// Every other id gives 0.
 						if (IsWeightable)
 						{
-							return ((int?)Value).ToDouble() / 10;
+							return Value.ToDouble() / 10;
 						}
 						return 0;
 					}

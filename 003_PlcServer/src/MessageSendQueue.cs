@@ -100,9 +100,7 @@ public class MessageSendQueue : BackgroundService
 
         var sender = new MessagesSender(this.API, apiKeyResult.Data, list.Select(m => m.ToObjectModel()).ToArray());
         
-        var response = await sender.ExecuteAsync();
-
-        return response;
+        return await sender.ExecuteAsync();
     }
     private void SetAsPushed(IEnumerable<Message> list)
     {

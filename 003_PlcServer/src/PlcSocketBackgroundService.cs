@@ -115,16 +115,16 @@ public class PlcSocketBackgroundService : BackgroundService
     {
         _logger.LogInformation("Client #{ClientId} sent message: {Hex}", client.Id, BitConverter.ToString(message));
 
-        if (!Message.Model.From(message, client.IPAddress, out var data, out var error, out var results))
+        if (!Message.Model.From(message, client.IPAddress, out var data, out var error, out var converted))
         {
-            error = $"BAD: error={error}, ipaddress={client.IPAddress}, result={data}, length={results?.Length}";
+            error = $"BAD: error={error}, ipaddress={client.IPAddress}, result={data}, length={converted?.Length}";
             _logger.LogWarning(error);
 
             await MessagesController.SendToStream(error);
             return;
         }
         this.PressId = data.PressId;
-        var result = await this.Database.InsertNonQueryAsync("messages", data.ToCreate());
+        var result = await this.Database.InsertNonQueryAsync(Message.Table, data.ToCreate());
         if (!result)
         {
             error = $"Failed to insert message from {client.IPAddress}: {result.ErrorMessage}";

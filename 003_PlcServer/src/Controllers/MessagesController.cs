@@ -99,9 +99,7 @@ namespace PlcServer.Controllers
             API.Settings.VPNConfig = response.Data.data.Config;
             API.Settings.VPNIpAddress = response.Data.data.IpAddress;
 
-            var r = await WireGuardNetworkService.INSTANCE.Restart(CancellationToken.None);
-
-            return r;
+            return await WireGuardNetworkService.INSTANCE.Restart(CancellationToken.None);
         }
     }
     public class SetAPIKeyRequest

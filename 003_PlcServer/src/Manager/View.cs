@@ -11,7 +11,7 @@ namespace PlcServer.Manager
 
         public View(Selmelio.Sitepages.CMS.iWebsite website) : base(website) { }
 
-        public override string Module => "plcserver";
+        public override string Module => API.Module;
         public override string Section => Name;
 
         public override void Configure()
