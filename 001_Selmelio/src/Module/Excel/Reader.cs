@@ -38,31 +38,22 @@ namespace Selmelio.Module.Excel
       // The scan ends at the second empty cell in row 1, with or without headings.
       while (range)
       {
-        if (HEADINGSROW)
+        // 1. get value
+        dynamic value = fWorkSheet.Cells[1, col].Value;
+        // 2. add key
+        if (value == null)
         {
-          // 1. get value
-          dynamic value = fWorkSheet.Cells[1, col].Value;
-          // 2. add key
-          if (value == null)
-          {
-            blanks++;
-            if (blanks == 2)
-              range = false;
-            KEYS[col] = col - 1;
-          }
-          else
-          {
-            KEYS[col] = ((string)value.ToString()).ToSlug();
-          }
+          blanks++;
+          if (blanks == 2)
+            range = false;
+          KEYS[col] = col - 1;
+        }
+        else if (HEADINGSROW)
+        {
+          KEYS[col] = ((string)value.ToString()).ToSlug();
         }
         else
         {
-          if (fWorkSheet.Cells[1, col].Value == null)
-          {
-            blanks++;
-            if (blanks == 2)
-              range = false;
-          }
           KEYS[col] = col - 1;
         }
 
