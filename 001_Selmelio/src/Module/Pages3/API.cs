@@ -49,8 +49,10 @@ namespace Selmelio.Module.Pages3
             _ViewsControllers = ApplicationExtensions.GetLazy(() => new LegacyViewsControllers(this));
             _Visitors = ApplicationExtensions.GetLazy(() => new Visitors(this));
             _WebResourcePacks = ApplicationExtensions.GetLazy(() => new WebResourcePacks(this));
+            // The pages searcher is the one the Search module made.
+            _Searcher = ApplicationExtensions.GetLazy(() => Selmelio.Module.Search.APIExtensions.SearchAPI(WEBSITE).Searchers.Get(out PagesSearcher searcher) ? searcher : null);
             // This is the only member forced during construction: the views controllers start
-            // immediately. _Searcher is not assigned in this constructor.
+            // immediately.
             ViewsControllers.Start();
         }
 

@@ -35,14 +35,14 @@ namespace Selmelio.Module.Pages3
 		public MediaQuery UltraWide { get; }
 
 		/// <summary>
-		/// Order here sets the order of CSS variables and editor fields.
+		/// Order here sets the order of CSS variables and editor fields. LargeUp is not listed: it
+		/// reads Large's stored keys, so it has no variables or fields of its own.
 		/// </summary>
 		public MediaQuery[] All() => new[] {
 			ExtraSmall,
 			Small,
 			Medium,
 			Large,
-			LargeUp,
 			UltraWide
 		};
 

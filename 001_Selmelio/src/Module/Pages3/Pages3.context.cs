@@ -530,10 +530,11 @@ namespace Selmelio.Module.Pages3
             {
                 var toCreate = base.ToCreate();
                 // With no clean URL, one is derived from the name: "Contact Us" becomes
-                // "contact-us". The create values are read before this step.
+                // "contact-us".
                 if (CleanUrl.IsEmpty() && !Name.IsEmpty())
                 {
                     CleanUrl = Name.ToLower().DoReplace(" ", "-");
+                    toCreate["cleanurl"] = CleanUrl;
                 }
                 return toCreate;
             }

@@ -235,6 +235,10 @@ namespace Selmelio.Module.Pages3
                 .WithMediaQueries()
                 .WithFontAwesome()
                 .ForPlugin();
+            // Then the pack's mixins, its dependencies' stylesheets and its own.
+            sb.MixinResourcePaths.AddRange(SassMixins());
+            sb.CssResourcePaths.AddRange(GetDependenciesCssResourcePaths());
+            sb.CssResourcePaths.AddRange(Css());
 
             return sb;
         }

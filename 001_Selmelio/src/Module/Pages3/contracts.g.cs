@@ -342,7 +342,7 @@ namespace Selmelio.Sitepages.CMS
         Red = 8,
         Yellow = 9,
         Gray = 10,
-        MediumGreen = 10,
+        MediumGreen = 26,
         LightGreen = 11,
         LightCyan = 12,
         LightBlue = 13,
