@@ -88,11 +88,20 @@ namespace Selmelio.Sitepages.CMS
         {
             if (!this._Lookup.IsValueCreated) return;
             if (item == null) return;
-            // An item still under this parent only refreshes the secondary lookups. The ordered
-            // arrays are kept because list order has its own event.
+            // An item that now belongs to this parent is added. The arrays are built again, as the
+            // update may show or hide the item.
             if (IsMatch(item))
             {
-                this.Lookups.OnUpdate(item);
+                if (this.Lookup.TryAdd(item.Id, item))
+                {
+                    this.Lookups.OnCreate(item);
+                    this.ClearLegacyLookups();
+                }
+                else
+                {
+                    this.Lookups.OnUpdate(item);
+                }
+                this.InvalidateArrays();
                 return;
             }
             // The item no longer matches this parent, so it is dropped from Lookup, Lookups, the
@@ -412,6 +421,10 @@ namespace Selmelio.Sitepages.CMS
             }
             public void OnUpdate(T item)
             {
+                // The key may have changed, so the item's old entry goes first.
+                if (this._All.IsValueCreated)
+                    foreach (var entry in this.All.Where(e => e.Value.Id == item.Id))
+                        this.All.TryRemove(entry);
                 OnCreateOrUpdate(item);
             }
             private Boolean GetKey(T item, out TTKey key)
@@ -553,6 +566,10 @@ namespace Selmelio.Sitepages.CMS
             }
             public void OnUpdate(T item)
             {
+                // The key may have changed, so the item leaves the group of its old key first.
+                if (this._All.IsValueCreated)
+                    foreach (var group in this.All.Values)
+                        group.TryRemove(item.Id, out _);
                 OnCreateOrUpdate(item);
             }
             private TTKey GetKey(T item)

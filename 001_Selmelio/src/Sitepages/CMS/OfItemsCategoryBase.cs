@@ -156,9 +156,18 @@ public abstract class OfItemsCategoryBase<TKey, TParent, T> : iOfItemsCategory<T
         // match
         if (IsMatch(item))
         {
-            // Only keyed lookups are told; the id lookup keeps the same instance and the ordered
-            // arrays are not invalidated here.
-            Lookups.OnUpdate(item);
+            // An item that now belongs to this parent is added. The arrays are built again, as the
+            // update may show or hide the item.
+            if (Lookup.TryAdd(item.Id, item))
+            {
+                Lookups.OnCreate(item);
+                ClearLegacyLookups();
+            }
+            else
+            {
+                Lookups.OnUpdate(item);
+            }
+            InvalidateArrays();
             return;
         }
 
@@ -668,6 +677,11 @@ public abstract class OfItemsCategoryBase<TKey, TParent, T> : iOfItemsCategory<T
 
         public void OnUpdate(T item)
         {
+            // The key may have changed, so the item's old entry goes first.
+            if (_All.IsValueCreated)
+                foreach (var entry in All.Where(e => e.Value.Id == item.Id))
+                    All.TryRemove(entry);
+
             OnCreateOrUpdate(item);
         }
 
@@ -679,8 +693,7 @@ public abstract class OfItemsCategoryBase<TKey, TParent, T> : iOfItemsCategory<T
         }
 
         /// <summary>
-        /// An update adds under the new key but does not remove the old key, and TryAdd leaves an
-        /// existing entry for that key in place.
+        /// TryAdd leaves an existing entry for that key in place.
         /// </summary>
         private void OnCreateOrUpdate(T item)
         {
@@ -896,6 +909,11 @@ public abstract class OfItemsCategoryBase<TKey, TParent, T> : iOfItemsCategory<T
 
         public void OnUpdate(T item)
         {
+            // The key may have changed, so the item leaves the group of its old key first.
+            if (_All.IsValueCreated)
+                foreach (var group in All.Values)
+                    group.TryRemove(item.Id, out _);
+
             OnCreateOrUpdate(item);
         }
 
