@@ -40,6 +40,12 @@ public class BackOfficeSystemTests(PlcServerProgram program)
         var script = await office.Send("argylefox-data-js");
         var text = await script.Content.ReadAsStringAsync();
         var settingsId = await office.Call("cms-settings-id");
+        var views = await BackOfficeViews.SignIn(program);
+        var email = BackOfficeViews.Unique("zoe") + "@plc.example";
+        await views.Open("user-groups-manager");
+        await views.Call("user-groups-manager-add-user", $"firstname=Zo%C3%AB&lastname=Bront%C3%AB&email={email}&password=first-pass&logintoargylefoxright=1");
+        var accented = await new SignedInBackOffice(program, (string)(await program.Authenticate(email, "first-pass"))["sid"]).Send("argylefox-data-js");
+        var accentedText = await accented.Content.ReadAsStringAsync();
 
         Assert.Equal("application/javascript", script.Content.Headers.ContentType.MediaType);
         Assert.Equal("argylefox-data.js", script.Content.Headers.ContentDisposition.FileName);
@@ -47,6 +53,7 @@ public class BackOfficeSystemTests(PlcServerProgram program)
         var data = JObject.Parse(text.Substring("window.ArgyleFoxData = ".Length).TrimEnd(';', '\n', '\r', ' '));
         Assert.Equal((sid, PlcServerProgram.AdminEmail), ((string)data["sid"], (string)data["user"]["email"]));
         Assert.Equal(program.Table("cmssettings").FirstOrCreate().Id, (int)settingsId["data"]);
+        Assert.Equal("Zoë", (string)JObject.Parse(accentedText.Substring("window.ArgyleFoxData = ".Length).TrimEnd(';', '\n', '\r', ' '))["user"]["firstName"]);
     }
 
     [Fact]

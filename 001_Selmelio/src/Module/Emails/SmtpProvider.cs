@@ -162,7 +162,7 @@ public class SmtpProvider(DatastoreItem item) : EmailSendingProvider(item) {
 	/// Sends an email.
 	/// </summary>
 	protected override Task<AsyncResult> Sender(Email message) {
-		var client = new SmtpClient(SmtpServer, SmtpPort) {
+		using var client = new SmtpClient(SmtpServer, SmtpPort) {
 			UseDefaultCredentials = false,
 			Credentials = new NetworkCredential(SmtpUserName, SmtpPassword),
 			DeliveryMethod = SmtpDeliveryMethod.Network
@@ -175,7 +175,8 @@ public class SmtpProvider(DatastoreItem item) : EmailSendingProvider(item) {
 		var errors = new List<string>();
 		foreach (var r in message.Recipients.Unsent()) {
 			try {
-				client.Send(To(message, r));
+				using var mail = To(message, r);
+				client.Send(mail);
 				r.IsSent = true;
 			} catch (WebException wex) {
 				string nex = $"A network error occured while attempting to send email. " + wex.Message;

@@ -86,12 +86,12 @@ namespace Selmelio.Module.Excel
             }
         }
 
-        public static void WriteExcelFile<T>(this IEnumerable<T> items, iWebsite website, string url)
+        public static AsyncResult WriteExcelFile<T>(this IEnumerable<T> items, iWebsite website, string url)
             where T : class
         {
             var file = new File();
             file.AddWorksheet("items", items);
-            file.SaveTo(new System.IO.FileInfo(website.FILESYSTEM.castLocalFile(url)));
+            return file.SaveTo(new System.IO.FileInfo(website.FILESYSTEM.castLocalFile(url)));
         }
         /// <summary>
         /// name serves both as the worksheet name and, with ".xlsx" added, as the download file

@@ -226,6 +226,7 @@ namespace Selmelio.Sitepages.CMS
 			var Element = this.GetElement(virtualPath, false);
 			Element.IsResource = true;
 			Element.IsIncludedInCompile = true;
+			Element.Contents = javascript;
 			
 			this.Add(Element);
 			

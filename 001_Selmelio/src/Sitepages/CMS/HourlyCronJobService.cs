@@ -64,14 +64,14 @@ internal class HourlyCronJobService
 
         IsRunning = true;
 
-        var cronJob = WEBSITE.CRONJOBS.Create("cron-hourly");
-
-        cronJob.CommandLineArguments = new Dictionary<string, string>();
-
         Logger.Important("Hourly job starting...");
 
         try
         {
+            var cronJob = WEBSITE.CRONJOBS.Create("cron-hourly");
+
+            cronJob.CommandLineArguments = new Dictionary<string, string>();
+
             await cronJob.RunHourly();
         }
         catch (Exception ex)
@@ -81,13 +81,19 @@ internal class HourlyCronJobService
             // Exceptions are logged and recorded rather than rethrown, so the timer keeps firing.
             WEBSITE.Exceptions.Add(ex);
         }
+        finally
         {
-            // Stamp the timestamp regardless
-            Module.SolriVan.APIExtensions.ArgyleFoxAPI(WEBSITE).Settings.LastHourlyJobFinishedAt = DateTime.Now;
+            // Stamp the timestamp regardless, and clear the flag after it even when the stamp
+            // fails, so the next tick can run.
+            try
+            {
+                Module.SolriVan.APIExtensions.ArgyleFoxAPI(WEBSITE).Settings.LastHourlyJobFinishedAt = DateTime.Now;
+            }
+            finally
+            {
+                IsRunning = false;
+            }
         }
-
-        // Cleared only after the timestamp is written, so the next tick can run.
-        IsRunning = false;
 
         Logger.Important("Hourly job has completed.");
     }

@@ -192,9 +192,12 @@ public abstract class OfDatastoreItemsParentTertiaryView<TParent, TSecondary, TT
 
     public string ToHtml(PageSection section, Page page, HtmlTemplates templates)
     {
-        // The result of ParentItem goes straight to PrimaryItem with no null check, so an override
-        // is expected to return a record.
+        // A section without its parent record renders nothing, as the parent views do.
         TParent item= ParentItem(section, page);
+        if (item == null)
+        {
+            return string.Empty;
+        }
 
         string output = PrimaryItem(templates, item);
 

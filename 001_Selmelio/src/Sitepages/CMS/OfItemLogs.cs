@@ -66,8 +66,7 @@ namespace Selmelio.Sitepages.CMS
         }
 
         /// <summary>
-        /// The values argument is not written into the record; only the text, parent id and time
-        /// are saved.
+        /// The values are written into the record beside the text, parent id and time.
         /// </summary>
         public void Add(string text, Dictionary<string, string> values)
         {
@@ -78,12 +77,16 @@ namespace Selmelio.Sitepages.CMS
                 CreatedAt = DateTime.UtcNow
             };
 
-            Create(data, out _, out _);
+            Create(data, out _, out _, values);
         }
 
-        private bool Create(OfItemLog.Serializable data, out OfItemLog item, out string errorMessage)
+        private bool Create(OfItemLog.Serializable data, out OfItemLog item, out string errorMessage, Dictionary<string, string> values = null)
         {
             var dataSet = data.ToCreate();
+            foreach (var value in values ?? new Dictionary<string, string>())
+            {
+                dataSet[value.Key] = value.Value;
+            }
             // Sets parentid again in the insert data even though ParentId was already filled in,
             // so Fetch can match rows on this column.
             dataSet["parentid"] = Parent.Id.ToString();

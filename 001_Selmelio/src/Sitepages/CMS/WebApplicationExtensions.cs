@@ -240,6 +240,12 @@ public static class WebApplicationExtensions
 
         app.UseRouting();
 
+        // CORS runs after routing and before authorization, so preflight requests are answered.
+        if (_IsCorsEnabled)
+        {
+            app.UseCors(CorsPolicyName);
+        }
+
         app.UseAuthorization();
 
         var _environment = app.Services.GetService<Microsoft.AspNetCore.Hosting.IWebHostEnvironment>();
@@ -249,13 +255,6 @@ public static class WebApplicationExtensions
         // The website instance must exist before anything below that reads Website.INSTANCE, such
         // as the hourly job service.
         await Website.CreateInstance(CONTEXT, settings);
-
-        // UseCors is added after UseAuthorization here, so CORS runs later in the pipeline than
-        // authorization.
-        if (_IsCorsEnabled)
-        {
-            app.UseCors(CorsPolicyName);
-        }
 
         app.MapControllers();
 

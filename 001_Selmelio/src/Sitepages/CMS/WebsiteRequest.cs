@@ -221,7 +221,8 @@ namespace Selmelio.Sitepages.CMS
 				{
 					return "0.0.0.0";
 				}
-				if (lastHop.Contains(":"))
+				// An IPv4 address may carry a port; an IPv6 address has more than one colon.
+				if (lastHop.Count(c => c == ':') == 1)
 				{
 					return lastHop.Split(':')[0];
 				}
@@ -359,7 +360,7 @@ namespace Selmelio.Sitepages.CMS
 		{
 			this.HttpContext.Response.Clear();
 			this.HttpContext.Response.AddHeader("Content-Disposition", "attachment; filename=" + fFilename);
-			this.HttpContext.Response.AddHeader("Content-Length", fText.Length.ToString());
+			this.HttpContext.Response.AddHeader("Content-Length", System.Text.Encoding.UTF8.GetByteCount(fText).ToString());
 			if (!contentType.IsEmpty())
 			{
 				this.HttpContext.Response.ContentType = contentType;

@@ -195,6 +195,10 @@ namespace Selmelio.Sitepages.CMS.HtmlElements
 
                 return _Contents;
             }
+            set
+            {
+                _Contents = value;
+            }
         }
 
         public virtual string ContentsGetter()

@@ -88,7 +88,10 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
         public void Invalidate()
         {
             _Items.Invalidate();
-            Rows = new Rows<TRequest, T>(this);
+            // The new rows keep the maximum and the row handlers set on the old ones.
+            var rows = Rows;
+            Rows = new Rows<TRequest, T>(this) { Maximum = rows.Maximum };
+            foreach (var onRow in rows.OnRow) Rows.OnRow.Add(onRow);
         }
 
         public virtual Columns<TRequest, T> ColumnsGetter()
@@ -450,7 +453,7 @@ namespace Selmelio.Sitepages.CMS.Views.ModelViews.Plugins.Tables
         }
 
         /// <summary>
-        /// The id is unused; the items are read again and Rows is rebuilt.
+        /// The id is unused; the items are read again and Rows is rebuilt with its settings.
         /// </summary>
         public void Remove(int id)
         {
