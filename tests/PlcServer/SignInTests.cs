@@ -49,6 +49,7 @@ public class SignInTests(PlcServerProgram program)
         Assert.True((bool)member["authorized"]);
         Assert.Equal(("realityengine", "Welcome Grace Hopper"), ((string)member["source"], (string)member["message"]));
         Assert.NotEmpty(slider["data"]["groups"]);
+        Assert.DoesNotContain(slider["data"]["groups"].SelectMany(g => g["sections"]), s => (string)s["name"] is "Admin Settings" or "System Settings");
         Assert.False((bool)wrong["authorized"]);
         Assert.Contains("The email address or the password is incorrect.", (string)wrong["message"]);
         Assert.False((bool)outsider["data"]["authorized"]);

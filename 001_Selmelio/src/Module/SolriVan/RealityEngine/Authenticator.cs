@@ -42,9 +42,8 @@ namespace Selmelio.Module.SolriVan.RealityEngine
 
             if (response.IsSuccessful)
             {
-                // Every successful sign-in through this path is given super admin, the users role
-                // and the login right.
-                response.User.Roles.Add(req.WEBSITE.ArgyleFoxAPI().Roles.SuperAdmin);
+                // Every successful sign-in through this path is given the users role and the login
+                // right.
                 response.User.Roles.Add(req.WEBSITE.ArgyleFoxAPI().Roles.Users);
                 response.User.Rights.Add(req.WEBSITE.ArgyleFoxAPI().Rights.LoginToArgyleFox);
 
