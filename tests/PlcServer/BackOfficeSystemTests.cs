@@ -34,6 +34,7 @@ public class BackOfficeSystemTests(PlcServerProgram program)
     [Fact]
     public async Task The_data_script_and_the_settings_id_belong_to_the_signed_in_session()
     {
+        static JObject Data(string script) => JObject.Parse(script.Substring("window.ArgyleFoxData = ".Length).TrimEnd(';', '\n', '\r', ' '));
         var sid = await program.SignIn();
         var office = new SignedInBackOffice(program, sid);
 
@@ -50,10 +51,10 @@ public class BackOfficeSystemTests(PlcServerProgram program)
         Assert.Equal("application/javascript", script.Content.Headers.ContentType.MediaType);
         Assert.Equal("argylefox-data.js", script.Content.Headers.ContentDisposition.FileName);
         Assert.StartsWith("window.ArgyleFoxData = ", text);
-        var data = JObject.Parse(text.Substring("window.ArgyleFoxData = ".Length).TrimEnd(';', '\n', '\r', ' '));
+        var data = Data(text);
         Assert.Equal((sid, PlcServerProgram.AdminEmail), ((string)data["sid"], (string)data["user"]["email"]));
         Assert.Equal(program.Table("cmssettings").FirstOrCreate().Id, (int)settingsId["data"]);
-        Assert.Equal("Zoë", (string)JObject.Parse(accentedText.Substring("window.ArgyleFoxData = ".Length).TrimEnd(';', '\n', '\r', ' '))["user"]["firstName"]);
+        Assert.Equal("Zoë", (string)Data(accentedText)["user"]["firstName"]);
     }
 
     [Fact]
